@@ -1,0 +1,31 @@
+using System;
+
+using System.Security.Permissions;
+using Microsoft.Win32.SafeHandles;
+
+struct BufferCursor : System.IDisposable
+{
+	private NativeBuffer3 buffer;
+	private int offset;
+	#region Methods
+	#region Common Methods
+	public int GetOffset()
+	{
+		return offset;
+	}
+	#endregion
+	#region Dispose Pattern
+	public void Dispose()
+	{
+		buffer.Dispose();
+	}
+	#endregion
+	/// <summary>
+	/// The view starts at this cursor's offset within the buffer from cyo.
+	/// </summary>
+	public NativeBuffer2<T> AsView<T>() where T : struct
+	{
+		return new NativeBuffer2<T>( buffer.cyo(), offset );
+	}
+	#endregion
+}

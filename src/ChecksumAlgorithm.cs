@@ -1,0 +1,639 @@
+using System;
+using System.Security.Cryptography;
+
+abstract class ChecksumAlgorithm
+	: SymmetricAlgorithm
+{
+	/// <summary>
+	/// Derives three 32-bit keys from the key bytes and returns them as 12 little-endian bytes, key
+	/// 0 first. Null or empty input throws.
+	/// </summary>
+	public static byte[] ComputeChecksum( byte[] key )
+	{
+		if( key == null )
+			throw new ArgumentNullException( StringTable.GetString( -426017477 ) );
+		if( key.Length == 0 )
+			throw new ArgumentException( StringTable.GetString( -426017490 ), StringTable.GetString( -426017509 ) );
+		// Every call starts from these fixed keys, so equal input always gives equal output.
+		var keys = new uint[] { 0x12345678, 0x23456789, 0x34567890 };
+
+		for( var i = 0;i < key.Length;i++ )
+		{
+			// Order matters: key 1 reads the updated key 0, and key 2 reads the updated key 1.
+			// Arithmetic wraps modulo 2^32.
+			keys[ 0 ] = Checksum.clz( keys[ 0 ], key[ i ] );
+			keys[ 1 ] = keys[ 1 ] + (byte)keys[ 0 ];
+			keys[ 1 ] = keys[ 1 ] * 0x8088405 + 1;
+			keys[ 2 ] = Checksum.clz( keys[ 2 ], (byte)( keys[ 1 ] >> 24 ) );
+		}
+
+		var result = new byte[ 4 * 3 ];
+
+		// Little-endian: keys[0] = 0x12345678 would give bytes 78 56 34 12.
+		result[ 0 ] = (byte)( keys[ 0 ] >> 0 );
+		result[ 1 ] = (byte)( keys[ 0 ] >> 8 );
+		result[ 2 ] = (byte)( keys[ 0 ] >> 16 );
+		result[ 3 ] = (byte)( keys[ 0 ] >> 24 );
+		result[ 4 ] = (byte)( keys[ 1 ] >> 0 );
+		result[ 5 ] = (byte)( keys[ 1 ] >> 8 );
+		result[ 6 ] = (byte)( keys[ 1 ] >> 16 );
+		result[ 7 ] = (byte)( keys[ 1 ] >> 24 );
+		result[ 8 ] = (byte)( keys[ 2 ] >> 0 );
+		result[ 9 ] = (byte)( keys[ 2 ] >> 8 );
+		result[ 10 ] = (byte)( keys[ 2 ] >> 16 );
+		result[ 11 ] = (byte)( keys[ 2 ] >> 24 );
+
+		return result;
+	}
+}
+
+/// <summary>
+/// Window positions are kept in shorts and read back masked to 0..65535, which covers the
+/// double-sized window.
+/// </summary>
+sealed class LzCompressor
+	: CompressorBase
+{
+	private const int WindowSize = 32768;
+	private const int WindowMask = WindowSize - 1;
+	private const int HashSize = 32768;
+	private const int HashMask = HashSize - 1;
+	private const int HashShift = 5;
+	private const int MinMatch = 3;
+	private const int MaxMatch = 258;
+	/// <summary>
+	/// 262 bytes: one longest match plus the bytes needed for the next hash.
+	/// </summary>
+	private const int MinLookahead = MaxMatch + MinMatch + 1;
+	/// <summary>
+	/// 32506: matches never reach further back than this, so a slide never drops a byte still in
+	/// use.
+	/// </summary>
+	private const int MaxDistance = WindowSize - MinLookahead;
+
+	private int insertHash;
+	private short[] head;
+	private short[] prev;
+	private int matchStart;
+	private int matchLength;
+	private bool prevAvailable;
+	private int blockStart;
+	private int strStart;
+	private int lookahead;
+	private byte[] window;
+	private CompressionStrategy strategy;
+	private int maxChain;
+	private int maxLazy;
+	private int niceLength;
+	private int goodLength;
+	private int compressionFunction;
+	private byte[] inputBuffer;
+	private long totalIn;
+	private int inputOffset;
+	private int inputEnd;
+	private InputSource source;
+	private BlockWriter blockWriter;
+	private Adler32Checksum adler;
+
+	public LzCompressor( InputSource source )
+	{
+		this.source = source;
+		blockWriter = new BlockWriter( source );
+		adler = new Adler32Checksum();
+		window = new byte[ 2 * WindowSize ];
+		head = new short[ HashSize ];
+		prev = new short[ WindowSize ];
+		// Starting at 1 lets position 0 mean "no earlier string" in head and prev.
+		blockStart = strStart = 1;
+	}
+
+	/// <summary>
+	/// Main compress procedure. Called in a loop and handles the basic compress directives.
+	/// </summary>
+	/// <returns>
+	/// True if more to compress, otherwise false.
+	/// </returns>
+	public bool Deflate( bool flush, bool finish )
+	{
+		var result = false;
+		do
+		{
+			FillWindow();
+			// A flush counts only once every byte given to SetInput is in the window.
+			var finished = flush && ( inputOffset == inputEnd );
+
+			bool compress;
+			switch( compressionFunction )
+			{
+			case 0x0:
+				compress = DeflateStored( finished, finish );
+				break;
+			case 0x1:
+				compress = DeflateFast( finished, finish );
+				break;
+			case 0x2:
+				compress = DeflateSlow( finished, finish );
+				break;
+			default:
+				throw new InvalidOperationException( StringTable.GetString( -426029496 ) );
+			}
+			result = compress;
+		} while( source.chn() && result != false );
+		return result;
+	}
+
+	public void SetInput( byte[] inputBuffer, int offset, int length )
+	{
+		if( inputBuffer == null )
+		{
+			throw new ArgumentNullException( StringTable.GetString( -426029530 ) );
+		}
+		if( offset < 0 )
+		{
+			throw new ArgumentOutOfRangeException( StringTable.GetString( -426029539 ) );
+		}
+		if( length < 0 )
+		{
+			throw new ArgumentOutOfRangeException( StringTable.GetString( -426029552 ) );
+		}
+		// Earlier input must be fully consumed before new input is accepted.
+		if( inputOffset < inputEnd )
+		{
+			throw new InvalidOperationException( StringTable.GetString( -426029561 ) );
+		}
+		int end = offset + length;
+		// offset > end catches offset + length overflowing int.
+		if( offset > end || end > inputBuffer.Length )
+		{
+			throw new ArgumentOutOfRangeException( StringTable.GetString( -426029608 ) );
+		}
+		this.inputBuffer = inputBuffer;
+		inputOffset = offset;
+		inputEnd = end;
+	}
+
+	public bool HasPendingInput()
+	{
+		return inputEnd == inputOffset;
+	}
+	/// <summary>
+	/// Adds the data as match history without emitting it. It still counts toward the checksum.
+	/// </summary>
+	public void EmitStoredBlock( byte[] input, int offset, int length )
+	{
+		adler.__nbc6b065c01af1e08d778b32c( input, offset, length );
+		if( length < MinMatch )
+			return;
+		// Keeps only the last 32506 bytes, so every inserted position stays reachable.
+		if( length > 32506 )
+		{
+			offset += length - 32506;
+			length = 32506;
+		}
+		Array.Copy( input, offset, window, strStart, length );
+		UpdateHash();
+
+		// The last two positions lack three bytes and are not hashed. For length 10 there are 8
+		// inserts, then += 2 advances the full 10.
+		length--;
+		while( --length > 0 )
+		{
+			InsertString();
+			strStart++;
+		}
+		strStart += 2;
+		blockStart = strStart;
+	}
+	public void Reset()
+	{
+		blockWriter.bev();
+		adler.__nd808b9f8c8c96c39cb304cf7();
+		blockStart = strStart = 1;
+		lookahead = 0;
+		totalIn = 0;
+		prevAvailable = false;
+		// MinMatch - 1 means no pending match.
+		matchLength = MinMatch - 1;
+		for( int i = 0;i < HashSize;i++ )
+			head[ i ] = ( short )0;
+
+		for( int j = 0;j < WindowSize;j++ )
+			prev[ j ] = ( short )0;
+	}
+	public void ResetChecksum()
+	{
+		adler.__nd808b9f8c8c96c39cb304cf7();
+	}
+	public int GetChecksumValue()
+	{
+		return ( int )adler.__n706d832653db9d72ac1471a3();
+	}
+	public long GetTotalIn()
+	{
+		return totalIn;
+	}
+	public CompressionStrategy GetStrategy()
+	{
+		return strategy;
+	}
+	public void SetStrategy( CompressionStrategy v )
+	{
+		strategy = v;
+	}
+	public void SetLevel( int kind )
+	{
+		if( ( kind < 0 ) || ( kind > 9 ) )
+		{
+			throw new ArgumentOutOfRangeException( StringTable.GetString( -426029617 ) );
+		}
+		goodLength = CompressorBase.aor[ kind ];
+		maxLazy = CompressorBase.aos[ kind ];
+		niceLength = CompressorBase.aot[ kind ];
+		maxChain = CompressorBase.aou[ kind ];
+		// Pending bytes are written with the old function first, so the new one starts at a block
+		// boundary.
+		if( CompressorBase.aov[ kind ] != compressionFunction )
+		{
+			switch( compressionFunction )
+			{
+			case 0x0:
+				if( strStart > blockStart )
+				{
+					blockWriter.bey( window, blockStart, strStart - blockStart, false );
+					blockStart = strStart;
+				}
+				// Stored mode does not keep the hash up to date, so it is seeded again.
+				UpdateHash();
+				break;
+			case 0x1:
+				if( strStart > blockStart )
+				{
+					blockWriter.bez( window, blockStart, strStart - blockStart, false );
+					blockStart = strStart;
+				}
+				break;
+			case 0x2:
+				if( prevAvailable )
+				{
+					// The byte DeflateSlow held back must be written before switching.
+					blockWriter.bfb( window[ strStart - 1 ] & 0xff );
+				}
+				if( strStart > blockStart )
+				{
+					blockWriter.bez( window, blockStart, strStart - blockStart, false );
+					blockStart = strStart;
+				}
+				prevAvailable = false;
+				matchLength = MinMatch - 1;
+				break;
+			}
+			compressionFunction = CompressorBase.aov[ kind ];
+		}
+	}
+
+	public void FillWindow()
+	{
+		if( strStart >= 2 * WindowSize - MinLookahead )
+		{
+			SlideWindow();
+		}
+		while( lookahead < MinLookahead && inputOffset < inputEnd )
+		{
+			// Limited by the free space at the end of the window and by the input left.
+			int more = 2 * WindowSize - lookahead - strStart;
+			if( more > inputEnd - inputOffset )
+			{
+				more = inputEnd - inputOffset;
+			}
+			Array.Copy( inputBuffer, inputOffset, window, strStart + lookahead, more );
+			adler.__nbc6b065c01af1e08d778b32c( inputBuffer, inputOffset, more );
+			inputOffset += more;
+			totalIn += more;
+			lookahead += more;
+		}
+		if( lookahead >= MinMatch )
+			UpdateHash();
+	}
+
+	private void UpdateHash()
+	{
+		// Seeds the rolling hash with two bytes, and InsertString mixes in the third. Three 5-bit
+		// shifts span 15 bits, matching HashMask.
+		insertHash = ( window[ strStart ] << HashShift ) ^ window[ strStart + 1 ];
+	}
+	/// <summary>
+	/// Links strStart into its chain and returns the previous position with this hash, or 0 if
+	/// there is none.
+	/// </summary>
+	private int InsertString()
+	{
+		int hash = ( ( insertHash << HashShift ) ^ window[ strStart + ( MinMatch - 1 ) ] ) & HashMask;
+		short matchPos = head[ hash ];
+		prev[ strStart & WindowMask ] = matchPos;
+		head[ hash ] = ( short )strStart;
+		insertHash = hash;
+		return matchPos & 0xFFFF;
+	}
+	/// <summary>
+	/// Positions move down by WindowSize. Those that fall below the window become 0, the no-match
+	/// marker.
+	/// </summary>
+	private void SlideWindow()
+	{
+		Array.Copy( window, WindowSize, window, 0, WindowSize );
+
+		matchStart -= WindowSize;
+		strStart -= WindowSize;
+		blockStart -= WindowSize;
+
+		for( var i = 0;i < HashSize;i++ )
+		{
+			var m = head[ i ] & 0xFFFF;
+			head[ i ] = ( short )( m >= WindowSize ? m - WindowSize : 0 );
+		}
+		for( var j = 0;j < WindowSize;j++ )
+		{
+			var m = prev[ j ] & 0xFFFF;
+			prev[ j ] = ( short )( m >= WindowSize ? m - WindowSize : 0 );
+		}
+	}
+
+	private bool FindLongestMatch( int curMatch )
+	{
+		int chain_length = maxChain;
+		int nice = niceLength;
+
+		short[] prevChain = prev;
+		int ptr0 = strStart;
+
+		int bestEnd = strStart + matchLength;
+		int bestLength = Math.Max( matchLength, MinMatch - 1 );
+
+		int limit = Math.Max( strStart - MaxDistance, 0 );
+		int strEnd = strStart + MaxMatch - 1;
+
+		byte scanEnd1 = window[ bestEnd - 1 ];
+		byte scanEnd2 = window[ bestEnd ];
+
+		// A good match already exists, so only a quarter of the chain is searched.
+		if( bestLength >= goodLength )
+			chain_length >>= 2;
+
+		if( nice > lookahead )
+			nice = lookahead;
+
+		do
+		{
+			// The bytes at the current best end are tested first, because a candidate that differs
+			// there cannot be longer.
+			if( window[ curMatch + bestLength ] == scanEnd2 &&
+					window[ curMatch + bestLength - 1 ] == scanEnd1 &&
+					window[ curMatch ] == window[ ptr0 ] &&
+					window[ curMatch + 1 ] == window[ ptr0 + 1 ] )
+			{
+				int pptr = curMatch + 2;
+				ptr0 += 2;
+				while( window[ ++ptr0 ] == window[ ++pptr ] && window[ ++ptr0 ] == window[ ++pptr ] &&
+					window[ ++ptr0 ] == window[ ++pptr ] && window[ ++ptr0 ] == window[ ++pptr ] &&
+					window[ ++ptr0 ] == window[ ++pptr ] && window[ ++ptr0 ] == window[ ++pptr ] &&
+					window[ ++ptr0 ] == window[ ++pptr ] && window[ ++ptr0 ] == window[ ++pptr ] &&
+					ptr0 < strEnd )
+				{
+				}
+
+				if( ptr0 > bestEnd )
+				{
+					matchStart = curMatch;
+					bestEnd = ptr0;
+					bestLength = ptr0 - strStart;
+					if( bestLength >= nice )
+					{
+						break;
+					}
+					scanEnd1 = window[ bestEnd - 1 ];
+					scanEnd2 = window[ bestEnd ];
+				}
+				ptr0 = strStart;
+			}
+		} while( ( curMatch = prevChain[ curMatch & WindowMask ] & 0xFFFF ) > limit && --chain_length != 0 );
+
+		// Bytes past lookahead are not input yet, so the length is capped to it.
+		matchLength = Math.Min( bestLength, lookahead );
+		return matchLength >= MinMatch;
+	}
+
+	private bool DeflateStored( bool flush, bool finish )
+	{
+		if( flush == false && lookahead == 0 )
+		{
+			return false;
+		}
+
+		strStart += lookahead;
+		lookahead = 0;
+		int flen = strStart - blockStart;
+
+		// A block is cut at the size limit, on flush, or when it would stop a slide (it starts in
+		// the lower half and reaches MaxDistance).
+		if( flen >= CompressorBase.aoq || ( blockStart < WindowSize && flen >= MaxDistance ) || flush == true )
+		{
+			bool lastFlush = finish;
+
+			// An oversized block is cut to the limit and cannot be final. The rest follows on
+			// later calls.
+			if( flen > CompressorBase.aoq )
+			{
+				flen = CompressorBase.aoq;
+				lastFlush = false;
+			}
+
+			blockWriter.bey( window, blockStart, flen, lastFlush );
+			blockStart += flen;
+			return !lastFlush;
+		}
+		return true;
+	}
+
+	private bool DeflateFast( bool flush, bool finish )
+	{
+		if( lookahead < MinLookahead && !flush )
+		{
+			return false;
+		}
+
+		while( lookahead >= MinLookahead || flush )
+		{
+			if( lookahead == 0 )
+			{
+				blockWriter.bez( window, blockStart, strStart - blockStart, finish );
+				blockStart = strStart;
+				return false;
+			}
+
+			if( strStart > 2 * WindowSize - MinLookahead )
+			{
+				SlideWindow();
+			}
+
+			int hashHead;
+			if( lookahead >= MinMatch &&
+				( hashHead = InsertString() ) != 0 &&
+				strategy != CompressionStrategy.HuffmanOnly &&
+				strStart - hashHead <= MaxDistance &&
+				FindLongestMatch( hashHead ) )
+			{
+				bool full = blockWriter.bfc( strStart - matchStart, matchLength );
+				lookahead -= matchLength;
+				// Inserting Strings in the hash table
+				if( matchLength <= maxLazy && lookahead >= MinMatch )
+				{
+					while( --matchLength > 0 )
+					{
+						strStart++;
+						InsertString();
+					}
+					strStart++;
+				}
+				else
+				{
+					strStart += matchLength;
+					if( lookahead >= MinMatch - 1 )
+						UpdateHash();
+				}
+				matchLength = MinMatch - 1;
+				if( !full )
+					continue;
+			}
+			else
+			{
+				blockWriter.bfb( window[ strStart ] & 0xff );
+				strStart++;
+				lookahead--;
+			}
+
+			// The writer is full, so the block ends here. It is final only when finishing with no
+			// lookahead left.
+			if( blockWriter.bfa() )
+			{
+				bool dooutput = finish == true && lookahead == 0;
+				blockWriter.bez( window, blockStart, strStart - blockStart, dooutput );
+				blockStart = strStart;
+				return !dooutput;
+			}
+		}
+		return true;
+	}
+	/// <summary>
+	/// Same as above, but achieves better
+	/// compression. We use a lazy
+	/// evaluation for matches: a match is
+	/// finally adopted only if there is
+	/// no better match at the next
+	/// window position.
+	/// </summary>
+	/// <returns></returns>
+	private bool DeflateSlow( bool flush, bool finish )
+	{
+		if( lookahead < MinLookahead && !flush )
+		{
+			return false;
+		}
+
+		while( lookahead >= MinLookahead || flush )
+		{
+			if( lookahead == 0 )
+			{
+				if( prevAvailable )
+				{
+					blockWriter.bfb( window[ strStart - 1 ] & 0xff );
+				}
+				prevAvailable = false;
+				blockWriter.bez( window, blockStart, strStart - blockStart, finish );
+				blockStart = strStart;
+				return false;
+			}
+
+			if( strStart >= 2 * WindowSize - MinLookahead )
+			{
+				SlideWindow();
+			}
+
+			int prevMatch = matchStart;
+			int prevMatchLen = matchLength;
+
+			if( lookahead >= MinMatch )
+			{
+				int hashHead = InsertString();
+				if( strategy != CompressionStrategy.HuffmanOnly )
+				{
+					if( hashHead != 0 &&
+						strStart - hashHead <= MaxDistance &&
+						FindLongestMatch( hashHead ) &&
+						matchLength <= 5 )
+					{
+						// A 3-byte match farther than 4096 back, or any match under Filtered, is
+						// dropped.
+						if( strategy == CompressionStrategy.Filtered || ( matchLength == MinMatch && strStart - matchStart > 0x1000 ) )
+						{
+							// If prev_match is also MIN_MATCH, match_start is garbage
+							//   but we will ignore the current match anyway.
+							matchLength = MinMatch - 1;
+						}
+					}
+				}
+			}
+			// Do not defer if prev match would be overwritten
+			if( prevMatchLen >= MinMatch && matchLength <= prevMatchLen )
+			{
+				// strStart is one past the start of the previous match, hence the - 1.
+				blockWriter.bfc( strStart - 1 - prevMatch, prevMatchLen );
+				// Advances prevMatchLen - 1 in total. For length 5 the loop runs 3 times, plus one
+				// final step.
+				prevMatchLen -= 2;
+
+				do
+				{
+					// Insert strings in hash table
+					strStart++;
+					lookahead--;
+					if( lookahead >= MinMatch )
+					{
+						InsertString();
+					}
+				} while( --prevMatchLen > 0 );
+
+				strStart++;
+				lookahead--;
+				prevAvailable = false;
+				matchLength = MinMatch - 1;
+			}
+			else
+			{
+				if( prevAvailable == true )
+				{
+					blockWriter.bfb( window[ strStart - 1 ] & 0xff );
+				}
+
+				prevAvailable = true;
+				strStart++;
+				lookahead--;
+			}
+			if( blockWriter.bfa() )
+			{
+				// A pending literal belongs to the next block, so it is left out of this one.
+				int last = strStart - blockStart;
+				if( prevAvailable )
+				{
+					--last;
+				}
+
+				bool dooutput = finish == true && lookahead == 0 && !prevAvailable;
+				blockWriter.bez( window, blockStart, last, dooutput );
+				blockStart += last;
+				return !dooutput;
+			}
+		}
+		return true;
+	}
+
+}

@@ -1,0 +1,1652 @@
+using System;
+using System.Collections.Generic;
+using System.Data.SqlClient;
+using System.Data;
+using System.Globalization;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+
+namespace Dorvara.Utilities.Database
+{
+	/// <summary>
+	/// Base class for all persistent objects in the framework, handles
+	/// persistence, management of objects, and access control.
+	/// </summary>
+	[Serializable]
+	[System.CLSCompliant( false )]
+	internal abstract class PersistentInformation
+	{
+		#region Public Members
+		/// <summary>
+		/// A statically defined object representing an empty search object.
+		/// </summary>
+		public static readonly ImportSettings searchAll = new ImportSettings(
+			StringTable.bqx( -426038787 ),
+			null,
+			1,
+			Int32.MaxValue,
+			1,
+			null,
+			null );
+		/// <summary>
+		/// Cache of the descriptors created for each type.
+		/// </summary>
+		private static Dictionary<Type, PersistentInformationDescriptor> typeDescriptors = new Dictionary<Type, PersistentInformationDescriptor>( );
+
+		/// <summary>
+		/// Gets a value indicating whether this instance is testing.
+		/// </summary>
+		/// <value><c>true</c> if this instance is testing; otherwise, <c>false</c>.</value>
+		public static bool IsTesting = false;
+
+		/// <summary>
+		/// Default constructor.
+		/// </summary>
+		public PersistentInformation( ) { }
+		/// <summary>
+		/// Constructor for testing.
+		/// </summary>
+		public PersistentInformation( int iduser, PersistentInformation iduserParent )
+			: this( iduserParent )
+		{
+			id = iduser;
+		}
+
+		/// <summary>
+		/// Constructor for owned creation.
+		/// </summary>
+		public PersistentInformation( PersistentInformation ownerObject )
+		{
+			this.ownerObject = ownerObject;
+		}
+		#endregion
+
+		#region Protected Fields
+		/// <summary>
+		/// Indicates access level for this object, this prevents certain users
+		/// from modifying, or viewing information for a particular object.
+		/// </summary>
+		protected AccessLevel accessLevel = AccessLevel.Private;
+
+		/// <summary>
+		/// The unique ID of the object in the database.
+		/// </summary>
+		[PrimaryKey]
+		protected int id = -1;
+
+		protected readonly PersistentInformation ownerObject;
+
+		private bool isForcingDelete;
+
+		#endregion
+		#region Internal/Private Fields
+		/// <summary>
+		/// Gets the type descriptor for a type, creating it on first use.
+		/// </summary>
+		/// <param name="t">The type of the desired descriptor.</param>
+		private static PersistentInformationDescriptor GetDescriptor( Type t )
+		{
+			if( !typeDescriptors.ContainsKey( t ) )
+				typeDescriptors.Add( t, new PersistentInformationDescriptor( t ) );
+			return typeDescriptors[t];
+		}
+
+		#region Identity
+
+		/// <summary>
+		/// Gets the id value.
+		/// </summary>
+		/// <value>The id value.</value>
+		public int GetId( )
+		{
+			return id;
+		}
+
+		/// <summary>
+		/// Sets the id value.
+		/// </summary>
+		/// <param name="iduser">The id value.</param>
+		public void SetId( int iduser )
+		{
+			if( id != -1 )
+				throw new ApplicationException( StringTable.bqx( -426039357 ) + GetId( ) + StringTable.bqx( -426039404 ) );
+
+			id = iduser;
+		}
+
+		/// <summary>
+		/// Gets the level of access this user has to this object.
+		/// </summary>
+		public AccessLevel GetAccessLevel( )
+		{
+			return accessLevel;
+		}
+
+		/// <summary>
+		/// Returns true if this object has not been persisted to the database yet.
+		/// </summary>
+		public bool IsNew( )
+		{
+			return id == -1;
+		}
+
+		#endregion
+
+		/// <summary>
+		/// Indicates if this object is blocked from being persisted.
+		/// </summary>
+		public bool IsBlockedFromSave( ) { return false; }
+
+		/// <summary>
+		/// Determines if the user has the required AccessLevel on the current object.  
+		/// Throws an exception if not.
+		/// </summary>
+		public void RequireAccess( AccessLevel a )
+		{
+			if( GetAccessLevel( ) < a )
+				throw new PersistenceException( StringTable.bqx( -426039433 ) + a + StringTable.bqx( -426039465 ) + GetAccessLevel( ) );
+		}
+
+		/// <summary>
+		/// Throws an exception if this object does not have a parent object.
+		/// </summary>
+		protected void EnsureOwner( )
+		{
+			if( ownerObject == null )
+				throw new PersistenceException( StringTable.bqx( -426039498 ) );
+		}
+
+		/// <summary>
+		/// Get all types derived from PersistentInformation, from the base to the most derived type.
+		/// </summary>
+		private List<Type> GetTypesBaseFirst( )
+		{
+			List<Type> types = GetTypesDerivedFirst( );
+			types.Reverse( );
+			return types;
+		}
+
+		/// <summary>
+		/// Get all types derived from PersistentInformation, from the most derived type to the base.
+		/// </summary>
+		private List<Type> GetTypesDerivedFirst( )
+		{
+			List<Type> types = new List<Type>( );
+
+			Type t = this.GetType( );
+			while( t != typeof( PersistentInformation ) )
+			{
+				types.Add( t );
+				t = t.BaseType;
+			}
+
+			return types;
+
+		}
+		#endregion
+
+		#region Factory Methods
+		/// <summary>
+		/// Persists this object to the database.
+		/// </summary>
+		/// <param name="pm">Params filled with open connection.</param>
+		public void Insert( ConnectionContext pm )
+		{
+			ValidateFields( true, null );
+
+			if( IsBlockedFromSave( ) )
+			{
+				throw new OperationNotAllowedException( );
+			}
+
+			foreach( Type tp in GetTypesBaseFirst( ) )
+			{
+				ExecuteCommand( GetDescriptor( tp ), pm );
+			}
+		}
+
+		protected void ExecuteCommand( PersistentInformationDescriptor dt, ConnectionContext pm )
+		{
+			// Get command for inserting this object.			
+			SqlCommand command = BuildInsertCommand( dt );
+			command.Connection = pm.ra( );
+			command.Transaction = pm.rb( );
+
+			// check if the id is autoset
+			if( dt.IsEnabled( ) )
+			{
+				SqlDataReader read = null;
+				try
+				{
+					read = command.ExecuteReader( );
+				}
+				catch( SqlException exc )
+				{
+					throw new SqlOperationException( exc.Message + StringTable.bqx( -426039525 ) + command.CommandText );
+				}
+				while( read.Read( ) )
+					id = Convert.ToInt32( read[StringTable.bqx( -426039540 )] );
+				read.Close( );
+				if( id == -1 )
+					throw new SqlOperationException( );
+			}
+			else
+			{
+				try { command.ExecuteNonQuery( ); }
+				catch( SqlException exc )
+				{ throw new SqlOperationException( exc.Message + StringTable.bqx( -426039525 ) + command.CommandText ); }
+			}
+
+			accessLevel = AccessLevel.Private;
+		}
+
+		protected SqlCommand BuildInsertCommand( PersistentInformationDescriptor dt )
+		{
+			ReferenceValue grp = null;
+			LocalizedText grn = null;
+
+			List<FieldBinding> list = new List<FieldBinding>();
+
+			foreach( Field f in dt.GetPrimaryFields().Values )
+			{
+				ReferenceValue grp1 = (ReferenceValue)f.GetFieldInfo().GetValue( this );
+				if( grp1 == null )
+					continue;
+
+				if( grp1.avo() != null )
+					foreach( string k in grp1.avo().Keys )
+					{
+						LocalizedText grn1 = grp1.avo()[k];
+
+						if( grn1 == null ) 
+							continue;
+						if( grn1.amj() != null )
+							foreach( CultureInfo ci1 in grn1.amj().Keys )
+							{
+								FieldBinding p = new FieldBinding( );
+								p.SetMember( f );
+								p.SetReference( grp1 );
+								p.SetFilter( new LocalizedText2( f.GetName(), k, ci1 ) );
+
+								list.Add( p );
+							}
+					}
+
+			}
+
+			foreach( Field f in dt.GetSecondaryFields().Values )
+			{
+				LocalizedText lls = (LocalizedText)f.GetFieldInfo().GetValue( this );
+				if( lls == null )
+					continue;
+				foreach( CultureInfo k in lls.amj().Keys )
+				{
+					FieldBinding p = new FieldBinding( );
+					p.SetMember( f );
+					p.SetText( lls );
+					p.SetFilter( new LocalizedText2( f.GetName(), null, k ) );
+
+					list.Add( p );
+				}
+			}
+
+
+			// create sql statement
+			StringBuilder statement = new StringBuilder( StringTable.bqx( -426039552 ) );
+			statement.Append( dt.GetCategoryName() );
+
+			bool dry = true;
+			if( dt.IsEnabled( ) || !dt.CanSerialize( ) )
+				dry = dt.GetFields( ).Values.Any( IsSettable )
+					|| dt.GetPrimaryFields( ).Values.Any( IsSettable )
+					|| dt.GetSecondaryFields( ).Values.Any( IsSettable );
+
+			SqlCommand command = new SqlCommand( );
+
+			if( dry )
+			{
+				statement.Append( StringTable.bqx( -426039585 ) );
+
+				if( !dt.IsEnabled( ) && dt.CanSerialize( ) )
+					statement.Append( StringTable.bqx( -426039596 ) );
+
+				foreach( Field f in dt.GetFields( ).Values )
+					if( f.GetConverter( ) != FieldKind.Transient )
+					{
+						statement.Append( f.GetName( ) );
+						statement.Append( StringTable.bqx( -426037775 ) );
+					}
+				foreach( Field f in dt.GetPrimaryFields( ).Values )
+					if( f.GetConverter( ) != FieldKind.Transient )
+					{
+						statement.Append( f.GetName( ) );
+						statement.Append( StringTable.bqx( -426037775 ) );
+					}
+				foreach( Field f in dt.GetSecondaryFields( ).Values )
+					if( f.GetConverter( ) != FieldKind.Transient )
+					{
+						statement.Append( f.GetName( ) );
+						statement.Append( StringTable.bqx( -426037775 ) );
+					}
+
+				statement.Remove( statement.Length - 2, 2 ); // remove the last separator
+				statement.Append( StringTable.bqx( -426039605 ) );
+				if( !dt.IsEnabled( ) && dt.CanSerialize( ) )
+				{
+					statement.Append( GetId( ) );
+					statement.Append( StringTable.bqx( -426037775 ) );
+				}
+				foreach( Field f in dt.GetFields( ).Values )
+					if( f.GetConverter( ) != FieldKind.Transient )
+					{
+						statement.Append( '@' );
+						statement.Append( f.GetName( ) );
+						statement.Append( StringTable.bqx( -426037775 ) );
+					}
+				foreach( Field f in dt.GetPrimaryFields( ).Values )
+				{
+					if( f.GetConverter( ) != FieldKind.Transient )
+					{
+						statement.Append( '@' );
+						statement.Append( f.GetName( ) );
+						statement.Append( StringTable.bqx( -426037775 ) );
+						grp = (ReferenceValue)f.GetFieldInfo( ).GetValue( this );
+						command.Parameters.Add( new SqlParameter(
+							StringTable.bqx( -426039624 ) + f.GetName( ),
+							grp == null ? StringTable.bqx( -426039632 ) : grp.avn( ) ) );
+					}
+				}
+				foreach( Field f in dt.GetSecondaryFields( ).Values )
+				{
+					if( f.GetConverter( ) != FieldKind.Transient )
+					{
+						statement.Append( '@' );
+						statement.Append( f.GetName( ) );
+						statement.Append( StringTable.bqx( -426037775 ) );
+						grn = (LocalizedText)f.GetFieldInfo( ).GetValue( this );
+						command.Parameters.Add( new SqlParameter(
+							StringTable.bqx( -426039624 ) + f.GetName( ),
+							grn == null ? StringTable.bqx( -426039632 ) : grn.ami( ) ) );
+					}
+				}
+				statement.Remove( statement.Length - 2, 2 ); // remove the last separator
+				statement.Append( ')' );
+			}
+			else
+				statement.Append( StringTable.bqx( -426039640 ) );
+
+			statement.Append( StringTable.bqx( -426039662 ) );
+
+			if( dt.IsEnabled( ) )
+				statement.Append( StringTable.bqx( -426039669 ) ).Append( dt.GetCategoryName() ).Append( StringTable.bqx( -426039699 ) );
+
+			command.CommandText = statement.ToString( );
+
+			FillParameters( command, true, dt.GetFields( ).Values, list );
+
+			return command;
+		}
+
+		protected AccessLevel ResolveAccessLevel( ref Tuple<string, string>[] p)
+		{
+			return AccessLevel.None;
+		}
+		#endregion
+
+		#region Validation
+
+		public bool IsValidFilter( LocalizedText2[] p)
+		{
+			return true;
+		}
+
+		#endregion
+
+		#region Delete Code
+
+		public bool CanDelete( )
+		{
+			return !IsNew() && (int)GetAccessLevel() >= 4;
+		}
+
+		/// <summary>
+		/// Deletes this object from the database.
+		/// </summary>
+		/// <param name="pm">Params filled with open connection.</param>
+		public void Delete( ConnectionContext pm )
+		{
+			// ensure we have necessary access rights to delete this object
+			if(!isForcingDelete && !CanDelete())
+				throw new DeleteNotAllowedException( StringTable.bqx( -426039719 ) );
+
+			// delete this object from all descriptor types
+			foreach( Type tp in GetTypesDerivedFirst( ) )
+			{
+				ExecuteDelete( GetDescriptor( tp ), pm );
+			}
+
+			// set this objects id to -1
+			id = -1;
+
+		}
+
+		/// <summary>
+		/// Deletes this object from the table of one descriptor.
+		/// </summary>
+		/// <param name="dt"></param>
+		/// <param name="pm"></param>
+		public void ExecuteDelete( PersistentInformationDescriptor dt, ConnectionContext pm )
+		{
+			// create command 
+			SqlCommand c = new SqlCommand( string.Empty, pm.ra( ), pm.rb( ) );
+			string sql = StringTable.bqx( -426039822 ) + dt.GetCategoryName() + StringTable.bqx( -426038613 );
+
+			for( int i = 0; i < dt.GetTags().Length; i++ )
+			{
+				string s = dt.GetTags()[i];
+				if( s == StringTable.bqx( -426038206 ) )
+				{
+					sql += StringTable.bqx( -426039839 );
+					c.Parameters.Add( new SqlParameter(
+						StringTable.bqx( -426039856 ),
+						GetId( ) ) );
+				}
+				else
+				{
+					Field f;
+					DescriptorField m = dt.GetBindings()[s];
+					if( m.abv( ) == MemberKind.Field )
+					{
+						f = (Field)m.abx( );
+						sql += f.GetName() + StringTable.bqx( -426039866 ) + f.GetName();
+						c.Parameters.Add( new SqlParameter(
+							StringTable.bqx( -426039624 ) + f.GetName( ),
+							GetValueText( s ) ) );
+					}
+				}
+				if( i < dt.GetTags( ).Length - 1 )
+					sql += StringTable.bqx( -426039875 );
+			}
+			c.CommandText = sql;
+
+			// execute command
+			c.ExecuteNonQuery( );
+			accessLevel = AccessLevel.None;
+
+		}
+		#endregion
+
+		#region String Persistence
+		#region Cached Properties Access
+
+		/// <summary>
+		/// Loads the given fields of this object from the database.
+		/// </summary>
+		public void LoadInvariant( string[] fe )
+		{
+			LoadWithCulture( new CultureInfo( StringTable.bqx( -426038795 ) ), fe );
+		}
+		public void LoadWithCulture( CultureInfo culture, string[] fe )
+		{
+			LoadSelected( DataAccessHelpers.ParseLocalizedArray( fe, culture ) );
+		}
+		/// <summary>
+		/// Loads the given fields of this object from the database, or all fields if none are given.
+		/// </summary>
+		/// <param name="field">The fields to load.</param>
+		public void LoadSelected( IEnumerable<LocalizedText2> field )
+		{
+			foreach( Type tp in GetTypesBaseFirst( ) )
+			{
+				LoadRecord( GetDescriptor( tp ), field );
+				if( field != null && field.Count() == 1 && field.First( ).GetKey() == StringTable.bqx( -426038206 ) )
+					break;
+			}
+		}
+
+		/// <summary>
+		/// Get the instance of an object contained in this object, or create one.
+		/// </summary>
+		/// <typeparam name="T"></typeparam>
+		/// <param name="fi">The FieldInfo for the object to get or create.</param>
+		/// <returns></returns>
+		private T GetOrCreate<T>( FieldInfo fi ) where T : new( )
+		{
+			T t = (T)fi.GetValue( this );
+			if( t == null )
+			{
+				fi.SetValue( this, t = new T( ) );
+			}
+			return t;
+		}
+
+		/// <summary>
+		/// Gets Sql WHERE clause in string form for this object.
+		/// </summary>
+		/// <param name="dt">Descriptor to get the where clause for.</param>
+		/// <param name="command">Command to add parameters to.</param>
+		/// <returns></returns>
+		public string BuildWhereClause( PersistentInformationDescriptor dt, SqlCommand command )
+		{
+			string sql = string.Empty;
+
+			for( int i = 0; i < dt.GetTags().Length; i++ )
+			{
+				string s = dt.GetTags()[i];
+				if( s == StringTable.bqx( -426038206 ) )
+				{
+					sql += StringTable.bqx( -426039839 );
+					command.Parameters.Add(
+						new SqlParameter(
+							StringTable.bqx( -426039856 ),
+							GetId( ) ) );
+				}
+				else
+				{
+					Field f;
+					DescriptorField t = dt.GetBindings()[s];
+					if( t.abv( ) == MemberKind.Field )
+					{
+						f = (Field)t.abx( );
+						sql += f.GetName() + StringTable.bqx( -426039866 ) + f.GetName();
+						command.Parameters.Add( new SqlParameter(
+							StringTable.bqx( -426039624 ) + f.GetName( ),
+							GetValueText( s ) ) );
+					}
+				}
+				if( i < dt.GetTags( ).Length - 1 )
+					sql += StringTable.bqx( -426039875 );
+			}
+			return sql;
+		}
+
+		/// <summary>
+		/// Loads the supplied fields of one descriptor type from the database.
+		/// </summary>
+		/// <param name="dt">The descriptor for the current type.</param>
+		/// <param name="field">Fields to be loaded.</param>
+		public void LoadRecord( PersistentInformationDescriptor dt, IEnumerable<LocalizedText2> field )
+		{
+			ICollection<Field> fields;
+
+			// translate the fields to load from keys to Fields,
+			// filter out localized and referenced properties
+
+			List<FieldBinding> nrp = new List<FieldBinding>();
+
+			StringBuilder statement = new StringBuilder( StringTable.bqx( -426038599 ) );
+			if( field != null && field.Any<LocalizedText2>( ) )
+			{
+				bool updateSelf = false;
+				List<Field> f1 = new List<Field>( );
+				foreach( LocalizedText2 f in field )
+				{
+					Field fv;
+					DescriptorField t;
+					if( f.GetKey( ) == StringTable.bqx( -426038206 ) )
+					{
+						updateSelf = true;
+						continue;
+					}
+					if( dt.GetBindings( ).TryGetValue( f.GetKey( ), out t ) && t.abv( ) == MemberKind.Field )
+					{
+						fv = (Field)t.abx( );
+						if( f.GetValue( ) != null || fv.GetFieldInfo( ).FieldType == typeof( ReferenceValue ) )
+						{
+							FieldBinding p = new FieldBinding( );
+							p.SetMember( fv );
+							p.SetReference( GetOrCreate<ReferenceValue>( fv.GetFieldInfo( ) ) );
+							p.SetFilter( f );
+
+							nrp.Add( p );
+						}
+						else if( fv.GetFieldInfo( ).FieldType == typeof( LocalizedText ) )
+						{
+							FieldBinding p = new FieldBinding( );
+							p.SetMember( fv );
+							p.SetText( GetOrCreate<LocalizedText>( fv.GetFieldInfo( ) ) );
+							p.SetFilter( f );
+
+							nrp.Add( p );
+						}
+						else
+							f1.Add( fv );
+					}
+				}
+
+				fields = f1;
+				if( updateSelf )
+					statement.Append( StringTable.bqx( -426039596 ) );
+				foreach( Field n in f1 )
+					statement.Append( n.GetName() ).Append( StringTable.bqx( -426037775 ) );
+				foreach( FieldBinding n in nrp )
+					statement.Append( DataAccessHelpers.BuildLocalizedKeyWithSuffix( n.GetFilter( ), n.GetMember( ).GetLength( ) ) ).Append( StringTable.bqx( -426037775 ) );
+
+
+				if( f1.Count == 0 && nrp.Count == 0 && !updateSelf )
+					return;
+
+				statement.Remove( statement.Length - 2, 2 );
+				statement.Append( ' ' );
+			}
+			else
+			{
+				fields = dt.GetFields( ).Values;
+				statement.Append( StringTable.bqx( -426039887 ) );
+			}
+
+			SqlConnection connection = CreateConnection( );
+			connection.Open( );
+			SqlTransaction transaction = connection.BeginTransaction( IsolationLevel.ReadUncommitted );
+
+			DataSet dataSet = new DataSet( );
+			SqlDataAdapter dataAdapter = new SqlDataAdapter( );
+			SqlCommand command;
+
+			if( !dt.CanSerialize( ) || id != -1 )
+			{
+				statement.Append( StringTable.bqx( -426039898 ) );
+				statement.Append( dt.GetCategoryName() );
+				statement.Append( StringTable.bqx( -426038613 ) );
+
+				command = new SqlCommand( );
+				statement.Append( BuildWhereClause( dt, command ) );
+
+				command.CommandText = statement.ToString( );
+				command.Connection = connection;
+				command.Transaction = transaction;
+
+				accessLevel = (AccessLevel)Math.Max((int)accessLevel, (int)AccessLevel.Reconstruct);
+			}
+			else
+				// custom primary key
+			{
+				Tuple<string, string>[] ck = null;
+				accessLevel = (AccessLevel)Math.Max( (int)accessLevel, (int)ResolveAccessLevel( ref ck ) );
+				if( ck == null )
+				{
+					// no custom key found
+					transaction.Rollback( );
+					connection.Close( );
+
+					throw new MultipleRowsException( StringTable.bqx( -426039910 ) + GetType( ).Name + StringTable.bqx( -426038591 ) );
+				}
+
+				string sql = statement.ToString( ) + StringTable.bqx( -426039898 ) + dt.GetCategoryName() + StringTable.bqx( -426038613 );
+
+				for( int dsH = 0; dsH < ck.Length; dsH++ )
+				{
+					sql = sql + ck[dsH].Item1 + StringTable.bqx( -426039866 ) + ck[dsH].Item1 + ( dsH == ck.Length - 1 ? string.Empty : StringTable.bqx( -426039875 ) );
+				}
+
+				command = new SqlCommand( sql )
+				{
+					Connection = connection,
+					Transaction = transaction
+				};
+
+				foreach( var pp in ck )
+					command.Parameters.Add( new SqlParameter( StringTable.bqx( -426039624 ) + pp.Item1, pp.Item2 ) );
+			}
+
+			// fill dataset
+
+			dataAdapter.SelectCommand = command;
+			try
+			{
+				dataAdapter.Fill( dataSet );
+			}
+			catch( SqlException exc )
+			{
+				throw new ApplicationException( exc.Message + StringTable.bqx( -426039632 ) + command.CommandText );
+			}
+
+			transaction.Commit( );
+			connection.Close( );
+
+			if( dataSet.Tables.Count > 0 && dataSet.Tables[0].Rows.Count > 0 )
+			{
+				if( dataSet.Tables[0].Rows.Count > 1 )
+					throw new MultipleRowsException( StringTable.bqx( -426039943 ) );
+
+				DataRow row = dataSet.Tables[0].Rows[0];
+				if( dataSet.Tables[0].Columns[StringTable.bqx( -426038206 )] != null )
+				{
+					object iI = row[StringTable.bqx( -426038206 )];
+					id = Convert.ToInt32( iI.ToString( ) );
+				}
+
+				ApplyRow( row, fields, nrp );
+			}
+			else
+				throw new RecordNotFoundException( id );
+		}
+
+		/// <summary>
+		/// Saves the given fields, parsed with the given culture.
+		/// </summary>
+		public void LoadWithContext( ConnectionContext p, CultureInfo culture, string[] fe )
+		{
+			LoadFiltered( p, DataAccessHelpers.ParseLocalizedArray( fe, culture ) );
+		}
+		public void LoadFiltered( ConnectionContext pm, LocalizedText2[] field )
+		{
+			ValidateFields( false, field );
+
+			if( !IsValidFilter( field ) )
+				throw new PersistenceException( StringTable.bqx( -426039980 ) );
+
+			foreach( Type tp in GetTypesBaseFirst( ) )
+			{
+				UpdateFields( GetDescriptor( tp ), pm, field );
+			}
+		}
+
+		public void UpdateFields( PersistentInformationDescriptor dt, ConnectionContext pm, LocalizedText2[] field )
+		{
+
+			// ensure we have required access rights
+			if( dt.CanSerialize( ) && IsNew( ) )
+				throw new InsufficientAccessException( StringTable.bqx( -426040021 ) );
+			if( accessLevel < AccessLevel.Private )
+				throw new InsufficientAccessException( StringTable.bqx( -426040075 ) );
+
+			// translate the fields to update from keys to Fields,
+			// filter out localized and referenced properties
+
+			Field f;
+			FieldBinding p;
+			FieldBinding p1;
+			ICollection<Field> fields;
+
+			List<FieldBinding> nrp = new List<FieldBinding>();
+			if( field != null && field.Length > 0 )
+			{
+				List<Field> list = new List<Field>();
+				foreach( LocalizedText2 fvA in field )
+				{
+					DescriptorField m;
+					if( dt.GetBindings().TryGetValue( fvA.GetKey(), out m ) && m.abv( ) == MemberKind.Field )
+					{
+						f = (Field)m.abx();
+						if( fvA.GetValue() != null || f.GetFieldInfo().FieldType == typeof( ReferenceValue ) )
+						{
+							p = new FieldBinding();
+							p.SetMember( f );
+							p.SetReference( (ReferenceValue)f.GetFieldInfo().GetValue( this ) );
+							p.SetFilter( fvA );
+
+							nrp.Add( p );
+						}
+						else if( f.GetFieldInfo().FieldType == typeof( LocalizedText ) )
+						{
+							p1 = new FieldBinding();
+							p1.SetMember( f );
+							p1.SetText( (LocalizedText)f.GetFieldInfo().GetValue( this ) );
+							p1.SetFilter( fvA );
+
+							nrp.Add( p1 );
+						}
+						else
+							list.Add( f );
+					}
+				}
+				fields = list;
+			}
+			else
+				fields = dt.GetFields().Values;
+
+			// build the sql command
+			SqlCommand command = BuildUpdateCommand( dt, fields, nrp );
+
+			if( command == null )
+				return;
+
+			command.Connection = pm.ra( );
+			command.Transaction = pm.rb( );
+
+			command.ExecuteNonQuery( );
+		}
+
+		/// <summary>
+		/// Looks up a foreign row and stores its reference in this object's row.
+		/// </summary>
+		/// <param name="dt">Descriptor to call method for.</param>
+		/// <param name="paramTable">Name of the table containing the foreign links.</param>
+		/// <param name="foreignId">Foreign id in the parameter table.</param>
+		/// <param name="iduserForeignField">Name of the foreign field in the parameter table.</param>
+		/// <param name="paramValueField">Name of the field in this object's table that receives the reference.</param>
+		/// <param name="pm">Current set of params.</param>
+		protected void ResolveReferenceByName( PersistentInformationDescriptor dt, string paramTable, int foreignId, string iduserForeignField, string paramValueField, ConnectionContext pm )
+		{
+			// query the foreign table
+			SqlDataReader reader;
+			string paramId = null;
+			DataAccessHelpers.ParseLocalized( iduserForeignField, new CultureInfo( StringTable.bqx( -426038795 ) ) );
+			string[] asdf = new string [5];
+			asdf[0] = StringTable.bqx( -426038599 ); 
+			asdf[1] = iduserForeignField; 
+			asdf[2] = StringTable.bqx( -426040149 ); 
+			asdf[3] = paramTable; 
+			asdf[4] = StringTable.bqx( -426040169 );
+			SqlCommand command, del;
+			string s = string.Concat( asdf );
+			command = new SqlCommand(
+				s,
+				pm.ra( ),
+				pm.rb( ) );
+			command.Parameters.Add( new SqlParameter(
+				StringTable.bqx( -426039856 ),
+				foreignId ) );
+			reader = null;
+			try
+			{ reader = command.ExecuteReader( ); }
+			catch( SqlException exc )
+			{
+				if( reader != null )
+					reader.Close( );
+				throw new SqlOperationException( exc.Message + StringTable.bqx( -426039525 ) + command.CommandText );
+			}
+			// read the foreign id
+			while( reader.Read( ) )
+				paramId = Convert.ToString( reader[StringTable.bqx( -426038777 )] );
+			reader.Close( );
+
+			// store the foreign id if found
+			if( paramId != null && paramId.Length > 0 )
+			{
+				string deleteStr = StringTable.bqx( -426040191 ) + dt.GetCategoryName() + StringTable.bqx( -426040205 ) + paramValueField + StringTable.bqx( -426040217 );
+				del = new SqlCommand(
+					deleteStr,
+					pm.ra( ),
+					pm.rb( ) );
+				del.Parameters.Add( new SqlParameter(
+					StringTable.bqx( -426039856 ),
+					GetId( ) ) );
+				del.Parameters.Add( new SqlParameter(
+					StringTable.bqx( -426040247 ),
+					paramId ) );
+				del.ExecuteNonQuery( );
+			}
+		}
+
+		/// <summary>
+		/// Validates the specified value of a field.
+		/// </summary>
+		/// <param name="fi">Field to validate.</param>
+		/// <param name="fName">Value of the field.</param>
+		/// <param name="dwA1">The field key.</param>
+		protected void ValidateFieldValue( Field fi, string fName, LocalizedText2 dwA1 )
+		{
+			if( !fi.IsRequired() ) 
+				if( string.IsNullOrEmpty( fName ) ) 
+					return;
+
+			if( fName == null )
+				return;
+
+			if( fi.GetPattern() != null && !fi.GetPattern().Match( fName ).Success )
+				throw new System.FormatException( fi.GetFormat() ?? string.Format( StringTable.bqx( -426040259 ), fi.GetName() ) );
+		}
+		/// <summary>
+		/// Validates the values of a field, including its localized and referenced values.
+		/// </summary>
+		/// <param name="fi">Field to check.</param>
+		/// <param name="foField">The field key.</param>
+		protected void ValidateField( Field fi, LocalizedText2 foField )
+		{
+			ReferenceValue ml;
+			LocalizedText lls;
+			object o = fi.GetFieldInfo( ).GetValue( this );
+			if( fi.GetFieldInfo().FieldType == typeof( ReferenceValue ) )
+			{
+				ml = (ReferenceValue)o;
+				if( ml != null )
+				{
+					if( foField.GetKey( )==null && ml.avo() != null )
+					{
+						foreach( LocalizedText lls1 in ml.avo( ).Values )
+						{
+							if( lls1.amj() != null )
+								foreach( string s1 in lls1.amj().Values )
+									ValidateFieldValue( fi, s1, foField );
+						}
+					}
+					else
+					{
+						ValidateFieldValue( fi, ml.avl(foField), foField );
+						return;
+					}
+				}
+			}
+			else if( fi.GetFieldInfo( ).FieldType == typeof( LocalizedText ) )
+			{
+				lls = (LocalizedText)o;
+				if( lls != null )
+				{
+					if( foField.GetKey() == null && lls.amj() != null )
+					{
+						foreach( string s in lls.amj( ).Values )
+							ValidateFieldValue( fi, s, foField );
+					}
+					else
+					{
+						ValidateFieldValue( fi, lls.amg( foField.GetCulture( ) ), foField );
+						return;
+					}
+				}
+			}
+			else if( fi.GetFieldInfo( ).FieldType == typeof( string ) )
+				ValidateFieldValue( fi, (string)o, foField );
+		}
+
+		/// <summary>
+		/// Validates the given fields of this object, or all fields if none are given.
+		/// </summary>
+		public void ValidateFields( bool throwIfAllFail , LocalizedText2[] fields )
+		{
+			foreach( Type tp in GetTypesBaseFirst( ) )
+			{
+				var d1 = GetDescriptor( tp );
+
+				if( fields!=null )
+					foreach( LocalizedText2 f in fields )
+					{
+						DescriptorField m;
+						if( d1.GetBindings().TryGetValue( f.GetKey(), out m ) && m.abv( ) == MemberKind.Field )
+							ValidateField( (Field)m.abx( ), f );
+					}
+				else
+				{
+					foreach( DescriptorField d in d1.GetBindings().Values )
+						if( d.abv( )==MemberKind.Field )
+							ValidateField( (Field)d.abx( ), new LocalizedText2( null, null, null ) );
+				}
+			}
+		}
+
+		public void Validate()
+		{
+			ValidateFields(true, null);
+		}
+
+		/// <summary>
+		/// Maps the given fields to their column names.
+		/// </summary>
+		/// <param name="a">AccessLevel for permissions check.</param>
+		/// <param name="processAll">If set, unknown fields cause an exception.</param>
+		public void MapColumnNames( AccessLevel a, bool processAll, string prefix, Dictionary<LocalizedText2,string> pl, LocalizedText2[] field )
+		{
+			string fname = (prefix != null ? prefix + StringTable.bqx( -426038815 ) : string.Empty);
+
+			for( int i = 0; i < field.Length; i++ )
+			{
+				var f = field[i];
+				if ( f.GetKey() == StringTable.bqx( -426038206 ) )
+				{
+					if( !pl.ContainsKey(f) ) 
+						pl.Add(f, fname + f.GetKey() );
+				}
+				else
+				{
+					DescriptorField m = null;
+					foreach( Type tp in GetTypesBaseFirst( ) )
+						if( GetDescriptor( tp ).GetBindings().TryGetValue( f.GetKey(), out m  ) )
+							break;
+
+					if( m == null || m.abv() != MemberKind.Field) 
+						if( processAll ) 
+							throw new System.ApplicationException( StringTable.bqx( -426040296 ) + f.GetKey() + StringTable.bqx( -426040314 ) );
+
+					if( m!=null && m.abv()==MemberKind.Field )
+					{
+						Field ki = (Field)m.abx();
+						if( ki.GetReadAccess() > a )
+							throw new PersistenceException( StringTable.bqx( -426040332 ) + f.GetKey() + StringTable.bqx( -426040358 ) );
+
+						if( f.GetKey()!=ki.GetName())
+						{
+							f.SetKey( ki.GetName() );
+							field[i].SetKey( ki.GetName() );
+						}
+
+						if( f.GetValue()!=null || ki.GetFieldInfo().FieldType == typeof( LocalizedText ) )
+							pl.Add( f, fname + DataAccessHelpers.BuildLocalizedKeyWithSuffix( f, ki.GetLength() ) );
+						else
+						{ if( !pl.ContainsKey( f ) ) pl.Add( f, fname + f.GetKey() + StringTable.bqx( -426040385 ) + DataAccessHelpers.GetLocalizedKey( f ) ); }
+					}
+					else { if( !pl.ContainsKey( f ) ) pl.Add( f, f.GetKey() + StringTable.bqx( -426040385 ) + DataAccessHelpers.GetLocalizedKey( f ) ); }
+				}
+			}
+		}
+
+		/// <summary>
+		/// Maps the given fields to their column names, rejecting unknown fields.
+		/// </summary>
+		/// <param name="a">AccessLevel for permissions check.</param>
+		internal void MapColumns( AccessLevel a, Dictionary<LocalizedText2,string> pl, LocalizedText2[] field)
+		{
+			MapColumnNames( a, true, null, pl, field );
+		}
+
+		/// <summary>
+		/// Assigns a persistent object to a reference field of this object.
+		/// </summary>
+		/// <param name="fieldName">Field to assign.</param>
+		public void AssignReference( string fieldName, PersistentInformation obj )
+		{
+			Field f;
+
+			foreach( Type tp in GetTypesBaseFirst( ) )
+			{
+				f = GetDescriptor( tp ).GetFields()[fieldName];
+				if( f != null )
+				{
+					if( !f.GetFieldInfo().FieldType.IsSubclassOf(typeof(PersistentInformation) ))
+						throw new System.ApplicationException( StringTable.bqx( -426040296 ) + fieldName + StringTable.bqx( -426040398 ) );
+
+					f.GetFieldInfo().SetValue(this, obj);
+					return;
+				}
+			}
+			throw new System.ApplicationException( StringTable.bqx( -426040296 ) + fieldName + StringTable.bqx( -426040314 ) );
+		}
+
+		public void SetField( string fe, string value )
+		{
+			SetFieldWithCulture( fe, value, new CultureInfo( StringTable.bqx( -426038795 ) ) );
+		}
+		public void SetFieldWithCulture( string fe, string value, CultureInfo culture )
+		{
+			AssignValue( fe, value, culture, true );
+		}
+		/// <summary>
+		/// Saves a single field with a string value, based on an identifier which can be a language identifier or a multi-language specifier.
+		/// </summary>
+		/// <param name="fe">The name of the field to save to.</param>
+		/// <param name="value">The value to save.</param>
+		/// <param name="culture">A language specifier or language identifier.</param>
+		public void AssignValue( string fe, string value, CultureInfo culture, bool throwIfNotFound )
+		{
+			Field f;
+			LocalizedText2 fL = DataAccessHelpers.ParseLocalized(fe, culture);
+
+			foreach( Type tp in GetTypesBaseFirst( ) )
+			{
+				DescriptorField m;
+				if( !GetDescriptor( tp ).GetBindings().TryGetValue( fL.GetKey(), out m  ) )
+					continue;
+
+				if( m.abv() == MemberKind.Field )
+				{
+					f = (Field)m.abx();
+					if( fL.GetValue() != null && f.GetFieldInfo().FieldType == typeof( ReferenceValue ) )
+					{
+						ReferenceValue ml = GetOrCreate<ReferenceValue>( f.GetFieldInfo() );
+						ml.avm( fL, value );
+					}
+					else if( f.GetFieldInfo().FieldType == typeof( LocalizedText ) )
+					{
+						LocalizedText lls = GetOrCreate<LocalizedText>( f.GetFieldInfo() );
+						lls.amh( fL.GetCulture( ), value );
+					}
+					else if( f.GetFieldInfo( ).FieldType.IsSubclassOf( typeof( PersistentInformation ) ) )
+					{
+						if( value == null )
+						{
+							f.GetFieldInfo( ).SetValue( this, null );
+							return;
+						}
+
+						PersistentInformation iobj = (PersistentInformation)Activator.CreateInstance( f.GetFieldInfo( ).FieldType );
+						if( !DataAccessHelpers.IsValidEmail( value ) )
+							throw new System.FormatException( StringTable.bqx( -426040429 ) + value + StringTable.bqx( -426040450 ) + fL.GetKey( ) + StringTable.bqx( -426038710 ) );
+
+						iobj.SetId( Convert.ToInt32( value ) );
+						PersistentInformation ka = iobj; ka.accessLevel = AccessLevel.Reconstruct;
+						f.GetFieldInfo( ).SetValue( this, iobj );
+					}
+					else if( f.GetFieldInfo().FieldType == typeof( string ))
+					{
+						if(System.Web.HttpContext.Current!=null && !f.IsReadOnly())
+							value = System.Web.HttpContext.Current.Server.HtmlEncode( value );
+						f.GetFieldInfo().SetValue( this, value );
+					}
+					else if( f.GetFieldInfo( ).FieldType == typeof( int ) )
+						f.GetFieldInfo( ).SetValue( this, Convert.ToInt32( value ) );
+					else if( f.GetFieldInfo( ).FieldType == typeof( byte ) )
+						f.GetFieldInfo( ).SetValue( this, Convert.ToByte( value ) );
+					else if( f.GetFieldInfo().FieldType == typeof( bool ))
+					{ if( value!=null )f.GetFieldInfo().SetValue( this, (value.ToLower() == StringTable.bqx( -426038084 )) ); }
+					else if( f.GetFieldInfo( ).FieldType == typeof( DateTime ) )
+						f.GetFieldInfo( ).SetValue( this, Convert.ToDateTime( value ) );
+					else if( f.GetFieldInfo( ).FieldType == typeof( decimal ) )
+					{
+						if( !string.IsNullOrEmpty( value ) && value[0] == '$' ) value = value.Remove( 0, 1 );
+						f.GetFieldInfo( ).SetValue( this, Convert.ToDecimal( value ) );
+					}
+					else if( f.GetFieldInfo().FieldType == typeof( float ))
+						f.GetFieldInfo().SetValue( this, Convert.ToSingle( value ) );
+					else if( f.GetFieldInfo().FieldType.IsSubclassOf( typeof( Enum ) ))
+						f.GetFieldInfo().SetValue( this, Enum.Parse( f.GetFieldInfo().FieldType, value, true ) );
+					else
+						throw new System.ApplicationException( StringTable.bqx( -426040490 ) + fe + StringTable.bqx( -426040513 ) );
+				}
+				else if( m.abv()==MemberKind.FieldInfo && ((FieldInfo)m.abx()).FieldType == typeof(string) )
+				{
+					if(System.Web.HttpContext.Current!=null)
+						value = System.Web.HttpContext.Current.Server.HtmlEncode( value );
+					((FieldInfo)m.abx()).SetValue(this, value);
+				}
+				else if( m.abv()==MemberKind.PropertyInfo && ((PropertyInfo)m.abx()).PropertyType==typeof(string) && ((PropertyInfo)m.abx()).CanWrite)
+				{
+					if(System.Web.HttpContext.Current!=null)
+						value = System.Web.HttpContext.Current.Server.HtmlEncode( value );
+					((PropertyInfo)m.abx()).SetValue(this, value, null);
+				}
+				return;
+			}
+
+			if( throwIfNotFound )
+				throw new System.ApplicationException( StringTable.bqx( -426040296 ) + fe + StringTable.bqx( -426040314 ) );
+		}
+
+		/// <summary>
+		/// Get the value of the indicated field as text.
+		/// </summary>
+		/// <param name="fe">The field to get the value for.</param>
+		public string GetValueText( string fe )
+		{
+			return FormatFieldValue( fe, new CultureInfo( StringTable.bqx( -426038795 ) ) );
+		}
+
+		/// <summary>
+		/// Get the value of the field indicated with the given cultureinfo.
+		/// </summary>
+		/// <param name="fe">The field to get the value for.</param>
+		/// <param name="culture">The culture to get the value for.</param>
+		public string FormatFieldValue( string fe, CultureInfo culture )
+		{
+			if( fe == StringTable.bqx( -426038206 ) ) 
+				return id.ToString( );
+			if( fe == StringTable.bqx( -426040537 ) )
+				return GetAccessLevel().ToString();
+
+			Field f;
+			LocalizedText2 dmA = DataAccessHelpers.ParseLocalized(fe, culture);
+			DescriptorField m;
+			string val;
+			ReferenceValue ml;
+			LocalizedText lls;
+			PropertyInfo pi;
+			object o;
+			foreach( Type tp in GetTypesBaseFirst( ) )
+			{
+				m = GetDescriptor( tp ).GetBindings()[dmA.GetKey()];
+				if( m == null ) continue;
+				try
+				{
+					switch( m.abv() )
+					{
+						case MemberKind.Field:
+							f=(Field)m.abx();
+							if( dmA.GetValue() != null && f.GetFieldInfo().FieldType == typeof( ReferenceValue ) )
+							{
+								ml = (ReferenceValue)f.GetFieldInfo().GetValue( this );
+								val = ml == null ? null : ml.avl(dmA);
+							}
+							else if( f.GetFieldInfo().FieldType == typeof( LocalizedText ) )
+							{
+								lls = (LocalizedText)f.GetFieldInfo().GetValue( this );
+								val = lls == null ? null : lls.amg(dmA.GetCulture());
+							}
+							else
+							{
+								val = DataAccessHelpers.FormatValue( f.GetFieldInfo( ).GetValue( this ), f.GetFieldInfo().FieldType );
+							}
+							return val;
+						case MemberKind.PropertyInfo:
+							pi = (PropertyInfo)m.abx( );
+							val = DataAccessHelpers.FormatValue( pi.GetValue( this, null ), pi.PropertyType );
+							return val;						
+						case MemberKind.FieldInfo:
+							o = ((FieldInfo)m.abx()).GetValue(this);
+							val = o!=null ? o.ToString() : null;
+							return val;
+					}
+				}
+				catch(System.Reflection.TargetInvocationException exc)
+				{
+					throw new ApplicationException( StringTable.bqx( -426040555 ) + dmA.GetKey() + StringTable.bqx( -426040588 ) + exc.InnerException.Message );
+				}
+			}
+			return null;
+		}
+
+		/// <summary>
+		/// Call a method with the given name in this class with the given arguments as serialized string values.
+		/// The return value is assumed to be a query result.
+		/// </summary>
+		public QueryResult InvokeCustomQuery( string fi, ImportSettings a, string[] fe )
+		{
+			MethodInfo m; 
+			foreach( Type tp in GetTypesBaseFirst( ) )
+			{
+				m = GetDescriptor( tp ).GetMethodMap()[fi];
+				if( m != null )
+				{
+					object[] p = new object[2];
+					p[0] = a;
+					p[1] = fe;
+					try
+					{return (QueryResult)m.Invoke(this, p);}
+					catch( System.Reflection.TargetInvocationException exc )
+					{ throw new ApplicationException( exc.InnerException.Message + StringTable.bqx( -426038873 ) + exc.InnerException.StackTrace + StringTable.bqx( -426040598 ) ); }
+				}
+			}
+			throw new ApplicationException( StringTable.bqx( -426040606 ) + fi + StringTable.bqx( -426040314 ) );
+		}
+		#endregion
+
+		#region Internal Helper Methods
+
+		/// <summary>
+		/// Gets update sql command for object.
+		/// </summary>
+		private SqlCommand BuildUpdateCommand( PersistentInformationDescriptor dt, IEnumerable<Field> field, IEnumerable<FieldBinding> nrp )
+		{
+			StringBuilder update = new StringBuilder( StringTable.bqx( -426040191 ) );
+			update.Append( dt.GetCategoryName() ).Append( StringTable.bqx( -426040205 ) );
+			SqlCommand command;
+
+			bool sth = false;
+			foreach( Field ly in field )
+			{
+				if( ly.GetConverter() == FieldKind.Transient ) continue;
+				if( (int)GetAccessLevel() >= (int)ly.GetWriteAccess() )
+				{
+					if( ly.GetConverter() != FieldKind.Optional || ly.GetFieldInfo().GetValue( this ) != null )
+					{
+						update.Append( ly.GetName() ).Append( StringTable.bqx( -426039866 ) ).Append( ly.GetName() ).Append( StringTable.bqx( -426037775 ) );
+						sth = true;
+					}
+				}
+			}
+
+			command = new SqlCommand( );
+			if( !sth )
+				update.Clear( );
+			else
+			{
+				// remove last separator
+				update.Remove( update.Length - 2, 2 );
+				update.Append( StringTable.bqx( -426038613 ) ).Append( BuildWhereClause( dt, command ) );
+			}
+
+			foreach( FieldBinding p in nrp )
+			{
+				if( p.GetMember().GetConverter() == FieldKind.Transient ) continue;
+				if( (int)GetAccessLevel() >= (int)p.GetMember().GetWriteAccess() )
+				{
+					if( p.GetMember().GetConverter()!=FieldKind.Optional || p.GetMember().GetFieldInfo().GetValue(this)!=null)
+					{
+						if( p.GetReference() != null )
+							update.Append( StringTable.bqx( -426040191 ) )
+								.Append( dt.GetCategoryName() ).Append( StringTable.bqx( -426040205 ) )
+								.Append( p.GetFilter().GetKey() )
+								.Append( StringTable.bqx( -426040626 ) )
+								.Append( p.GetFilter().GetValue() )
+								.Append( StringTable.bqx( -426040660 ) )
+								.Append( p.GetFilter().GetValue() )
+								.Append( StringTable.bqx( -426040685 ) )
+								.Append( StringTable.bqx( -426040191 ) )
+								.Append( dt.GetCategoryName() ).Append( StringTable.bqx( -426040205 ) )
+								.Append( p.GetFilter().GetKey() )
+								.Append( StringTable.bqx( -426040626 ) )
+								.Append( p.GetFilter().GetValue() ).Append( '/' ).Append( p.GetFilter().GetCulture() )
+								.Append( StringTable.bqx( -426040739 ) ).Append( p.GetFilter().GetCulture() )
+								.Append( StringTable.bqx( -426039239 ) ).Append( p.GetFilter().GetCulture() )
+								.Append( StringTable.bqx( -426040759 ) ).Append( p.GetFilter().GetCulture() )
+								.Append( StringTable.bqx( -426040771 ) ).Append( p.GetFilter().GetValue() )
+								.Append( StringTable.bqx( -426040804 ) )
+								.Append( StringTable.bqx( -426040191 ) )
+								.Append( dt.GetCategoryName() ).Append( StringTable.bqx( -426040205 ) )
+								.Append( p.GetFilter().GetKey() )
+								.Append( StringTable.bqx( -426040834 ) )
+								.Append( p.GetFilter().GetValue() ).Append( '/' ).Append( p.GetFilter().GetCulture() )
+								.Append( StringTable.bqx( -426040867 ) )
+								.Append( p.GetFilter().GetKey() ).Append( StringTable.bqx( -426038213 ) ).Append( p.GetFilter().GetValue() ).Append( StringTable.bqx( -426038213 ) ).Append( p.GetFilter().GetCulture() )
+								.Append( StringTable.bqx( -426040908 ) );
+						else
+							update.Append( StringTable.bqx( -426040191 ) )
+								.Append( dt.GetCategoryName() ).Append( StringTable.bqx( -426040205 ) )
+								.Append( p.GetFilter().GetKey() )
+								.Append( StringTable.bqx( -426040626 ) ).Append( p.GetFilter().GetCulture() )
+								.Append( StringTable.bqx( -426040739 ) ).Append( p.GetFilter().GetCulture() )
+								.Append( StringTable.bqx( -426039239 ) ).Append( p.GetFilter().GetCulture() )
+								.Append( StringTable.bqx( -426040759 ) ).Append( p.GetFilter().GetCulture() )
+								.Append( StringTable.bqx( -426040936 ) )
+								.Append( StringTable.bqx( -426040191 ) )
+								.Append( dt.GetCategoryName() ).Append( StringTable.bqx( -426040205 ) )
+								.Append( p.GetFilter().GetKey() )
+								.Append( StringTable.bqx( -426040834 ) ).Append( p.GetFilter().GetCulture() )
+								.Append( StringTable.bqx( -426040867 ) )
+								.Append( p.GetFilter().GetKey() ).Append( StringTable.bqx( -426038213 ) ).Append( p.GetFilter().GetCulture() )
+								.Append( StringTable.bqx( -426040908 ) );
+						sth = true;
+					}
+				}
+			}
+
+			if( !sth )
+				return null;
+			command.CommandText = update.ToString();
+
+			// make sure the id parameter is set
+			if( command.Parameters.Count == 0 )
+				command.Parameters.Add(new SqlParameter( StringTable.bqx( -426039856 ), GetId()));
+
+			// fill in the values for the parameters in the command-string
+			FillParameters( command, false, field, nrp );
+
+			return command;
+		}
+		/// <summary>
+		/// Assigns all fields in the datarow and returned fields list to the object.
+		/// </summary>
+		private void ApplyRow( DataRow dr, IEnumerable<Field> field, IEnumerable<FieldBinding> nrp )
+		{
+			Field f = null;
+			object o = null;
+
+			foreach( Field f1 in field )
+			{
+				f = f1;
+				if( (int)GetAccessLevel() >= (int)f.GetReadAccess() )
+				{
+					o = dr[f.GetName()];
+					if( o != null && o != DBNull.Value )
+					{
+						if( f.GetFieldInfo().FieldType.IsSubclassOf( typeof( PersistentInformation ) ) )
+						{
+							PersistentInformation iobj = (PersistentInformation)Activator.CreateInstance(f.GetFieldInfo().FieldType );
+							iobj.SetId( Convert.ToInt32( o ) );
+							PersistentInformation ka1 = iobj;
+							int ka = f.IsIgnored() ? (int)accessLevel : (int)AccessLevel.Reconstruct;
+							ka1.accessLevel = (AccessLevel)ka;
+
+							f.GetFieldInfo().SetValue( this, iobj );
+							continue;
+						}
+
+						if( o.GetType() == typeof( string ))
+						{
+							string s = ((string)o).Trim();
+							o=s;
+						}
+						
+						f.GetFieldInfo().SetValue( this, o );
+					}
+					else if( f.GetFieldInfo().FieldType == typeof( decimal ))
+						f.GetFieldInfo().SetValue( this, new decimal(0) );
+				}
+			}
+
+			foreach( FieldBinding p in nrp )
+			{
+				if( (int)GetAccessLevel() >= (int)p.GetMember().GetReadAccess() )
+				{
+					if( p.GetFilter().GetValue() != null )
+					{
+						var sASdf = p.GetFilter().GetKey() + StringTable.bqx( -426038213 ) + p.GetFilter().GetValue() + StringTable.bqx( -426038213 ) + p.GetFilter().GetCulture();
+						var d23r32 = dr[sASdf];
+						if( d23r32 != null && d23r32 != DBNull.Value )
+							p.GetReference().avm( p.GetFilter(), d23r32.ToString() );
+					}
+					else
+					{
+						object d23r = dr[p.GetFilter().GetKey() + StringTable.bqx( -426038213 ) + p.GetFilter().GetCulture()];
+						if( d23r != null && d23r != DBNull.Value )
+							p.GetText().amh( p.GetFilter().GetCulture(), d23r.ToString() );
+					}
+				}
+			}
+		}
+
+		/// <summary>
+		/// Fills in command parameters with its data.
+		/// </summary>
+		/// <param name="command">The command to add the parameters to.</param>
+		private void FillParameters( SqlCommand command, bool forceAll, IEnumerable<Field> field, IEnumerable<FieldBinding> nrp )
+		{
+			Field f = null;
+			object o = null;
+
+			foreach( Field f1 in field )
+			{
+				f = f1;
+				o = f.GetFieldInfo().GetValue(this);
+				if( f.GetConverter() == FieldKind.Transient )
+					continue;
+
+				if( forceAll || (int)GetAccessLevel() >= (int)f.GetWriteAccess() && ( f.GetConverter() != FieldKind.Optional || o != null ) )
+				{
+					if( f.GetName().StartsWith( StringTable.bqx( -426040985 ) ) )
+					{
+						string p = StringTable.bqx( -426039624 ) + f.GetName();
+						command.Parameters.Add( p, SqlDbType.SmallDateTime );
+						command.Parameters[p].Value = ( (DateTime)o ).ToString();
+						continue;
+					}
+					if( f.GetFieldInfo().FieldType.IsSubclassOf( typeof( PersistentInformation ) ) )
+					{
+						PersistentInformation obj = (PersistentInformation)o;
+
+						command.Parameters.Add( new SqlParameter( StringTable.bqx( -426039624 ) + f.GetName(),
+							obj != null ? (object)obj.GetId() : DBNull.Value ) );
+					}
+					else if( f.GetFieldInfo( ).FieldType == typeof( decimal ) )
+					{
+						decimal m;
+						m = (decimal)o;
+						command.Parameters.Add( new SqlParameter( StringTable.bqx( -426039624 ) + f.GetName( ),
+							m == -1m ? (object)DBNull.Value : o ) );
+					}
+					else
+						command.Parameters.Add( new SqlParameter( StringTable.bqx( -426039624 ) + f.GetName(), o == null ? (object)DBNull.Value : o ) );
+				}
+			}
+			
+			foreach( FieldBinding p in nrp )
+			{
+				string s;
+				s = null;
+				if( p.GetReference() != null )
+				{ s = p.GetReference().avl( p.GetFilter() ); } else
+				{ s = p.GetText().amg( p.GetFilter().GetCulture() ); }
+				s = s == null || s.Length == 0 ? StringTable.bqx( -426039632 ) : s;
+				command.Parameters.Add( new SqlParameter( p.GetFilter().GetKey() + StringTable.bqx( -426038213 ) + ( p.GetReference()!=null ? p.GetFilter().GetValue() + StringTable.bqx( -426038213 ) : string.Empty ) + p.GetFilter().GetCulture(), s ) );
+			}
+		}
+		#endregion
+		#endregion
+
+		#region Object Retrieval and Lookup
+		public bool TryGetDateProperty( LocalizedText2 fi, ref DateTime output)
+		{
+			foreach( Type tp in GetTypesBaseFirst( ) )
+			{
+				PropertyInfo p = GetDescriptor( tp ).GetPropertyMap()[ fi.GetKey() ];
+				if( p != null )
+				{
+					output = ( DateTime )p.GetValue(this, null);
+					return true;
+				}
+			}
+			return false;
+		}
+		#endregion
+		#region Miscellaneous
+		/// <summary>
+		/// Reads the stored date of this object from the database.
+		/// </summary>
+		public DateTime GetTimestamp( )
+		{
+			Field fObj;
+			DateTime d = new DateTime();
+			foreach( Type tp in GetTypesBaseFirst( ) )
+			{
+				fObj = GetDescriptor( tp ).GetFields()[StringTable.bqx( -426040998 )];
+				if( fObj != null )
+				{
+					SqlCommand command = new SqlCommand( StringTable.bqx( -426041017 )
+							+ GetDescriptor( tp ).GetCategoryName()
+							+ StringTable.bqx( -426040169 ) );
+					command.Parameters.Add( new SqlParameter( StringTable.bqx( -426039856 ), GetId() ) );
+					var pm = CreateConnection();
+					pm.Open();
+					var t1 = pm.BeginTransaction(IsolationLevel.ReadUncommitted);
+					command.Connection = pm;
+					command.Transaction = t1;
+
+					SqlDataReader reader = command.ExecuteReader();
+					while( reader.Read() )
+						d = Convert.ToDateTime(reader[StringTable.bqx( -426038777 )]);
+					reader.Close();
+					t1.Commit();
+					pm.Close();
+					break;
+				}
+
+			}
+			return d;
+		}
+		#endregion
+		#region Access Management
+		/// <summary>
+		/// Sets the date field to now and saves it, raising the access level to system for this object.
+		/// </summary>
+		public void TouchModifiedDate( ConnectionContext pm )
+		{
+			Field fObj;
+
+			foreach( Type tp in GetTypesBaseFirst( ) )
+			{
+				fObj = GetDescriptor( tp ).GetFields()[ StringTable.bqx( -426040998 ) ];
+				if( fObj != null )
+				{
+					fObj.GetFieldInfo().SetValue( this, DateTime.UtcNow );
+					var acc = accessLevel;
+					accessLevel = AccessLevel.System;
+					try
+					{
+						UpdateFields( GetDescriptor( tp ), pm, new LocalizedText2[] { new LocalizedText2( StringTable.bqx( -426040998 ), null, null) } );
+						return;
+					}
+					catch( Exception )
+					{ accessLevel = acc; throw; }
+				}
+
+			}
+			throw new ApplicationException( StringTable.bqx( -426041060 ) );
+		}
+
+		#endregion
+		#region Static Helper Methods
+		protected static SqlConnection CreateConnection( )
+		{
+			return new SqlConnection( DataAccessHelpers.GetConnectionString( ) );
+		}
+		/// <summary>
+		/// Gets whether the field can be set (and obtained) at all.
+		/// </summary>
+		/// <param name="fi">The field to examine.</param>
+		private static bool IsSettable( Field fi )
+		{ return fi.GetConverter() != FieldKind.Transient; }
+		#endregion
+		#region Private Helper Classes
+		private sealed class FieldBinding
+		{
+			private Field member;
+			private LocalizedText text;
+			private ReferenceValue reference;
+			private LocalizedText2 filter;
+
+			public Field GetMember( )
+			{
+				return this.member;
+			}
+
+			public void SetMember( Field member )
+			{
+				this.member = member;
+			}
+
+			public LocalizedText GetText( )
+			{
+				return this.text;
+			}
+
+			public void SetText( LocalizedText text )
+			{
+				this.text = text;
+			}
+
+			public ReferenceValue GetReference( )
+			{
+				return this.reference;
+			}
+
+			public void SetReference( ReferenceValue reference )
+			{
+				this.reference = reference;
+			}
+
+			public LocalizedText2 GetFilter( )
+			{
+				return this.filter;
+			}
+
+			public void SetFilter( LocalizedText2 filter )
+			{
+				this.filter = filter;
+			}
+		}
+
+		/// <summary>
+		/// Temporarily sets the access level of an object, restoring it when disposed.
+		/// </summary>
+		public sealed class AccessScope : IDisposable
+		{
+			private PersistentInformation target;
+			private AccessLevel previousLevel;
+			private AccessLevel scopeLevel;
+
+			public AccessScope( PersistentInformation target, AccessLevel level )
+			{
+				this.target = target;
+				scopeLevel = level;
+				Enter( );
+			}
+
+			void IDisposable.Dispose( )
+			{
+				Leave( );
+			}
+
+			private void Enter( )
+			{
+				previousLevel = target.GetAccessLevel( );
+				target.accessLevel = scopeLevel;
+			}
+
+			private void Leave( )
+			{
+				target.accessLevel = previousLevel;
+				target = null;
+			}
+		}
+		#endregion
+	}
+}

@@ -1,0 +1,123 @@
+using System;
+using System.IO;
+using System.Collections.Generic;
+using Dorvara.Annotations;
+
+/// <summary>
+/// Exposes a byte sequence as a read-only stream. Seeking and Length only work when the sequence is
+/// an IList.
+/// </summary>
+internal sealed class EnumerableByteStream : Stream {
+    private readonly IList<byte> list;
+    private readonly IEnumerator<byte> enumerator;
+    private long position;
+
+    public EnumerableByteStream([NotNull] IEnumerable<byte> bytes) {
+        if (bytes == null) {
+            throw new ArgumentNullException(StringTable.bqx(-426037401));
+        }
+
+        // Null when the sequence is not a list; CanSeek, Length, Position and Seek all key off
+        // this.
+        this.list = bytes as IList<byte>;
+        this.enumerator = bytes.GetEnumerator();
+    }
+
+    public override bool CanRead {
+        get {
+            return true;
+        }
+    }
+
+    public override bool CanSeek {
+        get {
+            return this.list != null;
+        }
+    }
+
+    public override bool CanWrite {
+        get {
+            return false;
+        }
+    }
+
+    public override void Flush() {
+    }
+
+    public override long Length {
+        get {
+            if (this.list == null) {
+                throw new NotSupportedException();
+            }
+
+            return this.list.Count;
+        }
+    }
+
+    /// <summary>
+    /// Setting Position only stores the number; Read always advances the enumerator, so a seek does
+    /// not change which bytes come next, and Read never moves position.
+    /// </summary>
+    public override long Position {
+        get {
+            return this.position;
+        }
+        set {
+            if (this.list != null) {
+                this.position = value;
+                return;
+            }
+
+            throw new NotSupportedException();
+        }
+    }
+
+    public override int Read(byte[] buffer, int offset, int count) {
+        Contracts.bvv(offset >= 0, StringTable.bqx(-426037414), null);
+        Contracts.bvv(count >= 0, StringTable.bqx(-426037425), null);
+        // Asserts offset + count fits the buffer, e.g. offset 2, count 3 needs Length of at least
+        // 5.
+        Contracts.bvu(offset + count <= buffer.Length, StringTable.bqx(-426037437), null);
+        int read = 0;
+        // Returns fewer than count bytes only when the sequence ends; 0 then means end of stream.
+        while (read < count && this.enumerator.MoveNext()) {
+            buffer[offset + read] = this.enumerator.Current;
+            ++read;
+        }
+
+        return read;
+    }
+
+    public override long Seek(long offset, SeekOrigin origin) {
+        if (this.list == null) {
+            throw new NotSupportedException();
+        }
+
+        long newPosition;
+        switch(origin) {
+            case SeekOrigin.Begin:
+                newPosition = offset;
+                break;
+            case SeekOrigin.Current:
+                newPosition = this.position + offset;
+                break;
+            case SeekOrigin.End:
+                // For End the offset is subtracted, so Seek(2, End) on 10 bytes gives 8.
+                newPosition = this.Length - offset;
+                break;
+            default:
+                throw new ArgumentException(StringTable.bqx(-426037504));
+        }
+
+        this.Position = newPosition;
+        return newPosition;
+    }
+
+    public override void SetLength(long value) {
+        throw new NotSupportedException();
+    }
+
+    public override void Write(byte[] buffer, int offset, int count) {
+        throw new NotSupportedException();
+    }
+}

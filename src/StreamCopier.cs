@@ -1,0 +1,49 @@
+using System;
+using Dorvara.Utilities.Database;
+using System.IO;
+
+internal static class StreamCopier {
+    /// <summary>
+    /// Null source or destination throws before anything is opened or closed.
+    /// </summary>
+    public static void CopyStream(Stream source, Stream destination, bool closeStream) {
+        if (source == null || destination == null) {
+            throw new Exception(StringTable.bqx(-426024213));
+        }
+
+        try {
+            using (StreamWrapper wrapper = new StreamWrapper(source)) {
+                wrapper.ya(closeStream);
+                // The 4096-byte buffer is the copy chunk size.
+                StreamUtil.zl(wrapper, destination, new byte[4096]);
+            }
+        }
+        finally {
+            if (closeStream) {
+                destination.Close();
+            }
+        }
+    }
+
+    /// <summary>
+    /// The mirror of CopyStream: here the destination is wrapped and the source is the stream
+    /// closed in the finally.
+    /// </summary>
+    public static void CopyStreamWrapped(Stream source, Stream destination, bool closeStream, int level) {
+        if (source == null || destination == null) {
+            throw new Exception(StringTable.bqx(-426024213));
+        }
+
+        try {
+            using (FilteredStream filtered = new FilteredStream(destination, level)) {
+                filtered.daf(closeStream);
+                StreamUtil.zl(source, filtered, new byte[4096]);
+            }
+        }
+        finally {
+            if (closeStream) {
+                source.Close();
+            }
+        }
+    }
+}
