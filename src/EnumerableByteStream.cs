@@ -14,7 +14,7 @@ internal sealed class EnumerableByteStream : Stream {
 
     public EnumerableByteStream([NotNull] IEnumerable<byte> bytes) {
         if (bytes == null) {
-            throw new ArgumentNullException(StringTable.bqx(-426037401));
+            throw new ArgumentNullException(StringTable.GetString(-426037401));
         }
 
         // Null when the sequence is not a list; CanSeek, Length, Position and Seek all key off
@@ -73,11 +73,11 @@ internal sealed class EnumerableByteStream : Stream {
     }
 
     public override int Read(byte[] buffer, int offset, int count) {
-        Contracts.bvv(offset >= 0, StringTable.bqx(-426037414), null);
-        Contracts.bvv(count >= 0, StringTable.bqx(-426037425), null);
+        Contracts.AssertArgumentRange(offset >= 0, StringTable.GetString(-426037414), null);
+        Contracts.AssertArgumentRange(count >= 0, StringTable.GetString(-426037425), null);
         // Asserts offset + count fits the buffer, e.g. offset 2, count 3 needs Length of at least
         // 5.
-        Contracts.bvu(offset + count <= buffer.Length, StringTable.bqx(-426037437), null);
+        Contracts.AssertArgument(offset + count <= buffer.Length, StringTable.GetString(-426037437), null);
         int read = 0;
         // Returns fewer than count bytes only when the sequence ends; 0 then means end of stream.
         while (read < count && this.enumerator.MoveNext()) {
@@ -106,7 +106,7 @@ internal sealed class EnumerableByteStream : Stream {
                 newPosition = this.Length - offset;
                 break;
             default:
-                throw new ArgumentException(StringTable.bqx(-426037504));
+                throw new ArgumentException(StringTable.GetString(-426037504));
         }
 
         this.Position = newPosition;

@@ -885,7 +885,7 @@ internal struct NativeList<T> : IList<T>, IDisposable where T : struct
 	{
 		bool inRange = 0 <= index && index < this.Count;
 		// An out-of-range index fails the range check before the fixed-size failure is raised.
-		Contracts.Requires(inRange, StringTable.GetString(-426037367), null);
+		Contracts.AssertArgumentRange(inRange, StringTable.GetString(-426037367), null);
 		throw new NotSupportedException();
 	}
 }

@@ -23,7 +23,7 @@ internal sealed class ImportSettings {
         this.SetOffset(offset);
         this.SetLimit(limit);
         this.SetCount(count);
-        this.SetCulture(culture == null ? new CultureInfo(StringTable.bqx(-426038795)) : culture);
+        this.SetCulture(culture == null ? new CultureInfo(StringTable.GetString(-426038795)) : culture);
         this.SetMappings(new Dictionary<string, string>());
         if (mappingList != null && mappingList != string.Empty) {
             // The mapping list is comma-separated "key:value" pairs, e.g. "a:x,b:y" gives a->x and
@@ -45,7 +45,7 @@ internal sealed class ImportSettings {
 
                 // An entry with no colon, including an empty one from "a:x,", aborts the whole
                 // parse; mappings added so far stay in place.
-                throw new ApplicationException(pairs[i] + StringTable.bqx(-426041232) + mappingList + StringTable.bqx(-426038591));
+                throw new ApplicationException(pairs[i] + StringTable.GetString(-426041232) + mappingList + StringTable.GetString(-426038591));
             }
         }
     }

@@ -26,7 +26,7 @@ internal static class IntPtrExtensions {
     /// </summary>
     public static IntPtr GetFieldPointer<T>(this IntPtr pointer, String fieldName) {
 
-        Contracts.Requires<NullReferenceException>(pointer != IntPtr.Zero, null);
+        Contracts.AssertOrThrow<NullReferenceException>(pointer != IntPtr.Zero, null);
 
         // The offset comes from the marshalled layout of T. fieldName must name a field of T,
         // otherwise Marshal.OffsetOf throws ArgumentException.

@@ -35,8 +35,8 @@ internal class NativeBuffer : NativeHandleBase
     /// </summary>
     protected void AssignHandle(IntPtr handle, Action<IntPtr> customDisposer)
     {
-        Contracts.Requires(handle != IntPtr.Zero, StringTable.Get(-426034104), null);
-        Contracts.Assert(_nativeHandle == IntPtr.Zero, StringTable.Get(-426034124));
+        Contracts.AssertArgument(handle != IntPtr.Zero, StringTable.GetString(-426034104), null);
+        Contracts.AssertState(_nativeHandle == IntPtr.Zero, StringTable.GetString(-426034124));
         _nativeHandle = handle;
         _nativeDisposer = customDisposer;
     }

@@ -8,7 +8,7 @@ internal static class StreamCopier {
     /// </summary>
     public static void CopyStream(Stream source, Stream destination, bool closeStream) {
         if (source == null || destination == null) {
-            throw new Exception(StringTable.bqx(-426024213));
+            throw new Exception(StringTable.GetString(-426024213));
         }
 
         try {
@@ -31,7 +31,7 @@ internal static class StreamCopier {
     /// </summary>
     public static void CopyStreamWrapped(Stream source, Stream destination, bool closeStream, int level) {
         if (source == null || destination == null) {
-            throw new Exception(StringTable.bqx(-426024213));
+            throw new Exception(StringTable.GetString(-426024213));
         }
 
         try {

@@ -22,7 +22,7 @@ namespace Dorvara.Utilities.Database
 		/// A statically defined object representing an empty search object.
 		/// </summary>
 		public static readonly ImportSettings searchAll = new ImportSettings(
-			StringTable.bqx( -426038787 ),
+			StringTable.GetString( -426038787 ),
 			null,
 			1,
 			Int32.MaxValue,
@@ -110,7 +110,7 @@ namespace Dorvara.Utilities.Database
 		public void SetId( int iduser )
 		{
 			if( id != -1 )
-				throw new ApplicationException( StringTable.bqx( -426039357 ) + GetId( ) + StringTable.bqx( -426039404 ) );
+				throw new ApplicationException( StringTable.GetString( -426039357 ) + GetId( ) + StringTable.GetString( -426039404 ) );
 
 			id = iduser;
 		}
@@ -145,7 +145,7 @@ namespace Dorvara.Utilities.Database
 		public void RequireAccess( AccessLevel a )
 		{
 			if( GetAccessLevel( ) < a )
-				throw new PersistenceException( StringTable.bqx( -426039433 ) + a + StringTable.bqx( -426039465 ) + GetAccessLevel( ) );
+				throw new PersistenceException( StringTable.GetString( -426039433 ) + a + StringTable.GetString( -426039465 ) + GetAccessLevel( ) );
 		}
 
 		/// <summary>
@@ -154,7 +154,7 @@ namespace Dorvara.Utilities.Database
 		protected void EnsureOwner( )
 		{
 			if( ownerObject == null )
-				throw new PersistenceException( StringTable.bqx( -426039498 ) );
+				throw new PersistenceException( StringTable.GetString( -426039498 ) );
 		}
 
 		/// <summary>
@@ -223,10 +223,10 @@ namespace Dorvara.Utilities.Database
 				}
 				catch( SqlException exc )
 				{
-					throw new SqlOperationException( exc.Message + StringTable.bqx( -426039525 ) + command.CommandText );
+					throw new SqlOperationException( exc.Message + StringTable.GetString( -426039525 ) + command.CommandText );
 				}
 				while( read.Read( ) )
-					id = Convert.ToInt32( read[StringTable.bqx( -426039540 )] );
+					id = Convert.ToInt32( read[StringTable.GetString( -426039540 )] );
 				read.Close( );
 				if( id == -1 )
 					throw new SqlOperationException( );
@@ -235,7 +235,7 @@ namespace Dorvara.Utilities.Database
 			{
 				try { command.ExecuteNonQuery( ); }
 				catch( SqlException exc )
-				{ throw new SqlOperationException( exc.Message + StringTable.bqx( -426039525 ) + command.CommandText ); }
+				{ throw new SqlOperationException( exc.Message + StringTable.GetString( -426039525 ) + command.CommandText ); }
 			}
 
 			accessLevel = AccessLevel.Private;
@@ -293,7 +293,7 @@ namespace Dorvara.Utilities.Database
 
 
 			// create sql statement
-			StringBuilder statement = new StringBuilder( StringTable.bqx( -426039552 ) );
+			StringBuilder statement = new StringBuilder( StringTable.GetString( -426039552 ) );
 			statement.Append( dt.GetCategoryName() );
 
 			bool dry = true;
@@ -306,43 +306,43 @@ namespace Dorvara.Utilities.Database
 
 			if( dry )
 			{
-				statement.Append( StringTable.bqx( -426039585 ) );
+				statement.Append( StringTable.GetString( -426039585 ) );
 
 				if( !dt.IsEnabled( ) && dt.CanSerialize( ) )
-					statement.Append( StringTable.bqx( -426039596 ) );
+					statement.Append( StringTable.GetString( -426039596 ) );
 
 				foreach( Field f in dt.GetFields( ).Values )
 					if( f.GetConverter( ) != FieldKind.Transient )
 					{
 						statement.Append( f.GetName( ) );
-						statement.Append( StringTable.bqx( -426037775 ) );
+						statement.Append( StringTable.GetString( -426037775 ) );
 					}
 				foreach( Field f in dt.GetPrimaryFields( ).Values )
 					if( f.GetConverter( ) != FieldKind.Transient )
 					{
 						statement.Append( f.GetName( ) );
-						statement.Append( StringTable.bqx( -426037775 ) );
+						statement.Append( StringTable.GetString( -426037775 ) );
 					}
 				foreach( Field f in dt.GetSecondaryFields( ).Values )
 					if( f.GetConverter( ) != FieldKind.Transient )
 					{
 						statement.Append( f.GetName( ) );
-						statement.Append( StringTable.bqx( -426037775 ) );
+						statement.Append( StringTable.GetString( -426037775 ) );
 					}
 
 				statement.Remove( statement.Length - 2, 2 ); // remove the last separator
-				statement.Append( StringTable.bqx( -426039605 ) );
+				statement.Append( StringTable.GetString( -426039605 ) );
 				if( !dt.IsEnabled( ) && dt.CanSerialize( ) )
 				{
 					statement.Append( GetId( ) );
-					statement.Append( StringTable.bqx( -426037775 ) );
+					statement.Append( StringTable.GetString( -426037775 ) );
 				}
 				foreach( Field f in dt.GetFields( ).Values )
 					if( f.GetConverter( ) != FieldKind.Transient )
 					{
 						statement.Append( '@' );
 						statement.Append( f.GetName( ) );
-						statement.Append( StringTable.bqx( -426037775 ) );
+						statement.Append( StringTable.GetString( -426037775 ) );
 					}
 				foreach( Field f in dt.GetPrimaryFields( ).Values )
 				{
@@ -350,11 +350,11 @@ namespace Dorvara.Utilities.Database
 					{
 						statement.Append( '@' );
 						statement.Append( f.GetName( ) );
-						statement.Append( StringTable.bqx( -426037775 ) );
+						statement.Append( StringTable.GetString( -426037775 ) );
 						grp = (ReferenceValue)f.GetFieldInfo( ).GetValue( this );
 						command.Parameters.Add( new SqlParameter(
-							StringTable.bqx( -426039624 ) + f.GetName( ),
-							grp == null ? StringTable.bqx( -426039632 ) : grp.avn( ) ) );
+							StringTable.GetString( -426039624 ) + f.GetName( ),
+							grp == null ? StringTable.GetString( -426039632 ) : grp.avn( ) ) );
 					}
 				}
 				foreach( Field f in dt.GetSecondaryFields( ).Values )
@@ -363,23 +363,23 @@ namespace Dorvara.Utilities.Database
 					{
 						statement.Append( '@' );
 						statement.Append( f.GetName( ) );
-						statement.Append( StringTable.bqx( -426037775 ) );
+						statement.Append( StringTable.GetString( -426037775 ) );
 						grn = (LocalizedText)f.GetFieldInfo( ).GetValue( this );
 						command.Parameters.Add( new SqlParameter(
-							StringTable.bqx( -426039624 ) + f.GetName( ),
-							grn == null ? StringTable.bqx( -426039632 ) : grn.ami( ) ) );
+							StringTable.GetString( -426039624 ) + f.GetName( ),
+							grn == null ? StringTable.GetString( -426039632 ) : grn.ami( ) ) );
 					}
 				}
 				statement.Remove( statement.Length - 2, 2 ); // remove the last separator
 				statement.Append( ')' );
 			}
 			else
-				statement.Append( StringTable.bqx( -426039640 ) );
+				statement.Append( StringTable.GetString( -426039640 ) );
 
-			statement.Append( StringTable.bqx( -426039662 ) );
+			statement.Append( StringTable.GetString( -426039662 ) );
 
 			if( dt.IsEnabled( ) )
-				statement.Append( StringTable.bqx( -426039669 ) ).Append( dt.GetCategoryName() ).Append( StringTable.bqx( -426039699 ) );
+				statement.Append( StringTable.GetString( -426039669 ) ).Append( dt.GetCategoryName() ).Append( StringTable.GetString( -426039699 ) );
 
 			command.CommandText = statement.ToString( );
 
@@ -418,7 +418,7 @@ namespace Dorvara.Utilities.Database
 		{
 			// ensure we have necessary access rights to delete this object
 			if(!isForcingDelete && !CanDelete())
-				throw new DeleteNotAllowedException( StringTable.bqx( -426039719 ) );
+				throw new DeleteNotAllowedException( StringTable.GetString( -426039719 ) );
 
 			// delete this object from all descriptor types
 			foreach( Type tp in GetTypesDerivedFirst( ) )
@@ -440,16 +440,16 @@ namespace Dorvara.Utilities.Database
 		{
 			// create command 
 			SqlCommand c = new SqlCommand( string.Empty, pm.ra( ), pm.rb( ) );
-			string sql = StringTable.bqx( -426039822 ) + dt.GetCategoryName() + StringTable.bqx( -426038613 );
+			string sql = StringTable.GetString( -426039822 ) + dt.GetCategoryName() + StringTable.GetString( -426038613 );
 
 			for( int i = 0; i < dt.GetTags().Length; i++ )
 			{
 				string s = dt.GetTags()[i];
-				if( s == StringTable.bqx( -426038206 ) )
+				if( s == StringTable.GetString( -426038206 ) )
 				{
-					sql += StringTable.bqx( -426039839 );
+					sql += StringTable.GetString( -426039839 );
 					c.Parameters.Add( new SqlParameter(
-						StringTable.bqx( -426039856 ),
+						StringTable.GetString( -426039856 ),
 						GetId( ) ) );
 				}
 				else
@@ -459,14 +459,14 @@ namespace Dorvara.Utilities.Database
 					if( m.abv( ) == MemberKind.Field )
 					{
 						f = (Field)m.abx( );
-						sql += f.GetName() + StringTable.bqx( -426039866 ) + f.GetName();
+						sql += f.GetName() + StringTable.GetString( -426039866 ) + f.GetName();
 						c.Parameters.Add( new SqlParameter(
-							StringTable.bqx( -426039624 ) + f.GetName( ),
+							StringTable.GetString( -426039624 ) + f.GetName( ),
 							GetValueText( s ) ) );
 					}
 				}
 				if( i < dt.GetTags( ).Length - 1 )
-					sql += StringTable.bqx( -426039875 );
+					sql += StringTable.GetString( -426039875 );
 			}
 			c.CommandText = sql;
 
@@ -485,7 +485,7 @@ namespace Dorvara.Utilities.Database
 		/// </summary>
 		public void LoadInvariant( string[] fe )
 		{
-			LoadWithCulture( new CultureInfo( StringTable.bqx( -426038795 ) ), fe );
+			LoadWithCulture( new CultureInfo( StringTable.GetString( -426038795 ) ), fe );
 		}
 		public void LoadWithCulture( CultureInfo culture, string[] fe )
 		{
@@ -500,7 +500,7 @@ namespace Dorvara.Utilities.Database
 			foreach( Type tp in GetTypesBaseFirst( ) )
 			{
 				LoadRecord( GetDescriptor( tp ), field );
-				if( field != null && field.Count() == 1 && field.First( ).GetKey() == StringTable.bqx( -426038206 ) )
+				if( field != null && field.Count() == 1 && field.First( ).GetKey() == StringTable.GetString( -426038206 ) )
 					break;
 			}
 		}
@@ -534,12 +534,12 @@ namespace Dorvara.Utilities.Database
 			for( int i = 0; i < dt.GetTags().Length; i++ )
 			{
 				string s = dt.GetTags()[i];
-				if( s == StringTable.bqx( -426038206 ) )
+				if( s == StringTable.GetString( -426038206 ) )
 				{
-					sql += StringTable.bqx( -426039839 );
+					sql += StringTable.GetString( -426039839 );
 					command.Parameters.Add(
 						new SqlParameter(
-							StringTable.bqx( -426039856 ),
+							StringTable.GetString( -426039856 ),
 							GetId( ) ) );
 				}
 				else
@@ -549,14 +549,14 @@ namespace Dorvara.Utilities.Database
 					if( t.abv( ) == MemberKind.Field )
 					{
 						f = (Field)t.abx( );
-						sql += f.GetName() + StringTable.bqx( -426039866 ) + f.GetName();
+						sql += f.GetName() + StringTable.GetString( -426039866 ) + f.GetName();
 						command.Parameters.Add( new SqlParameter(
-							StringTable.bqx( -426039624 ) + f.GetName( ),
+							StringTable.GetString( -426039624 ) + f.GetName( ),
 							GetValueText( s ) ) );
 					}
 				}
 				if( i < dt.GetTags( ).Length - 1 )
-					sql += StringTable.bqx( -426039875 );
+					sql += StringTable.GetString( -426039875 );
 			}
 			return sql;
 		}
@@ -575,7 +575,7 @@ namespace Dorvara.Utilities.Database
 
 			List<FieldBinding> nrp = new List<FieldBinding>();
 
-			StringBuilder statement = new StringBuilder( StringTable.bqx( -426038599 ) );
+			StringBuilder statement = new StringBuilder( StringTable.GetString( -426038599 ) );
 			if( field != null && field.Any<LocalizedText2>( ) )
 			{
 				bool updateSelf = false;
@@ -584,7 +584,7 @@ namespace Dorvara.Utilities.Database
 				{
 					Field fv;
 					DescriptorField t;
-					if( f.GetKey( ) == StringTable.bqx( -426038206 ) )
+					if( f.GetKey( ) == StringTable.GetString( -426038206 ) )
 					{
 						updateSelf = true;
 						continue;
@@ -617,11 +617,11 @@ namespace Dorvara.Utilities.Database
 
 				fields = f1;
 				if( updateSelf )
-					statement.Append( StringTable.bqx( -426039596 ) );
+					statement.Append( StringTable.GetString( -426039596 ) );
 				foreach( Field n in f1 )
-					statement.Append( n.GetName() ).Append( StringTable.bqx( -426037775 ) );
+					statement.Append( n.GetName() ).Append( StringTable.GetString( -426037775 ) );
 				foreach( FieldBinding n in nrp )
-					statement.Append( DataAccessHelpers.BuildLocalizedKeyWithSuffix( n.GetFilter( ), n.GetMember( ).GetLength( ) ) ).Append( StringTable.bqx( -426037775 ) );
+					statement.Append( DataAccessHelpers.BuildLocalizedKeyWithSuffix( n.GetFilter( ), n.GetMember( ).GetLength( ) ) ).Append( StringTable.GetString( -426037775 ) );
 
 
 				if( f1.Count == 0 && nrp.Count == 0 && !updateSelf )
@@ -633,7 +633,7 @@ namespace Dorvara.Utilities.Database
 			else
 			{
 				fields = dt.GetFields( ).Values;
-				statement.Append( StringTable.bqx( -426039887 ) );
+				statement.Append( StringTable.GetString( -426039887 ) );
 			}
 
 			SqlConnection connection = CreateConnection( );
@@ -646,9 +646,9 @@ namespace Dorvara.Utilities.Database
 
 			if( !dt.CanSerialize( ) || id != -1 )
 			{
-				statement.Append( StringTable.bqx( -426039898 ) );
+				statement.Append( StringTable.GetString( -426039898 ) );
 				statement.Append( dt.GetCategoryName() );
-				statement.Append( StringTable.bqx( -426038613 ) );
+				statement.Append( StringTable.GetString( -426038613 ) );
 
 				command = new SqlCommand( );
 				statement.Append( BuildWhereClause( dt, command ) );
@@ -670,14 +670,14 @@ namespace Dorvara.Utilities.Database
 					transaction.Rollback( );
 					connection.Close( );
 
-					throw new MultipleRowsException( StringTable.bqx( -426039910 ) + GetType( ).Name + StringTable.bqx( -426038591 ) );
+					throw new MultipleRowsException( StringTable.GetString( -426039910 ) + GetType( ).Name + StringTable.GetString( -426038591 ) );
 				}
 
-				string sql = statement.ToString( ) + StringTable.bqx( -426039898 ) + dt.GetCategoryName() + StringTable.bqx( -426038613 );
+				string sql = statement.ToString( ) + StringTable.GetString( -426039898 ) + dt.GetCategoryName() + StringTable.GetString( -426038613 );
 
 				for( int dsH = 0; dsH < ck.Length; dsH++ )
 				{
-					sql = sql + ck[dsH].Item1 + StringTable.bqx( -426039866 ) + ck[dsH].Item1 + ( dsH == ck.Length - 1 ? string.Empty : StringTable.bqx( -426039875 ) );
+					sql = sql + ck[dsH].Item1 + StringTable.GetString( -426039866 ) + ck[dsH].Item1 + ( dsH == ck.Length - 1 ? string.Empty : StringTable.GetString( -426039875 ) );
 				}
 
 				command = new SqlCommand( sql )
@@ -687,7 +687,7 @@ namespace Dorvara.Utilities.Database
 				};
 
 				foreach( var pp in ck )
-					command.Parameters.Add( new SqlParameter( StringTable.bqx( -426039624 ) + pp.Item1, pp.Item2 ) );
+					command.Parameters.Add( new SqlParameter( StringTable.GetString( -426039624 ) + pp.Item1, pp.Item2 ) );
 			}
 
 			// fill dataset
@@ -699,7 +699,7 @@ namespace Dorvara.Utilities.Database
 			}
 			catch( SqlException exc )
 			{
-				throw new ApplicationException( exc.Message + StringTable.bqx( -426039632 ) + command.CommandText );
+				throw new ApplicationException( exc.Message + StringTable.GetString( -426039632 ) + command.CommandText );
 			}
 
 			transaction.Commit( );
@@ -708,12 +708,12 @@ namespace Dorvara.Utilities.Database
 			if( dataSet.Tables.Count > 0 && dataSet.Tables[0].Rows.Count > 0 )
 			{
 				if( dataSet.Tables[0].Rows.Count > 1 )
-					throw new MultipleRowsException( StringTable.bqx( -426039943 ) );
+					throw new MultipleRowsException( StringTable.GetString( -426039943 ) );
 
 				DataRow row = dataSet.Tables[0].Rows[0];
-				if( dataSet.Tables[0].Columns[StringTable.bqx( -426038206 )] != null )
+				if( dataSet.Tables[0].Columns[StringTable.GetString( -426038206 )] != null )
 				{
-					object iI = row[StringTable.bqx( -426038206 )];
+					object iI = row[StringTable.GetString( -426038206 )];
 					id = Convert.ToInt32( iI.ToString( ) );
 				}
 
@@ -735,7 +735,7 @@ namespace Dorvara.Utilities.Database
 			ValidateFields( false, field );
 
 			if( !IsValidFilter( field ) )
-				throw new PersistenceException( StringTable.bqx( -426039980 ) );
+				throw new PersistenceException( StringTable.GetString( -426039980 ) );
 
 			foreach( Type tp in GetTypesBaseFirst( ) )
 			{
@@ -748,9 +748,9 @@ namespace Dorvara.Utilities.Database
 
 			// ensure we have required access rights
 			if( dt.CanSerialize( ) && IsNew( ) )
-				throw new InsufficientAccessException( StringTable.bqx( -426040021 ) );
+				throw new InsufficientAccessException( StringTable.GetString( -426040021 ) );
 			if( accessLevel < AccessLevel.Private )
-				throw new InsufficientAccessException( StringTable.bqx( -426040075 ) );
+				throw new InsufficientAccessException( StringTable.GetString( -426040075 ) );
 
 			// translate the fields to update from keys to Fields,
 			// filter out localized and referenced properties
@@ -823,13 +823,13 @@ namespace Dorvara.Utilities.Database
 			// query the foreign table
 			SqlDataReader reader;
 			string paramId = null;
-			DataAccessHelpers.ParseLocalized( iduserForeignField, new CultureInfo( StringTable.bqx( -426038795 ) ) );
+			DataAccessHelpers.ParseLocalized( iduserForeignField, new CultureInfo( StringTable.GetString( -426038795 ) ) );
 			string[] asdf = new string [5];
-			asdf[0] = StringTable.bqx( -426038599 ); 
+			asdf[0] = StringTable.GetString( -426038599 ); 
 			asdf[1] = iduserForeignField; 
-			asdf[2] = StringTable.bqx( -426040149 ); 
+			asdf[2] = StringTable.GetString( -426040149 ); 
 			asdf[3] = paramTable; 
-			asdf[4] = StringTable.bqx( -426040169 );
+			asdf[4] = StringTable.GetString( -426040169 );
 			SqlCommand command, del;
 			string s = string.Concat( asdf );
 			command = new SqlCommand(
@@ -837,7 +837,7 @@ namespace Dorvara.Utilities.Database
 				pm.ra( ),
 				pm.rb( ) );
 			command.Parameters.Add( new SqlParameter(
-				StringTable.bqx( -426039856 ),
+				StringTable.GetString( -426039856 ),
 				foreignId ) );
 			reader = null;
 			try
@@ -846,26 +846,26 @@ namespace Dorvara.Utilities.Database
 			{
 				if( reader != null )
 					reader.Close( );
-				throw new SqlOperationException( exc.Message + StringTable.bqx( -426039525 ) + command.CommandText );
+				throw new SqlOperationException( exc.Message + StringTable.GetString( -426039525 ) + command.CommandText );
 			}
 			// read the foreign id
 			while( reader.Read( ) )
-				paramId = Convert.ToString( reader[StringTable.bqx( -426038777 )] );
+				paramId = Convert.ToString( reader[StringTable.GetString( -426038777 )] );
 			reader.Close( );
 
 			// store the foreign id if found
 			if( paramId != null && paramId.Length > 0 )
 			{
-				string deleteStr = StringTable.bqx( -426040191 ) + dt.GetCategoryName() + StringTable.bqx( -426040205 ) + paramValueField + StringTable.bqx( -426040217 );
+				string deleteStr = StringTable.GetString( -426040191 ) + dt.GetCategoryName() + StringTable.GetString( -426040205 ) + paramValueField + StringTable.GetString( -426040217 );
 				del = new SqlCommand(
 					deleteStr,
 					pm.ra( ),
 					pm.rb( ) );
 				del.Parameters.Add( new SqlParameter(
-					StringTable.bqx( -426039856 ),
+					StringTable.GetString( -426039856 ),
 					GetId( ) ) );
 				del.Parameters.Add( new SqlParameter(
-					StringTable.bqx( -426040247 ),
+					StringTable.GetString( -426040247 ),
 					paramId ) );
 				del.ExecuteNonQuery( );
 			}
@@ -887,7 +887,7 @@ namespace Dorvara.Utilities.Database
 				return;
 
 			if( fi.GetPattern() != null && !fi.GetPattern().Match( fName ).Success )
-				throw new System.FormatException( fi.GetFormat() ?? string.Format( StringTable.bqx( -426040259 ), fi.GetName() ) );
+				throw new System.FormatException( fi.GetFormat() ?? string.Format( StringTable.GetString( -426040259 ), fi.GetName() ) );
 		}
 		/// <summary>
 		/// Validates the values of a field, including its localized and referenced values.
@@ -978,12 +978,12 @@ namespace Dorvara.Utilities.Database
 		/// <param name="processAll">If set, unknown fields cause an exception.</param>
 		public void MapColumnNames( AccessLevel a, bool processAll, string prefix, Dictionary<LocalizedText2,string> pl, LocalizedText2[] field )
 		{
-			string fname = (prefix != null ? prefix + StringTable.bqx( -426038815 ) : string.Empty);
+			string fname = (prefix != null ? prefix + StringTable.GetString( -426038815 ) : string.Empty);
 
 			for( int i = 0; i < field.Length; i++ )
 			{
 				var f = field[i];
-				if ( f.GetKey() == StringTable.bqx( -426038206 ) )
+				if ( f.GetKey() == StringTable.GetString( -426038206 ) )
 				{
 					if( !pl.ContainsKey(f) ) 
 						pl.Add(f, fname + f.GetKey() );
@@ -997,13 +997,13 @@ namespace Dorvara.Utilities.Database
 
 					if( m == null || m.abv() != MemberKind.Field) 
 						if( processAll ) 
-							throw new System.ApplicationException( StringTable.bqx( -426040296 ) + f.GetKey() + StringTable.bqx( -426040314 ) );
+							throw new System.ApplicationException( StringTable.GetString( -426040296 ) + f.GetKey() + StringTable.GetString( -426040314 ) );
 
 					if( m!=null && m.abv()==MemberKind.Field )
 					{
 						Field ki = (Field)m.abx();
 						if( ki.GetReadAccess() > a )
-							throw new PersistenceException( StringTable.bqx( -426040332 ) + f.GetKey() + StringTable.bqx( -426040358 ) );
+							throw new PersistenceException( StringTable.GetString( -426040332 ) + f.GetKey() + StringTable.GetString( -426040358 ) );
 
 						if( f.GetKey()!=ki.GetName())
 						{
@@ -1014,9 +1014,9 @@ namespace Dorvara.Utilities.Database
 						if( f.GetValue()!=null || ki.GetFieldInfo().FieldType == typeof( LocalizedText ) )
 							pl.Add( f, fname + DataAccessHelpers.BuildLocalizedKeyWithSuffix( f, ki.GetLength() ) );
 						else
-						{ if( !pl.ContainsKey( f ) ) pl.Add( f, fname + f.GetKey() + StringTable.bqx( -426040385 ) + DataAccessHelpers.GetLocalizedKey( f ) ); }
+						{ if( !pl.ContainsKey( f ) ) pl.Add( f, fname + f.GetKey() + StringTable.GetString( -426040385 ) + DataAccessHelpers.GetLocalizedKey( f ) ); }
 					}
-					else { if( !pl.ContainsKey( f ) ) pl.Add( f, f.GetKey() + StringTable.bqx( -426040385 ) + DataAccessHelpers.GetLocalizedKey( f ) ); }
+					else { if( !pl.ContainsKey( f ) ) pl.Add( f, f.GetKey() + StringTable.GetString( -426040385 ) + DataAccessHelpers.GetLocalizedKey( f ) ); }
 				}
 			}
 		}
@@ -1044,18 +1044,18 @@ namespace Dorvara.Utilities.Database
 				if( f != null )
 				{
 					if( !f.GetFieldInfo().FieldType.IsSubclassOf(typeof(PersistentInformation) ))
-						throw new System.ApplicationException( StringTable.bqx( -426040296 ) + fieldName + StringTable.bqx( -426040398 ) );
+						throw new System.ApplicationException( StringTable.GetString( -426040296 ) + fieldName + StringTable.GetString( -426040398 ) );
 
 					f.GetFieldInfo().SetValue(this, obj);
 					return;
 				}
 			}
-			throw new System.ApplicationException( StringTable.bqx( -426040296 ) + fieldName + StringTable.bqx( -426040314 ) );
+			throw new System.ApplicationException( StringTable.GetString( -426040296 ) + fieldName + StringTable.GetString( -426040314 ) );
 		}
 
 		public void SetField( string fe, string value )
 		{
-			SetFieldWithCulture( fe, value, new CultureInfo( StringTable.bqx( -426038795 ) ) );
+			SetFieldWithCulture( fe, value, new CultureInfo( StringTable.GetString( -426038795 ) ) );
 		}
 		public void SetFieldWithCulture( string fe, string value, CultureInfo culture )
 		{
@@ -1101,7 +1101,7 @@ namespace Dorvara.Utilities.Database
 
 						PersistentInformation iobj = (PersistentInformation)Activator.CreateInstance( f.GetFieldInfo( ).FieldType );
 						if( !DataAccessHelpers.IsValidEmail( value ) )
-							throw new System.FormatException( StringTable.bqx( -426040429 ) + value + StringTable.bqx( -426040450 ) + fL.GetKey( ) + StringTable.bqx( -426038710 ) );
+							throw new System.FormatException( StringTable.GetString( -426040429 ) + value + StringTable.GetString( -426040450 ) + fL.GetKey( ) + StringTable.GetString( -426038710 ) );
 
 						iobj.SetId( Convert.ToInt32( value ) );
 						PersistentInformation ka = iobj; ka.accessLevel = AccessLevel.Reconstruct;
@@ -1118,7 +1118,7 @@ namespace Dorvara.Utilities.Database
 					else if( f.GetFieldInfo( ).FieldType == typeof( byte ) )
 						f.GetFieldInfo( ).SetValue( this, Convert.ToByte( value ) );
 					else if( f.GetFieldInfo().FieldType == typeof( bool ))
-					{ if( value!=null )f.GetFieldInfo().SetValue( this, (value.ToLower() == StringTable.bqx( -426038084 )) ); }
+					{ if( value!=null )f.GetFieldInfo().SetValue( this, (value.ToLower() == StringTable.GetString( -426038084 )) ); }
 					else if( f.GetFieldInfo( ).FieldType == typeof( DateTime ) )
 						f.GetFieldInfo( ).SetValue( this, Convert.ToDateTime( value ) );
 					else if( f.GetFieldInfo( ).FieldType == typeof( decimal ) )
@@ -1131,7 +1131,7 @@ namespace Dorvara.Utilities.Database
 					else if( f.GetFieldInfo().FieldType.IsSubclassOf( typeof( Enum ) ))
 						f.GetFieldInfo().SetValue( this, Enum.Parse( f.GetFieldInfo().FieldType, value, true ) );
 					else
-						throw new System.ApplicationException( StringTable.bqx( -426040490 ) + fe + StringTable.bqx( -426040513 ) );
+						throw new System.ApplicationException( StringTable.GetString( -426040490 ) + fe + StringTable.GetString( -426040513 ) );
 				}
 				else if( m.abv()==MemberKind.FieldInfo && ((FieldInfo)m.abx()).FieldType == typeof(string) )
 				{
@@ -1149,7 +1149,7 @@ namespace Dorvara.Utilities.Database
 			}
 
 			if( throwIfNotFound )
-				throw new System.ApplicationException( StringTable.bqx( -426040296 ) + fe + StringTable.bqx( -426040314 ) );
+				throw new System.ApplicationException( StringTable.GetString( -426040296 ) + fe + StringTable.GetString( -426040314 ) );
 		}
 
 		/// <summary>
@@ -1158,7 +1158,7 @@ namespace Dorvara.Utilities.Database
 		/// <param name="fe">The field to get the value for.</param>
 		public string GetValueText( string fe )
 		{
-			return FormatFieldValue( fe, new CultureInfo( StringTable.bqx( -426038795 ) ) );
+			return FormatFieldValue( fe, new CultureInfo( StringTable.GetString( -426038795 ) ) );
 		}
 
 		/// <summary>
@@ -1168,9 +1168,9 @@ namespace Dorvara.Utilities.Database
 		/// <param name="culture">The culture to get the value for.</param>
 		public string FormatFieldValue( string fe, CultureInfo culture )
 		{
-			if( fe == StringTable.bqx( -426038206 ) ) 
+			if( fe == StringTable.GetString( -426038206 ) ) 
 				return id.ToString( );
-			if( fe == StringTable.bqx( -426040537 ) )
+			if( fe == StringTable.GetString( -426040537 ) )
 				return GetAccessLevel().ToString();
 
 			Field f;
@@ -1218,7 +1218,7 @@ namespace Dorvara.Utilities.Database
 				}
 				catch(System.Reflection.TargetInvocationException exc)
 				{
-					throw new ApplicationException( StringTable.bqx( -426040555 ) + dmA.GetKey() + StringTable.bqx( -426040588 ) + exc.InnerException.Message );
+					throw new ApplicationException( StringTable.GetString( -426040555 ) + dmA.GetKey() + StringTable.GetString( -426040588 ) + exc.InnerException.Message );
 				}
 			}
 			return null;
@@ -1242,10 +1242,10 @@ namespace Dorvara.Utilities.Database
 					try
 					{return (QueryResult)m.Invoke(this, p);}
 					catch( System.Reflection.TargetInvocationException exc )
-					{ throw new ApplicationException( exc.InnerException.Message + StringTable.bqx( -426038873 ) + exc.InnerException.StackTrace + StringTable.bqx( -426040598 ) ); }
+					{ throw new ApplicationException( exc.InnerException.Message + StringTable.GetString( -426038873 ) + exc.InnerException.StackTrace + StringTable.GetString( -426040598 ) ); }
 				}
 			}
-			throw new ApplicationException( StringTable.bqx( -426040606 ) + fi + StringTable.bqx( -426040314 ) );
+			throw new ApplicationException( StringTable.GetString( -426040606 ) + fi + StringTable.GetString( -426040314 ) );
 		}
 		#endregion
 
@@ -1256,8 +1256,8 @@ namespace Dorvara.Utilities.Database
 		/// </summary>
 		private SqlCommand BuildUpdateCommand( PersistentInformationDescriptor dt, IEnumerable<Field> field, IEnumerable<FieldBinding> nrp )
 		{
-			StringBuilder update = new StringBuilder( StringTable.bqx( -426040191 ) );
-			update.Append( dt.GetCategoryName() ).Append( StringTable.bqx( -426040205 ) );
+			StringBuilder update = new StringBuilder( StringTable.GetString( -426040191 ) );
+			update.Append( dt.GetCategoryName() ).Append( StringTable.GetString( -426040205 ) );
 			SqlCommand command;
 
 			bool sth = false;
@@ -1268,7 +1268,7 @@ namespace Dorvara.Utilities.Database
 				{
 					if( ly.GetConverter() != FieldKind.Optional || ly.GetFieldInfo().GetValue( this ) != null )
 					{
-						update.Append( ly.GetName() ).Append( StringTable.bqx( -426039866 ) ).Append( ly.GetName() ).Append( StringTable.bqx( -426037775 ) );
+						update.Append( ly.GetName() ).Append( StringTable.GetString( -426039866 ) ).Append( ly.GetName() ).Append( StringTable.GetString( -426037775 ) );
 						sth = true;
 					}
 				}
@@ -1281,7 +1281,7 @@ namespace Dorvara.Utilities.Database
 			{
 				// remove last separator
 				update.Remove( update.Length - 2, 2 );
-				update.Append( StringTable.bqx( -426038613 ) ).Append( BuildWhereClause( dt, command ) );
+				update.Append( StringTable.GetString( -426038613 ) ).Append( BuildWhereClause( dt, command ) );
 			}
 
 			foreach( FieldBinding p in nrp )
@@ -1292,48 +1292,48 @@ namespace Dorvara.Utilities.Database
 					if( p.GetMember().GetConverter()!=FieldKind.Optional || p.GetMember().GetFieldInfo().GetValue(this)!=null)
 					{
 						if( p.GetReference() != null )
-							update.Append( StringTable.bqx( -426040191 ) )
-								.Append( dt.GetCategoryName() ).Append( StringTable.bqx( -426040205 ) )
+							update.Append( StringTable.GetString( -426040191 ) )
+								.Append( dt.GetCategoryName() ).Append( StringTable.GetString( -426040205 ) )
 								.Append( p.GetFilter().GetKey() )
-								.Append( StringTable.bqx( -426040626 ) )
+								.Append( StringTable.GetString( -426040626 ) )
 								.Append( p.GetFilter().GetValue() )
-								.Append( StringTable.bqx( -426040660 ) )
+								.Append( StringTable.GetString( -426040660 ) )
 								.Append( p.GetFilter().GetValue() )
-								.Append( StringTable.bqx( -426040685 ) )
-								.Append( StringTable.bqx( -426040191 ) )
-								.Append( dt.GetCategoryName() ).Append( StringTable.bqx( -426040205 ) )
+								.Append( StringTable.GetString( -426040685 ) )
+								.Append( StringTable.GetString( -426040191 ) )
+								.Append( dt.GetCategoryName() ).Append( StringTable.GetString( -426040205 ) )
 								.Append( p.GetFilter().GetKey() )
-								.Append( StringTable.bqx( -426040626 ) )
+								.Append( StringTable.GetString( -426040626 ) )
 								.Append( p.GetFilter().GetValue() ).Append( '/' ).Append( p.GetFilter().GetCulture() )
-								.Append( StringTable.bqx( -426040739 ) ).Append( p.GetFilter().GetCulture() )
-								.Append( StringTable.bqx( -426039239 ) ).Append( p.GetFilter().GetCulture() )
-								.Append( StringTable.bqx( -426040759 ) ).Append( p.GetFilter().GetCulture() )
-								.Append( StringTable.bqx( -426040771 ) ).Append( p.GetFilter().GetValue() )
-								.Append( StringTable.bqx( -426040804 ) )
-								.Append( StringTable.bqx( -426040191 ) )
-								.Append( dt.GetCategoryName() ).Append( StringTable.bqx( -426040205 ) )
+								.Append( StringTable.GetString( -426040739 ) ).Append( p.GetFilter().GetCulture() )
+								.Append( StringTable.GetString( -426039239 ) ).Append( p.GetFilter().GetCulture() )
+								.Append( StringTable.GetString( -426040759 ) ).Append( p.GetFilter().GetCulture() )
+								.Append( StringTable.GetString( -426040771 ) ).Append( p.GetFilter().GetValue() )
+								.Append( StringTable.GetString( -426040804 ) )
+								.Append( StringTable.GetString( -426040191 ) )
+								.Append( dt.GetCategoryName() ).Append( StringTable.GetString( -426040205 ) )
 								.Append( p.GetFilter().GetKey() )
-								.Append( StringTable.bqx( -426040834 ) )
+								.Append( StringTable.GetString( -426040834 ) )
 								.Append( p.GetFilter().GetValue() ).Append( '/' ).Append( p.GetFilter().GetCulture() )
-								.Append( StringTable.bqx( -426040867 ) )
-								.Append( p.GetFilter().GetKey() ).Append( StringTable.bqx( -426038213 ) ).Append( p.GetFilter().GetValue() ).Append( StringTable.bqx( -426038213 ) ).Append( p.GetFilter().GetCulture() )
-								.Append( StringTable.bqx( -426040908 ) );
+								.Append( StringTable.GetString( -426040867 ) )
+								.Append( p.GetFilter().GetKey() ).Append( StringTable.GetString( -426038213 ) ).Append( p.GetFilter().GetValue() ).Append( StringTable.GetString( -426038213 ) ).Append( p.GetFilter().GetCulture() )
+								.Append( StringTable.GetString( -426040908 ) );
 						else
-							update.Append( StringTable.bqx( -426040191 ) )
-								.Append( dt.GetCategoryName() ).Append( StringTable.bqx( -426040205 ) )
+							update.Append( StringTable.GetString( -426040191 ) )
+								.Append( dt.GetCategoryName() ).Append( StringTable.GetString( -426040205 ) )
 								.Append( p.GetFilter().GetKey() )
-								.Append( StringTable.bqx( -426040626 ) ).Append( p.GetFilter().GetCulture() )
-								.Append( StringTable.bqx( -426040739 ) ).Append( p.GetFilter().GetCulture() )
-								.Append( StringTable.bqx( -426039239 ) ).Append( p.GetFilter().GetCulture() )
-								.Append( StringTable.bqx( -426040759 ) ).Append( p.GetFilter().GetCulture() )
-								.Append( StringTable.bqx( -426040936 ) )
-								.Append( StringTable.bqx( -426040191 ) )
-								.Append( dt.GetCategoryName() ).Append( StringTable.bqx( -426040205 ) )
+								.Append( StringTable.GetString( -426040626 ) ).Append( p.GetFilter().GetCulture() )
+								.Append( StringTable.GetString( -426040739 ) ).Append( p.GetFilter().GetCulture() )
+								.Append( StringTable.GetString( -426039239 ) ).Append( p.GetFilter().GetCulture() )
+								.Append( StringTable.GetString( -426040759 ) ).Append( p.GetFilter().GetCulture() )
+								.Append( StringTable.GetString( -426040936 ) )
+								.Append( StringTable.GetString( -426040191 ) )
+								.Append( dt.GetCategoryName() ).Append( StringTable.GetString( -426040205 ) )
 								.Append( p.GetFilter().GetKey() )
-								.Append( StringTable.bqx( -426040834 ) ).Append( p.GetFilter().GetCulture() )
-								.Append( StringTable.bqx( -426040867 ) )
-								.Append( p.GetFilter().GetKey() ).Append( StringTable.bqx( -426038213 ) ).Append( p.GetFilter().GetCulture() )
-								.Append( StringTable.bqx( -426040908 ) );
+								.Append( StringTable.GetString( -426040834 ) ).Append( p.GetFilter().GetCulture() )
+								.Append( StringTable.GetString( -426040867 ) )
+								.Append( p.GetFilter().GetKey() ).Append( StringTable.GetString( -426038213 ) ).Append( p.GetFilter().GetCulture() )
+								.Append( StringTable.GetString( -426040908 ) );
 						sth = true;
 					}
 				}
@@ -1345,7 +1345,7 @@ namespace Dorvara.Utilities.Database
 
 			// make sure the id parameter is set
 			if( command.Parameters.Count == 0 )
-				command.Parameters.Add(new SqlParameter( StringTable.bqx( -426039856 ), GetId()));
+				command.Parameters.Add(new SqlParameter( StringTable.GetString( -426039856 ), GetId()));
 
 			// fill in the values for the parameters in the command-string
 			FillParameters( command, false, field, nrp );
@@ -1399,14 +1399,14 @@ namespace Dorvara.Utilities.Database
 				{
 					if( p.GetFilter().GetValue() != null )
 					{
-						var sASdf = p.GetFilter().GetKey() + StringTable.bqx( -426038213 ) + p.GetFilter().GetValue() + StringTable.bqx( -426038213 ) + p.GetFilter().GetCulture();
+						var sASdf = p.GetFilter().GetKey() + StringTable.GetString( -426038213 ) + p.GetFilter().GetValue() + StringTable.GetString( -426038213 ) + p.GetFilter().GetCulture();
 						var d23r32 = dr[sASdf];
 						if( d23r32 != null && d23r32 != DBNull.Value )
 							p.GetReference().avm( p.GetFilter(), d23r32.ToString() );
 					}
 					else
 					{
-						object d23r = dr[p.GetFilter().GetKey() + StringTable.bqx( -426038213 ) + p.GetFilter().GetCulture()];
+						object d23r = dr[p.GetFilter().GetKey() + StringTable.GetString( -426038213 ) + p.GetFilter().GetCulture()];
 						if( d23r != null && d23r != DBNull.Value )
 							p.GetText().amh( p.GetFilter().GetCulture(), d23r.ToString() );
 					}
@@ -1432,9 +1432,9 @@ namespace Dorvara.Utilities.Database
 
 				if( forceAll || (int)GetAccessLevel() >= (int)f.GetWriteAccess() && ( f.GetConverter() != FieldKind.Optional || o != null ) )
 				{
-					if( f.GetName().StartsWith( StringTable.bqx( -426040985 ) ) )
+					if( f.GetName().StartsWith( StringTable.GetString( -426040985 ) ) )
 					{
-						string p = StringTable.bqx( -426039624 ) + f.GetName();
+						string p = StringTable.GetString( -426039624 ) + f.GetName();
 						command.Parameters.Add( p, SqlDbType.SmallDateTime );
 						command.Parameters[p].Value = ( (DateTime)o ).ToString();
 						continue;
@@ -1443,18 +1443,18 @@ namespace Dorvara.Utilities.Database
 					{
 						PersistentInformation obj = (PersistentInformation)o;
 
-						command.Parameters.Add( new SqlParameter( StringTable.bqx( -426039624 ) + f.GetName(),
+						command.Parameters.Add( new SqlParameter( StringTable.GetString( -426039624 ) + f.GetName(),
 							obj != null ? (object)obj.GetId() : DBNull.Value ) );
 					}
 					else if( f.GetFieldInfo( ).FieldType == typeof( decimal ) )
 					{
 						decimal m;
 						m = (decimal)o;
-						command.Parameters.Add( new SqlParameter( StringTable.bqx( -426039624 ) + f.GetName( ),
+						command.Parameters.Add( new SqlParameter( StringTable.GetString( -426039624 ) + f.GetName( ),
 							m == -1m ? (object)DBNull.Value : o ) );
 					}
 					else
-						command.Parameters.Add( new SqlParameter( StringTable.bqx( -426039624 ) + f.GetName(), o == null ? (object)DBNull.Value : o ) );
+						command.Parameters.Add( new SqlParameter( StringTable.GetString( -426039624 ) + f.GetName(), o == null ? (object)DBNull.Value : o ) );
 				}
 			}
 			
@@ -1465,8 +1465,8 @@ namespace Dorvara.Utilities.Database
 				if( p.GetReference() != null )
 				{ s = p.GetReference().avl( p.GetFilter() ); } else
 				{ s = p.GetText().amg( p.GetFilter().GetCulture() ); }
-				s = s == null || s.Length == 0 ? StringTable.bqx( -426039632 ) : s;
-				command.Parameters.Add( new SqlParameter( p.GetFilter().GetKey() + StringTable.bqx( -426038213 ) + ( p.GetReference()!=null ? p.GetFilter().GetValue() + StringTable.bqx( -426038213 ) : string.Empty ) + p.GetFilter().GetCulture(), s ) );
+				s = s == null || s.Length == 0 ? StringTable.GetString( -426039632 ) : s;
+				command.Parameters.Add( new SqlParameter( p.GetFilter().GetKey() + StringTable.GetString( -426038213 ) + ( p.GetReference()!=null ? p.GetFilter().GetValue() + StringTable.GetString( -426038213 ) : string.Empty ) + p.GetFilter().GetCulture(), s ) );
 			}
 		}
 		#endregion
@@ -1497,13 +1497,13 @@ namespace Dorvara.Utilities.Database
 			DateTime d = new DateTime();
 			foreach( Type tp in GetTypesBaseFirst( ) )
 			{
-				fObj = GetDescriptor( tp ).GetFields()[StringTable.bqx( -426040998 )];
+				fObj = GetDescriptor( tp ).GetFields()[StringTable.GetString( -426040998 )];
 				if( fObj != null )
 				{
-					SqlCommand command = new SqlCommand( StringTable.bqx( -426041017 )
+					SqlCommand command = new SqlCommand( StringTable.GetString( -426041017 )
 							+ GetDescriptor( tp ).GetCategoryName()
-							+ StringTable.bqx( -426040169 ) );
-					command.Parameters.Add( new SqlParameter( StringTable.bqx( -426039856 ), GetId() ) );
+							+ StringTable.GetString( -426040169 ) );
+					command.Parameters.Add( new SqlParameter( StringTable.GetString( -426039856 ), GetId() ) );
 					var pm = CreateConnection();
 					pm.Open();
 					var t1 = pm.BeginTransaction(IsolationLevel.ReadUncommitted);
@@ -1512,7 +1512,7 @@ namespace Dorvara.Utilities.Database
 
 					SqlDataReader reader = command.ExecuteReader();
 					while( reader.Read() )
-						d = Convert.ToDateTime(reader[StringTable.bqx( -426038777 )]);
+						d = Convert.ToDateTime(reader[StringTable.GetString( -426038777 )]);
 					reader.Close();
 					t1.Commit();
 					pm.Close();
@@ -1533,7 +1533,7 @@ namespace Dorvara.Utilities.Database
 
 			foreach( Type tp in GetTypesBaseFirst( ) )
 			{
-				fObj = GetDescriptor( tp ).GetFields()[ StringTable.bqx( -426040998 ) ];
+				fObj = GetDescriptor( tp ).GetFields()[ StringTable.GetString( -426040998 ) ];
 				if( fObj != null )
 				{
 					fObj.GetFieldInfo().SetValue( this, DateTime.UtcNow );
@@ -1541,7 +1541,7 @@ namespace Dorvara.Utilities.Database
 					accessLevel = AccessLevel.System;
 					try
 					{
-						UpdateFields( GetDescriptor( tp ), pm, new LocalizedText2[] { new LocalizedText2( StringTable.bqx( -426040998 ), null, null) } );
+						UpdateFields( GetDescriptor( tp ), pm, new LocalizedText2[] { new LocalizedText2( StringTable.GetString( -426040998 ), null, null) } );
 						return;
 					}
 					catch( Exception )
@@ -1549,7 +1549,7 @@ namespace Dorvara.Utilities.Database
 				}
 
 			}
-			throw new ApplicationException( StringTable.bqx( -426041060 ) );
+			throw new ApplicationException( StringTable.GetString( -426041060 ) );
 		}
 
 		#endregion

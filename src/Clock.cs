@@ -1,0 +1,9 @@
+using System.Diagnostics;
+
+internal static class Clock
+{
+    public static long GetTimestamp()
+    {
+        return Stopwatch.GetTimestamp();
+    }
+}

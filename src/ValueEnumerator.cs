@@ -1,0 +1,8 @@
+internal interface ValueEnumerator<T>
+{
+    bool MoveNext();
+
+    T GetCurrent();
+
+    void Dispose();
+}

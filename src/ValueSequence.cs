@@ -1,0 +1,4 @@
+internal interface ValueSequence<T>
+{
+    ValueEnumerator<T> GetEnumerator();
+}
