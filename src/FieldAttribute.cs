@@ -12,6 +12,11 @@ internal sealed class FieldAttribute : Attribute
     public FieldKind ValueType;
     public bool IsIndexed;
     public bool IsNullable;
+    public string Pattern;
+    public string Format;
+    public bool Required;
+    public bool Ignored;
+    public bool ReadOnly;
     /// <summary>
     /// Defaults are public read, private write and a maximum length of 512, unless set in the
     /// attribute.

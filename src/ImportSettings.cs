@@ -16,7 +16,7 @@ internal sealed class ImportSettings {
     /// Culture falls back to a fixed one when null, and a null label becomes empty. Mappings are
     /// rebuilt empty on each call.
     /// </summary>
-    private void Initialize(string source, string label, int offset, int limit, int count, string mappingList, CultureInfo culture) {
+    public ImportSettings(string source, string label, int offset, int limit, int count, string mappingList, CultureInfo culture) {
         this.SetStrict(false);
         this.SetSource(source);
         this.SetLabel(label != null ? label : string.Empty);

@@ -254,15 +254,15 @@ namespace Dorvara.Utilities.Database
 				if( grp1 == null )
 					continue;
 
-				if( grp1.avo() != null )
-					foreach( string k in grp1.avo().Keys )
+				if( grp1.GetEntries() != null )
+					foreach( string k in grp1.GetEntries().Keys )
 					{
-						LocalizedText grn1 = grp1.avo()[k];
+						LocalizedText grn1 = grp1.GetEntries()[k];
 
 						if( grn1 == null ) 
 							continue;
-						if( grn1.amj() != null )
-							foreach( CultureInfo ci1 in grn1.amj().Keys )
+						if( grn1.GetTextMap() != null )
+							foreach( CultureInfo ci1 in grn1.GetTextMap().Keys )
 							{
 								FieldBinding p = new FieldBinding( );
 								p.SetMember( f );
@@ -280,7 +280,7 @@ namespace Dorvara.Utilities.Database
 				LocalizedText lls = (LocalizedText)f.GetFieldInfo().GetValue( this );
 				if( lls == null )
 					continue;
-				foreach( CultureInfo k in lls.amj().Keys )
+				foreach( CultureInfo k in lls.GetTextMap().Keys )
 				{
 					FieldBinding p = new FieldBinding( );
 					p.SetMember( f );
@@ -354,7 +354,7 @@ namespace Dorvara.Utilities.Database
 						grp = (ReferenceValue)f.GetFieldInfo( ).GetValue( this );
 						command.Parameters.Add( new SqlParameter(
 							StringTable.GetString( -426039624 ) + f.GetName( ),
-							grp == null ? StringTable.GetString( -426039632 ) : grp.avn( ) ) );
+							grp == null ? StringTable.GetString( -426039632 ) : grp.Serialize( ) ) );
 					}
 				}
 				foreach( Field f in dt.GetSecondaryFields( ).Values )
@@ -367,7 +367,7 @@ namespace Dorvara.Utilities.Database
 						grn = (LocalizedText)f.GetFieldInfo( ).GetValue( this );
 						command.Parameters.Add( new SqlParameter(
 							StringTable.GetString( -426039624 ) + f.GetName( ),
-							grn == null ? StringTable.GetString( -426039632 ) : grn.ami( ) ) );
+							grn == null ? StringTable.GetString( -426039632 ) : grn.ToMarkup( ) ) );
 					}
 				}
 				statement.Remove( statement.Length - 2, 2 ); // remove the last separator
@@ -904,18 +904,18 @@ namespace Dorvara.Utilities.Database
 				ml = (ReferenceValue)o;
 				if( ml != null )
 				{
-					if( foField.GetKey( )==null && ml.avo() != null )
+					if( foField.GetKey( )==null && ml.GetEntries() != null )
 					{
-						foreach( LocalizedText lls1 in ml.avo( ).Values )
+						foreach( LocalizedText lls1 in ml.GetEntries( ).Values )
 						{
-							if( lls1.amj() != null )
-								foreach( string s1 in lls1.amj().Values )
+							if( lls1.GetTextMap() != null )
+								foreach( string s1 in lls1.GetTextMap().Values )
 									ValidateFieldValue( fi, s1, foField );
 						}
 					}
 					else
 					{
-						ValidateFieldValue( fi, ml.avl(foField), foField );
+						ValidateFieldValue( fi, ml.GetValue(foField), foField );
 						return;
 					}
 				}
@@ -925,14 +925,14 @@ namespace Dorvara.Utilities.Database
 				lls = (LocalizedText)o;
 				if( lls != null )
 				{
-					if( foField.GetKey() == null && lls.amj() != null )
+					if( foField.GetKey() == null && lls.GetTextMap() != null )
 					{
-						foreach( string s in lls.amj( ).Values )
+						foreach( string s in lls.GetTextMap( ).Values )
 							ValidateFieldValue( fi, s, foField );
 					}
 					else
 					{
-						ValidateFieldValue( fi, lls.amg( foField.GetCulture( ) ), foField );
+						ValidateFieldValue( fi, lls.GetText( foField.GetCulture( ) ), foField );
 						return;
 					}
 				}
@@ -1084,12 +1084,12 @@ namespace Dorvara.Utilities.Database
 					if( fL.GetValue() != null && f.GetFieldInfo().FieldType == typeof( ReferenceValue ) )
 					{
 						ReferenceValue ml = GetOrCreate<ReferenceValue>( f.GetFieldInfo() );
-						ml.avm( fL, value );
+						ml.SetValue( fL, value );
 					}
 					else if( f.GetFieldInfo().FieldType == typeof( LocalizedText ) )
 					{
 						LocalizedText lls = GetOrCreate<LocalizedText>( f.GetFieldInfo() );
-						lls.amh( fL.GetCulture( ), value );
+						lls.SetText( fL.GetCulture( ), value );
 					}
 					else if( f.GetFieldInfo( ).FieldType.IsSubclassOf( typeof( PersistentInformation ) ) )
 					{
@@ -1194,12 +1194,12 @@ namespace Dorvara.Utilities.Database
 							if( dmA.GetValue() != null && f.GetFieldInfo().FieldType == typeof( ReferenceValue ) )
 							{
 								ml = (ReferenceValue)f.GetFieldInfo().GetValue( this );
-								val = ml == null ? null : ml.avl(dmA);
+								val = ml == null ? null : ml.GetValue(dmA);
 							}
 							else if( f.GetFieldInfo().FieldType == typeof( LocalizedText ) )
 							{
 								lls = (LocalizedText)f.GetFieldInfo().GetValue( this );
-								val = lls == null ? null : lls.amg(dmA.GetCulture());
+								val = lls == null ? null : lls.GetText(dmA.GetCulture());
 							}
 							else
 							{
@@ -1402,13 +1402,13 @@ namespace Dorvara.Utilities.Database
 						var sASdf = p.GetFilter().GetKey() + StringTable.GetString( -426038213 ) + p.GetFilter().GetValue() + StringTable.GetString( -426038213 ) + p.GetFilter().GetCulture();
 						var d23r32 = dr[sASdf];
 						if( d23r32 != null && d23r32 != DBNull.Value )
-							p.GetReference().avm( p.GetFilter(), d23r32.ToString() );
+							p.GetReference().SetValue( p.GetFilter(), d23r32.ToString() );
 					}
 					else
 					{
 						object d23r = dr[p.GetFilter().GetKey() + StringTable.GetString( -426038213 ) + p.GetFilter().GetCulture()];
 						if( d23r != null && d23r != DBNull.Value )
-							p.GetText().amh( p.GetFilter().GetCulture(), d23r.ToString() );
+							p.GetText().SetText( p.GetFilter().GetCulture(), d23r.ToString() );
 					}
 				}
 			}
@@ -1463,8 +1463,8 @@ namespace Dorvara.Utilities.Database
 				string s;
 				s = null;
 				if( p.GetReference() != null )
-				{ s = p.GetReference().avl( p.GetFilter() ); } else
-				{ s = p.GetText().amg( p.GetFilter().GetCulture() ); }
+				{ s = p.GetReference().GetValue( p.GetFilter() ); } else
+				{ s = p.GetText().GetText( p.GetFilter().GetCulture() ); }
 				s = s == null || s.Length == 0 ? StringTable.GetString( -426039632 ) : s;
 				command.Parameters.Add( new SqlParameter( p.GetFilter().GetKey() + StringTable.GetString( -426038213 ) + ( p.GetReference()!=null ? p.GetFilter().GetValue() + StringTable.GetString( -426038213 ) : string.Empty ) + p.GetFilter().GetCulture(), s ) );
 			}

@@ -71,8 +71,8 @@ namespace Dorvara.Utilities.Database
 						field.SetPattern(new Regex(fieldAttribute.Pattern, RegexOptions.Compiled | RegexOptions.IgnoreCase));
 					field.SetFormat(fieldAttribute.Format);
 					field.SetRequired(fieldAttribute.Required);
-					field.SetConverter(fieldAttribute.Converter);
-					field.SetLength(fieldAttribute.Length);
+					field.SetConverter(fieldAttribute.ValueType);
+					field.SetLength(fieldAttribute.MaxLength);
 					field.SetIgnored(fieldAttribute.Ignored);
 					field.SetReadOnly(fieldAttribute.ReadOnly);
 					// A field whose type derives from PersistentInformation is named "Key" plus
@@ -111,7 +111,7 @@ namespace Dorvara.Utilities.Database
 					}
 
 					DescriptorField binding = new DescriptorField();
-					binding.SetKind(MemberKind.PersistentField);
+					binding.SetKind(MemberKind.Field);
 					binding.SetSource(field);
 					this.GetBindings().Add(fieldInfo.Name, binding);
 				}
@@ -120,7 +120,7 @@ namespace Dorvara.Utilities.Database
 				else if (labelAttributes.Length > 0)
 				{
 					DescriptorField binding = new DescriptorField();
-					binding.SetKind(MemberKind.Field);
+					binding.SetKind(MemberKind.FieldInfo);
 					binding.SetSource(fieldInfo);
 					// The label text, or the field name when the label is null, is the binding
 					// key; a key already used by another field, property or label makes Add throw.
@@ -164,7 +164,7 @@ namespace Dorvara.Utilities.Database
 				if (labelAttributes.Length > 0)
 				{
 					DescriptorField binding = new DescriptorField();
-					binding.SetKind(MemberKind.Property);
+					binding.SetKind(MemberKind.PropertyInfo);
 					binding.SetSource(propertyInfo);
 					this.GetBindings().Add(labelAttributes[0].GetLabel() != null ? labelAttributes[0].GetLabel() : propertyInfo.Name, binding);
 				}

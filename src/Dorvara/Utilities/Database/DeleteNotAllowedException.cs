@@ -1,0 +1,10 @@
+namespace Dorvara.Utilities.Database
+{
+	internal class DeleteNotAllowedException : PersistenceException
+	{
+		public DeleteNotAllowedException(string message)
+			: base(message)
+		{
+		}
+	}
+}

@@ -1,0 +1,31 @@
+namespace Dorvara.Utilities.Database
+{
+	/// <summary>
+	/// A named member of a persistent type: its kind and the Field, FieldInfo or PropertyInfo it stands for.
+	/// </summary>
+	internal sealed class DescriptorField
+	{
+		private MemberKind kind;
+		private object source;
+
+		public MemberKind abv()
+		{
+			return kind;
+		}
+
+		public void SetKind(MemberKind value)
+		{
+			kind = value;
+		}
+
+		public object abx()
+		{
+			return source;
+		}
+
+		public void SetSource(object value)
+		{
+			source = value;
+		}
+	}
+}

@@ -1,0 +1,10 @@
+namespace Dorvara.Utilities.Database
+{
+	internal class InsufficientAccessException : PersistenceException
+	{
+		public InsufficientAccessException(string message)
+			: base(message)
+		{
+		}
+	}
+}

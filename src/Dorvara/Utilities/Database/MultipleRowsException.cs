@@ -1,0 +1,10 @@
+namespace Dorvara.Utilities.Database
+{
+	internal class MultipleRowsException : PersistenceException
+	{
+		public MultipleRowsException(string message)
+			: base(message)
+		{
+		}
+	}
+}

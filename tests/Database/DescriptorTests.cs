@@ -1,0 +1,53 @@
+#pragma warning disable CS0649
+using System.Globalization;
+using System.Reflection;
+using Dorvara.Utilities.Database;
+using Xunit;
+
+[Config(Name = "Records", Tag = "Key,Code")]
+internal class DescribedRecord : PersistentInformation
+{
+    [Field(Pattern = "^[a-z]+$", Required = true, MaxLength = 20, ValueType = FieldKind.Optional)]
+    public string Code;
+    [Field] public ReferenceValue Color;
+    [Field] public LocalizedText Title;
+    [Field] public DescribedRecord Parent;
+    [Label("Note")] public string Remark;
+    [Label] public string Extra { get; set; }
+
+    [Label("Find")]
+    public QueryResult Search(ImportSettings settings, string[] values) { return null; }
+}
+
+public class DescriptorTests
+{
+    [Fact]
+    public void DescriptorBindsFieldsLabelsAndQueriesFromTheAttributes()
+    {
+        var descriptor = new PersistentInformationDescriptor(typeof(DescribedRecord));
+        var bindings = descriptor.GetBindings();
+
+        Assert.Equal(MemberKind.Field, bindings["Code"].abv());
+        var code = (Field)bindings["Code"].abx();
+        Assert.True(code.IsRequired() && code.GetPattern().IsMatch("ABC") && !code.GetPattern().IsMatch("a1"));
+        Assert.Equal(20, code.GetLength());
+        Assert.Equal(FieldKind.Optional, code.GetConverter());
+        Assert.Equal(AccessLevel.Private, code.GetWriteAccess());
+        Assert.Equal(FieldKind.Normal, ((Field)bindings["Color"].abx()).GetConverter());
+        Assert.Same(bindings["Color"].abx(), descriptor.GetPrimaryFields()["Color"]);
+        Assert.Same(bindings["Title"].abx(), descriptor.GetSecondaryFields()["Title"]);
+        Assert.Equal(new[] { "Code", "Parent" }, descriptor.GetFields().Keys);
+        Assert.Equal("KeyParent", descriptor.GetFields()["Parent"].GetName());
+
+        Assert.Equal(MemberKind.FieldInfo, bindings["Note"].abv());
+        Assert.Equal("Remark", ((FieldInfo)bindings["Note"].abx()).Name);
+        Assert.Equal(MemberKind.PropertyInfo, bindings["Extra"].abv());
+        Assert.IsAssignableFrom<PropertyInfo>(bindings["Extra"].abx());
+        Assert.Equal("Search", descriptor.GetMethodMap()["Find"].Name);
+
+        Assert.Equal("Records", descriptor.GetDisplayName());
+        Assert.Equal("DescribedRecordID", descriptor.GetCategoryName());
+        Assert.Equal(new[] { "Key", "Code" }, descriptor.GetTags());
+        Assert.True(descriptor.IsEnabled() && descriptor.CanSerialize());
+    }
+}
