@@ -17,10 +17,13 @@ namespace Dorvara.Web.Installer.Script {
 		string mainProjectVersion;
 
 		/// <summary>
-		/// The XML serializer needs a parameterless constructor; this class has only a two-argument
-		/// one.
+		/// The version and install script file name of one project.
 		/// </summary>
 		public class ProjectInformation {
+			// The XML serializer needs a parameterless constructor
+			public ProjectInformation () {
+			}
+
 			public ProjectInformation (string version, string fileNameInstallScript) {
 				this.version = version;
 				this.fileNameInstallScript = fileNameInstallScript;

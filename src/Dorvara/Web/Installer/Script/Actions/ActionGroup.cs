@@ -163,7 +163,7 @@ namespace Dorvara.Web.Installer.Script.Actions
                             if (Root.InstallingOffline && var.WebControl && (var.UserControl != Variable.UserControlType.Checkbox || var.GetExpandedValue() == "false"))
                                 continue;
 
-                            if (var.UserControl == Variable.UserControlType.NoControl)
+                            if (var.UserControl == Variable.UserControlType.None)
                                 continue;
 
                             userVariables.Add(var);
@@ -219,7 +219,7 @@ namespace Dorvara.Web.Installer.Script.Actions
                                 // ExecuteUndo inverts the step: during install it runs Undo and
                                 // logs UndoMessage.
                                 string executeMessage = action.ExecuteUndo ? action.UndoMessage : action.ExecuteMessage;
-                                if (executeMessage != null)
+                                if (executeMessage != null && !action.Quiet)
                                     entry = Root.DoLog(executeMessage + "...", null);
 
                                 // Any failure other than cancellation is logged under the step's
@@ -366,7 +366,7 @@ namespace Dorvara.Web.Installer.Script.Actions
                         // This mirrors Execute: ExecuteUndo steps run Execute during uninstall and
                         // log ExecuteMessage.
                         string executeMessage = action.ExecuteUndo ? action.ExecuteMessage : action.UndoMessage;
-                        if(executeMessage != null)
+                        if(executeMessage != null && !action.Quiet)
                             entry = Root.DoLog(executeMessage + "...", null);
 
                         // Unlike install, a failure here is logged and rethrown, so the remaining

@@ -19,6 +19,15 @@ namespace Dorvara.Web.Installer.Script.Actions
         internal Install owningInstall;
         private string test;
 
+        public Condition()
+        {
+        }
+
+        public Condition(string test)
+        {
+            this.test = test;
+        }
+
         /// <summary>
         /// Without an owning group the test text is used unexpanded.
         /// </summary>

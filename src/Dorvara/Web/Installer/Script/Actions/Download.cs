@@ -199,7 +199,7 @@ namespace Dorvara.Web.Installer.Script.Actions
 
 				try
 				{
-                    string str = client.DownloadString(new Uri("http://deploy.example/pre-download?"));
+                    string str = client.DownloadString(new Uri("http://deploy.example/pre-download"));
 					if( str.StartsWith( "::"))
 						throw new ServerResponseException( ResolvedProject(), str);
 				}
@@ -253,7 +253,7 @@ namespace Dorvara.Web.Installer.Script.Actions
 				Directory.CreateDirectory( TemporaryDirectory);
 			destFile = ResolvedDestination();
 			if( destFile != null)
-				destFile.Replace('/', '\\').Trim().Replace("..\\", HelperFunctions.UserDirectory);
+				destFile = destFile.Replace('/', '\\').Trim().Replace("..\\", HelperFunctions.UserDirectory);
 			
 			config = ResolvedConfiguration();
             specFile = ResolvedFile();
@@ -310,9 +310,9 @@ namespace Dorvara.Web.Installer.Script.Actions
                                 while (n > 0)
                                 {
                                     local.Write(data, 0, n);
+                                    progressDone += n;
 
                                     n = s.Read(data, 0, data.Length);
-                                    progressDone += n;
 
                                     if (value != -1)
                                         Root.DoUpdateProgress((int)(((float)progressDone / value) * 100.0f));

@@ -109,7 +109,7 @@ namespace Dorvara.Web.Installer.Script.Actions {
 				if (Actions != null) {
 					// Undoing in reverse order lets each action see the text as it was after its
 					// own Execute.
-					foreach (TextAction action in Actions.Reverse()) {
+					foreach (TextAction action in Enumerable.Reverse(Actions)) {
 						action.SetText(fileText);
 						action.Undo();
 						fileText = action.GetText();

@@ -75,6 +75,10 @@ namespace Dorvara.Web.Installer.Script.Actions {
 			Checkbox
 		}
 
+		// Creates a variable (the XML serializer uses the parameterless form)
+		public Variable() {
+		}
+
 		// Creates a variable
 		public Variable(string name, string value) {
 			Name = name;
@@ -212,9 +216,9 @@ namespace Dorvara.Web.Installer.Script.Actions {
 				return true;
 
 			Condition condition = new Condition(Condition);
-			condition.m_Parent = owner;
-			condition.m_Root = owner.Root;
-			return condition.IsMet(false);
+			condition.owningGroup = owner;
+			condition.owningInstall = owner.Root;
+			return condition.Evaluate(false);
 		}
 
 		// Recurse into the registry until a value can be recovered
@@ -347,9 +351,9 @@ namespace Dorvara.Web.Installer.Script.Actions {
 							}
 
 							Condition condition = new Condition(SourceKey);
-							condition.m_Parent = owner;
-							// Condition is built without m_Root here, unlike IsConditionMet.
-							m_Value = condition.IsMet(owner.Root.Undoing) ? Installer.s_ConditionTrue : Installer.s_ConditionFalse;
+							condition.owningGroup = owner;
+							// Condition is built without owningInstall here, unlike IsConditionMet.
+							m_Value = condition.Evaluate(owner.Root.Undoing) ? Installer.s_ConditionTrue : Installer.s_ConditionFalse;
 							break;
 
 						case SourceType.Evaluate:
@@ -366,6 +370,11 @@ namespace Dorvara.Web.Installer.Script.Actions {
 							}
 
 							m_Value = ScriptEvaluator.EvaluateString(owner != null ? owner.ReplaceVariables(SourceKey) : SourceKey);
+							break;
+
+						case SourceType.FileLastModifiedDate:
+							if (!owner.Root.CollectingOfflineInstallerFiles && !owner.Root.SavingOfflineInstallerScript)
+								m_Value = File.GetLastWriteTime(owner.ReplaceVariables(SourceKey)).ToString(System.Globalization.CultureInfo.InvariantCulture);
 							break;
 					}
 					// Rename is applied before the directory change, so ChangeDirectory acts on

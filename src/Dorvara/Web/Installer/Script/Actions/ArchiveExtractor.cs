@@ -1,0 +1,15 @@
+using ICSharpCode.SharpZipLib.Zip;
+
+namespace Dorvara.Web.Installer.Script.Actions
+{
+	/// <summary>
+	/// Extracts a downloaded zip archive, through SharpZipLib's FastZip.
+	/// </summary>
+	internal sealed class ArchiveExtractor
+	{
+		internal void ahv(string archivePath, string targetDirectory, string fileFilter)
+		{
+			new FastZip().ExtractZip(archivePath, targetDirectory, fileFilter);
+		}
+	}
+}
