@@ -1,0 +1,106 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Xml.Serialization;
+using Dorvara.Web.Installer.Script;
+using Dorvara.Web.Installer.Script.Actions;
+using Xunit;
+
+// One stand-in deploy server for the installer tests, reached through the default proxy as the
+// program reaches it through http_proxy.
+public sealed class DeployFixture : IDisposable
+{
+	public readonly string Folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "deploy-" + Guid.NewGuid().ToString("N"))).FullName;
+	public readonly DeployServer Server;
+
+	public DeployFixture()
+	{
+		Server = new DeployServer(Folder);
+		WebRequest.DefaultWebProxy = new WebProxy("127.0.0.1", Server.Port);
+	}
+
+	public void Dispose()
+	{
+		Server.Dispose();
+		Directory.Delete(Folder, true);
+	}
+}
+
+[CollectionDefinition("DeployServer")]
+public sealed class DeployCollection : ICollectionFixture<DeployFixture>
+{
+}
+
+// Runs a script through Install.Execute/Undo wired as InstallController wires it.
+[Collection("DeployServer")]
+public abstract class ScriptRun : IDisposable
+{
+	protected readonly DeployFixture Deploy;
+	protected readonly string Dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "script-" + Guid.NewGuid().ToString("N"))).FullName;
+	protected readonly List<string> Log = new List<string>();
+	protected readonly List<int> Progress = new List<int>();
+	protected Action<IEnumerable<Variable>, ActionGroup.DialogWaitState> Dialog;
+
+	protected ScriptRun(DeployFixture deploy)
+	{
+		Deploy = deploy;
+	}
+
+	public void Dispose()
+	{
+		Directory.Delete(Dir, true);
+	}
+
+	// Publishes a project version on the stand-in: its install script and payload files.
+	protected void Publish(string project, string version, string scriptBody, params string[] files)
+	{
+		string folder = Directory.CreateDirectory(Path.Combine(Deploy.Folder, project, version)).FullName;
+		File.WriteAllText(Path.Combine(folder, "install.xml"), "<Install>" + scriptBody + "</Install>");
+		foreach (string file in files)
+			File.Copy(file, Path.Combine(folder, Path.GetFileName(file)), true);
+	}
+
+	protected static Install Parse(string scriptBody)
+	{
+		using (StringReader reader = new StringReader("<Install>" + scriptBody + "</Install>"))
+			return (Install)new XmlSerializer(typeof(Install)).Deserialize(reader);
+	}
+
+	protected Install Wire(Install install, bool offline = false, string executablePath = null)
+	{
+		install.Undoing = false;
+		install.DownloadSessionIdentifier = "session";
+		install.UpdateProgress += Progress.Add;
+		install.UserVariableDialog += (variables, state) => Dialog(variables, state);
+		install.Log += (message, entry) => { Log.Add(message); return Log.Count; };
+		install.InstallingOffline = offline;
+		install.ExecutablePath = executablePath ?? Path.Combine(Dir, "installer.exe");
+		install.Root = install;
+		return install;
+	}
+
+	// Online install: the root obtains its script from the stand-in.
+	protected Install Online(string project)
+	{
+		Install install = Wire(new Install { Project = project });
+		install.Execute();
+		return install;
+	}
+
+	// Uninstall, as InstallController does it on the Install.data it loaded.
+	protected void Uninstall(Install install)
+	{
+		install.Undoing = true;
+		install.Root = install;
+		install.Undo();
+	}
+
+	protected string Write(string name, string text)
+	{
+		string path = Path.Combine(Dir, name);
+		Directory.CreateDirectory(Path.GetDirectoryName(path));
+		File.WriteAllText(path, text);
+		return path;
+	}
+}
