@@ -80,10 +80,13 @@ public abstract class ScriptRun : IDisposable
 		return install;
 	}
 
-	// Online install: the root obtains its script from the stand-in.
-	protected Install Online(string project)
+	// Online install: the root obtains its script from the stand-in; "Name=Value" arguments become
+	// root variables as the command line's do.
+	protected Install Online(string project, params string[] arguments)
 	{
 		Install install = Wire(new Install { Project = project });
+		foreach (string argument in arguments)
+			install.AddVariable(argument.Split('=')[0], argument.Split('=')[1]);
 		install.Execute();
 		return install;
 	}
@@ -94,6 +97,17 @@ public abstract class ScriptRun : IDisposable
 		install.Undoing = true;
 		install.Root = install;
 		install.Undo();
+	}
+
+	// A zip archive (served as .7z) of the given files.
+	protected string Zip(string name, params string[] files)
+	{
+		string source = Directory.CreateDirectory(Path.Combine(Dir, "zip-" + name)).FullName;
+		foreach (string file in files)
+			File.WriteAllText(Path.Combine(source, file), file + new string('.', 600));
+		string zip = Path.Combine(Dir, name);
+		new ICSharpCode.SharpZipLib.Zip.FastZip().CreateZip(zip, source, false, "");
+		return zip;
 	}
 
 	protected string Write(string name, string text)
