@@ -17,26 +17,32 @@ namespace Dorvara.Web.Installer.Script.Actions
 			set { name = value; }
 		}
 
+		// The function sees the variables of the group that invokes it.
 		Function GetFunction()
 		{
 			Function function = Parent.GetFunction(Name);
-			if (function == null)
-				throw new ApplicationException("Function " + Name + " not found.");
-
-			// The function sees the variables of the group that invokes it.
-			function.Parent = Parent;
-			function.Root = Root;
+			if (function != null)
+			{
+				function.Parent = Parent;
+				function.Root = Root;
+			}
 			return function;
 		}
 
 		public override void Execute()
 		{
-			GetFunction().Execute();
+			Function function = GetFunction();
+			if (function == null)
+				throw new ApplicationException("Function " + Name + " not found.");
+			function.Execute();
 		}
 
+		// A function that was not found at install time has nothing to undo.
 		public override void Undo()
 		{
-			GetFunction().Undo();
+			Function function = GetFunction();
+			if (function != null)
+				function.Undo();
 		}
 	}
 }
