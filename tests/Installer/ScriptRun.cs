@@ -91,6 +91,28 @@ public abstract class ScriptRun : IDisposable
 		return install;
 	}
 
+	// An offline package: Install.data (saved as a package holds it) and the files beside the
+	// installer, recorded in OfflineInstallFiles.DownloadFiles under "<project>_<file>", or, for
+	// "<name>.xml", as the install script of project <name>.
+	protected Install Offline(string scriptBody, string project, params string[] files)
+	{
+		string package = Directory.CreateDirectory(Path.Combine(Dir, "package")).FullName;
+		Install install = Parse(scriptBody);
+		install.OfflineInstallFiles = new OfflineInstallFiles();
+		foreach (string file in files)
+		{
+			File.Copy(file, Path.Combine(package, Path.GetFileName(file)), true);
+			if (file.EndsWith(".xml"))
+				install.OfflineInstallFiles.Projects[Path.GetFileNameWithoutExtension(file)] = new OfflineInstallFiles.ProjectInformation("1.0", Path.GetFileName(file));
+			else
+				install.OfflineInstallFiles.DownloadFiles[project + "_" + Path.GetFileName(file)] = Path.GetFileName(file);
+		}
+		InstallSerializer.Save(install, Path.Combine(package, "Install.data"));
+		install = Wire(InstallSerializer.Load<Install>(Path.Combine(package, "Install.data")), true, Path.Combine(package, "installer.exe"));
+		install.Execute();
+		return install;
+	}
+
 	// Uninstall, as InstallController does it on the Install.data it loaded.
 	protected void Uninstall(Install install)
 	{
