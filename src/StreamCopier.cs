@@ -1,5 +1,4 @@
 using System;
-using Dorvara.Utilities.Database;
 using System.IO;
 
 internal static class StreamCopier {

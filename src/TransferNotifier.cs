@@ -1,5 +1,4 @@
 using System;
-using Dorvara.Utilities.Database;
 
 /// <summary>
 /// Raises user-facing requests for the setup tool; each Raise method copies the delegate to a local
@@ -28,7 +27,7 @@ internal sealed class TransferNotifier {
             handler(this, args);
             // Whatever the handler left on the args decides the result; zg is read after the call,
             // not before.
-            handled = args.zg();
+            handled = args.ShouldContinue();
         }
 
         return handled;
@@ -40,7 +39,7 @@ internal sealed class TransferNotifier {
         if (handled) {
             ErrorEventArgs args = new ErrorEventArgs(message, exception);
             handler(this, args);
-            handled = args.zg();
+            handled = args.ShouldContinue();
         }
 
         return handled;

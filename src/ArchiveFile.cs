@@ -1,0 +1,6 @@
+/// <summary>
+/// The archive a stream provider belongs to.
+/// </summary>
+internal class ArchiveFile
+{
+}

@@ -1,0 +1,8 @@
+using System;
+
+internal sealed class BlockException : Exception
+{
+	public BlockException(string message) : base(message)
+	{
+	}
+}

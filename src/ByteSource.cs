@@ -1,0 +1,11 @@
+using ICSharpCode.SharpZipLib.Zip.Compression.Streams;
+
+/// <summary>
+/// Bit and byte input of the inflater (the package's StreamManipulator).
+/// </summary>
+internal sealed class ByteSource : StreamManipulator
+{
+	public int bgh() => this.AvailableBytes;
+
+	public int bgk(byte[] output, int offset, int length) => this.CopyBytes(output, offset, length);
+}

@@ -1,0 +1,1 @@
+internal delegate void ConfirmHandler(object sender, NotificationEventArgs e);

@@ -1,0 +1,6 @@
+/// <summary>
+/// Marks a builder of archive entries.
+/// </summary>
+internal interface EntryBase
+{
+}

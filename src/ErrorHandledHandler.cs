@@ -1,0 +1,1 @@
+internal delegate void ErrorHandledHandler(object sender, ErrorEventArgs e);

@@ -1,0 +1,1 @@
+internal delegate void FlagRequestedHandler(object sender, FlaggedName e);

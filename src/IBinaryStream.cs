@@ -1,0 +1,6 @@
+/// <summary>
+/// Marks a holder of binary data.
+/// </summary>
+internal interface IBinaryStream
+{
+}

@@ -1,0 +1,1 @@
+internal delegate void ObjectNotifier(object sender, ErrorEventArgs e);

@@ -1,0 +1,3 @@
+using System;
+
+internal delegate void ReportHandler(object sender, EventArgs e);

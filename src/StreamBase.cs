@@ -1,0 +1,6 @@
+/// <summary>
+/// Base of the stream providers.
+/// </summary>
+internal abstract class StreamBase
+{
+}
