@@ -5,7 +5,7 @@ using Microsoft.Win32.SafeHandles;
 
 struct BufferCursor : System.IDisposable
 {
-	private NativeBuffer3 buffer;
+	private NativeBuffer buffer;
 	private int offset;
 	#region Methods
 	#region Common Methods
@@ -25,7 +25,7 @@ struct BufferCursor : System.IDisposable
 	/// </summary>
 	public NativeBuffer2<T> AsView<T>() where T : struct
 	{
-		return new NativeBuffer2<T>( buffer.cyo(), offset );
+		return new NativeBuffer2<T>( buffer.GetHandle(), offset );
 	}
 	#endregion
 }

@@ -516,7 +516,7 @@ internal static class CollectionExtensions
             if (enumerableType.IsArray || enumerableType == typeof (Array))
             {
                 // A plain Array target takes the element type from the source type.
-                var elementType = enumerableType == typeof (Array) ? TypeHelpers.GetEnumerableItemType(fromType) : enumerableType.GetElementType();
+                var elementType = enumerableType == typeof (Array) ? TypeHelpers.UnwrapElementType(fromType) : enumerableType.GetElementType();
 
                 // Copy data, return as new array
                 var count = -1;

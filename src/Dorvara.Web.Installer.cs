@@ -144,9 +144,8 @@ static class TypeHelpers {
     Type[] arguments = method.GetGenericArguments();
     
     if (includeArity && arguments.Length > 0) {
-      // This is integer addition, so the sum is appended as decimal text. Two type arguments
-      // append "98".
-      key = key + (96 + arguments.Length);
+      // Appends the arity marker, e.g. "`2" for two type arguments.
+      key = key + '`' + arguments.Length;
     }
     
     return key;
@@ -539,7 +538,7 @@ sealed class SlidingWindow {
 /// </summary>
 [StructLayout(LayoutKind.Sequential)]
 struct NativeStringArray : IDisposable { 
-  private NativeBuffer3 buffer;
+  private NativeBuffer buffer;
  
   private int count;
  
@@ -551,7 +550,7 @@ struct NativeStringArray : IDisposable {
   /// The pointers are read out of the buffer before the buffer itself is released.
   /// </summary>
   public void Dispose() { 
-    NativeBuffer2<IntPtr> pointers = new NativeBuffer2<IntPtr>(this.buffer.cyo(), this.count);
+    NativeBuffer2<IntPtr> pointers = new NativeBuffer2<IntPtr>(this.buffer.GetHandle(), this.count);
 
     int index = 0;
     
@@ -566,7 +565,7 @@ struct NativeStringArray : IDisposable {
   /// The strings are copied into managed memory and stay valid after Dispose.
   /// </summary>
   public string[] ToStringArray() { 
-    NativeBuffer2<IntPtr> pointers = new NativeBuffer2<IntPtr>(this.buffer.cyo(), this.count);
+    NativeBuffer2<IntPtr> pointers = new NativeBuffer2<IntPtr>(this.buffer.GetHandle(), this.count);
 
     string[] result = new string[pointers.Count];
     

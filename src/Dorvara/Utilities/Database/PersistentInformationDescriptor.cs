@@ -172,7 +172,7 @@ namespace Dorvara.Utilities.Database
 				{
 					// Only the first alias attribute is read; an alias repeated across properties
 					// makes Add throw.
-					foreach (string alias in aliasAttributes[0].GetAliases())
+					foreach (string alias in aliasAttributes[0].GetValues())
 						this.GetPropertyMap().Add(alias, propertyInfo);
 				}
 			}
