@@ -462,13 +462,13 @@ internal static class CollectionExtensions
             var b2 = it2.MoveNext();
             while (b1 && b2 != false)
             {
-                // Nested collections that match recursively still go through the element check
-                // below, which for plain Equals is reference equality.
+                // Nested collections are compared recursively instead of by the element check below.
                 if (equalsCollectionRecursively && it.Current is ICollection && it2.Current is ICollection)
+                {
                     if (!StructurallyEqual((ICollection) it.Current, (ICollection) it2.Current, true, null))
                         return false;
-
-                if (customEquals != null && !customEquals(it.Current, it2.Current) ||
+                }
+                else if (customEquals != null && !customEquals(it.Current, it2.Current) ||
                     customEquals == null && !Equals(it.Current, it2.Current))
                     return false;
 

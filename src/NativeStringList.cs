@@ -116,7 +116,7 @@ struct NativeStringList
 	{
 		for( var i = 0;i < pointers.Count;i++ )
 		{
-			if( this[ i ].Equals( item ) )
+			if( string.Equals( this[ i ], item ) )
 				return i;
 		}
 		return -1;
