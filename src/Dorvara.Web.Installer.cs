@@ -724,7 +724,7 @@ sealed partial class FileEntryBuilder : EntryBase {
           throw new ArchiveException(StringTable.GetString(-426031892));
       } 
       
-      entry.asu(info.Length);
+      entry.SetSize(info.Length);
       
       setAttributes = true;
       
@@ -752,7 +752,7 @@ sealed partial class FileEntryBuilder : EntryBase {
     entry.ars(this.isLocked);
     
     // Folders always have size 0.
-    entry.asu(0L);
+    entry.SetSize(0L);
     
     int attributes = 0;
 
