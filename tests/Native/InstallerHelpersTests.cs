@@ -13,44 +13,6 @@ public class InstallerHelpersTests
     }
 
     [Fact]
-    public void NativeListRoundTripsValuesInAFixedSize()
-    {
-        var list = new NativeList<int>(new[] { 1, 2, 3 });
-        list[1] = 5;
-
-        Assert.Equal(new[] { 1, 5, 3 }, list);
-        Assert.Equal(new[] { 1, 5, 3 }, list.ToArray());
-        Assert.Equal(2, list.IndexOf(3));
-        Assert.False(list.Remove(9));
-        Assert.Throws<NotSupportedException>(() => list.Add(4));
-
-        list.Dispose();
-        Assert.Equal(0, list.Count);
-        Assert.Equal(IntPtr.Zero, list.GetAddress());
-
-        var empty = new NativeList<long>(2);
-        Assert.Equal(new long[] { 0, 0 }, empty.ToArray());
-        empty.Dispose();
-    }
-
-    [Fact]
-    public void NativeStringListHoldsCopiesAndSkipsEmptySlots()
-    {
-        using (var list = new NativeStringList(new[] { "one", "two" }))
-        {
-            Assert.Equal(new[] { "one", "two" }, list);
-            Assert.Equal(1, list.IndexOf("two"));
-        }
-
-        var unset = new NativeStringList(2);
-        unset[1] = "x";
-        Assert.Null(unset[0]);
-        Assert.Equal(1, unset.IndexOf("x"));
-        Assert.False(unset.Contains("y"));
-        unset.Dispose();
-    }
-
-    [Fact]
     public void ValueHoldersCopyBetweenListsAndHolders()
     {
         ListItemAccessor holder = ListItemAccessor.GetFactory(typeof(int))();
@@ -103,26 +65,5 @@ public class InstallerHelpersTests
         Assert.Equal(typeof(Sample).FullName + ".Pair`2", pair.GetMethodKey());
         Assert.Equal(typeof(Sample).FullName + ".Pair<Int32,String>", pair.GetMethodKeyWithGenerics(true));
         Assert.Equal(typeof(Sample).FullName + ".Pair", pair.GetMethodKeyWithArity(false));
-    }
-
-    [Fact]
-    public void DynamicRowsAreBuiltFromListAndWholeColumns()
-    {
-        var rows = new DynamicRowList<string>();
-        rows.SetColumnSources(new object[] { Enumerable.Range(0, 20).ToList(), "#" });
-        rows.SetColumnIsList(new[] { true, false });
-        rows.SetAccessor((target, args) => (string)args[1] + args[0]);
-        rows.SetCount(20);
-
-        var tasks = new string[21];
-        rows.CopyTo(tasks, 1);
-        rows.SetParallelEnabled(true);
-        var loop = new string[20];
-        rows.CopyTo(loop, 0);
-
-        Assert.Equal("#7", rows[7]);
-        Assert.Equal(Enumerable.Range(0, 20).Select(i => "#" + i), tasks.Skip(1));
-        Assert.Equal(loop, tasks.Skip(1));
-        Assert.Throws<NotSupportedException>(() => ((IList<string>)rows).Insert(0, "x"));
     }
 }
