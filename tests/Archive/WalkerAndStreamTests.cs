@@ -68,6 +68,16 @@ public class WalkerAndStreamTests : IDisposable
     }
 
     [Fact]
+    public void PathHelperDropsDriveAndShareRoots()
+    {
+        Assert.Equal(@"dir\f.txt", PathHelper.StripRootPrefix(@"\\server\share\dir\f.txt"));
+        Assert.Equal("", PathHelper.StripRootPrefix("//server/share"));
+        Assert.Equal("dir/f.txt", PathHelper.StripRootPrefix("C:/dir/f.txt"));
+        Assert.Equal("f.txt", PathHelper.StripRootPrefix("C:f.txt"));
+        Assert.Equal("/dir/f.txt", PathHelper.StripRootPrefix("/dir/f.txt"));
+    }
+
+    [Fact]
     public void ByteStreamSeeksOnlyOverAList()
     {
         var stream = new EnumerableByteStream(new byte[10]);

@@ -2,8 +2,39 @@ using System;
 using System.IO;
 using Xunit;
 
-public class FileEntryBuilderTests
+public class WindowAndEntryBuilderTests
 {
+    [Fact]
+    public void WindowRepeatsEarlierOutputAcrossTheRingEnd()
+    {
+        var window = new SlidingWindow();
+        var input = new ByteSource();
+        byte[] stored = new byte[32766];
+        for (int i = 0; i < stored.Length; i++)
+        {
+            stored[i] = (byte)(i % 251);
+        }
+        input.SetInput(stored, 0, stored.Length);
+        Assert.Equal(stored.Length, window.FillFromInput(input, 40000));
+        byte[] output = new byte[stored.Length];
+        Assert.Equal(stored.Length, window.ReadOutput(output, 0, 40000));
+        Assert.Equal(stored, output);
+
+        // "abc" sits across the end of the 32 KB ring; a match of 7 at distance 3 repeats it.
+        foreach (char c in "abc")
+        {
+            window.WriteByte(c);
+        }
+        window.CopyMatch(7, 3);
+        // A match longer than its distance repeats the byte being written.
+        window.WriteByte('z');
+        window.CopyMatch(5, 1);
+        byte[] text = new byte[16];
+        Assert.Equal(16, window.ReadOutput(text, 0, 100));
+        Assert.Equal("abcabcabcazzzzzz", System.Text.Encoding.ASCII.GetString(text));
+        Assert.Equal(0, window.GetAvailableBytes());
+    }
+
     [Fact]
     public void EntriesForAFileAndAFolderTakeTheirNameSizeTimeAndAttributes()
     {
