@@ -68,6 +68,20 @@ public class WalkerAndStreamTests : IDisposable
     }
 
     [Fact]
+    public void NotifierResultsFollowWhatTheHandlersLeaveOnTheArgs()
+    {
+        var notifier = new TransferNotifier();
+        Assert.False(notifier.RaiseError("x", new IOException()));
+        Assert.True(notifier.RaiseConfirm("x"));
+        notifier.ErrorRaised = (sender, e) => { };
+        Assert.True(notifier.RaiseError("x", new IOException()));
+        notifier.ErrorHandled = (sender, e) => e.SetShouldContinue(false);
+        Assert.False(notifier.RaiseErrorHandled("x", new IOException()));
+        notifier.FlagRequested = (sender, e) => e.SetEnabled(!e.GetFlag());
+        Assert.False(notifier.RaiseFlag("dir", true));
+    }
+
+    [Fact]
     public void PathHelperDropsDriveAndShareRoots()
     {
         Assert.Equal(@"dir\f.txt", PathHelper.StripRootPrefix(@"\\server\share\dir\f.txt"));
