@@ -1,4 +1,5 @@
 using System;
+using Dorvara.Utilities.Database;
 using System.IO;
 
 internal static class StreamCopier {

@@ -1,4 +1,5 @@
 using System;
+using Dorvara.Utilities.Database;
 
 /// <summary>
 /// Raises user-facing requests for the setup tool; each Raise method copies the delegate to a local
