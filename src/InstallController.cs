@@ -5,7 +5,6 @@ using System.Net;
 using System.Threading;
 using Dorvara.Web.Installer;
 using Dorvara.Web.Installer.Script.Actions;
-using Dorvara.Web.Installer.Script.Actions.Download;
 using Microsoft.Win32;
 
 /// <summary>
@@ -22,7 +21,7 @@ public sealed class InstallController
 
 	private Func<LogLevel, string, object, object> Logger;
 	private Action<int> UpdateProgress;
-	private Action<IEnumerable<Variable>, ActionGroup.InstallOptions> UserVariableDialog;
+	private Action<IEnumerable<Variable>, ActionGroup.DialogWaitState> UserVariableDialog;
 
 	private string project;
 	private object originalUninstallData;
@@ -144,26 +143,26 @@ public sealed class InstallController
 		} while ((object)current != (object)original);
 	}
 
-	public void AddVariableDialogHandler(Action<IEnumerable<Variable>, ActionGroup.InstallOptions> handler)
+	public void AddVariableDialogHandler(Action<IEnumerable<Variable>, ActionGroup.DialogWaitState> handler)
 	{
-		Action<IEnumerable<Variable>, ActionGroup.InstallOptions> current = this.UserVariableDialog;
-		Action<IEnumerable<Variable>, ActionGroup.InstallOptions> original;
+		Action<IEnumerable<Variable>, ActionGroup.DialogWaitState> current = this.UserVariableDialog;
+		Action<IEnumerable<Variable>, ActionGroup.DialogWaitState> original;
 		do
 		{
 			original = current;
-			var combined = (Action<IEnumerable<Variable>, ActionGroup.InstallOptions>)Delegate.Combine(original, handler);
+			var combined = (Action<IEnumerable<Variable>, ActionGroup.DialogWaitState>)Delegate.Combine(original, handler);
 			current = Interlocked.CompareExchange(ref this.UserVariableDialog, combined, original);
 		} while ((object)current != (object)original);
 	}
 
-	public void RemoveVariableDialogHandler(Action<IEnumerable<Variable>, ActionGroup.InstallOptions> handler)
+	public void RemoveVariableDialogHandler(Action<IEnumerable<Variable>, ActionGroup.DialogWaitState> handler)
 	{
-		Action<IEnumerable<Variable>, ActionGroup.InstallOptions> current = this.UserVariableDialog;
-		Action<IEnumerable<Variable>, ActionGroup.InstallOptions> original;
+		Action<IEnumerable<Variable>, ActionGroup.DialogWaitState> current = this.UserVariableDialog;
+		Action<IEnumerable<Variable>, ActionGroup.DialogWaitState> original;
 		do
 		{
 			original = current;
-			var remaining = (Action<IEnumerable<Variable>, ActionGroup.InstallOptions>)Delegate.Remove(original, handler);
+			var remaining = (Action<IEnumerable<Variable>, ActionGroup.DialogWaitState>)Delegate.Remove(original, handler);
 			current = Interlocked.CompareExchange(ref this.UserVariableDialog, remaining, original);
 		} while ((object)current != (object)original);
 	}
@@ -177,7 +176,7 @@ public sealed class InstallController
 		return (this.Logger == null) ? null : this.Logger(type, message, data);
 	}
 
-	private void UpdateUserVariables(IEnumerable<Variable> userVariables, ActionGroup.InstallOptions options)
+	private void UpdateUserVariables(IEnumerable<Variable> userVariables, ActionGroup.DialogWaitState options)
 	{
 		if (this.UserVariableDialog != null) this.UserVariableDialog(userVariables, options);
 	}
@@ -326,7 +325,7 @@ public sealed class InstallController
 			this.GetInstall().Execute();
 			installSucceeded = true;
 		}
-		catch (ActionGroup.SilentException)
+		catch (ActionGroup.UserCancelledException)
 		{
 			// No further processing needed
 		}
@@ -405,7 +404,7 @@ public sealed class InstallController
 				addRemoveKey.SetValue("DisplayName", displayName);
 				addRemoveKey.SetValue("DisplayVersion", version);
 				addRemoveKey.SetValue("Publisher", "Dorvara Team");
-				addRemoveKey.SetValue("InstallLocation", version);
+				addRemoveKey.SetValue("InstallLocation", Path.GetDirectoryName(installer));
 				// SetValue with a DateTime stores its string form in the current culture.
 				addRemoveKey.SetValue("InstallDate", DateTime.Now);
 				addRemoveKey.SetValue("UninstallString", installer);

@@ -99,4 +99,29 @@ internal sealed class Messages {
 
         return GetResourceManager().GetString(StringTable.GetString(-426021121), resourceCulture);
     }
+
+    internal static string CheckingLatest() {
+
+        return "Checking for the latest version...";
+    }
+
+    internal static string DetectingPreviousUninstallSettings() {
+
+        return "Detecting previous uninstall settings...";
+    }
+
+    internal static string RemovingApplication() {
+
+        return "Removing {0}...";
+    }
+
+    internal static string RestoringPreviousFromAdd() {
+
+        return "Restoring Add/Remove Programs to its previous state...";
+    }
+
+    internal static string BroadAdd() {
+
+        return "Could not update Add/Remove Programs: {0}";
+    }
 }
