@@ -1,3 +1,6 @@
+using System.IO;
+using System.Windows.Forms;
+
 namespace Dorvara.Web.Installer
 {
 	/// <summary>
@@ -10,5 +13,21 @@ namespace Dorvara.Web.Installer
 		/// </summary>
 		internal static readonly string s_ConditionTrue = "true";
 		internal static readonly string s_ConditionFalse = "false";
+
+		/// <summary>
+		/// Installs (or, started as the copy beside its Install.data, uninstalls) in one window.
+		/// </summary>
+		[System.STAThread]
+		public static void Main(string[] args)
+		{
+			InstallerHost host = new InstallerHost(args, Path.GetDirectoryName(Application.ExecutablePath));
+			InstallController controller = new InstallController(host);
+			if (host.Repair() && controller.GetInstall() == null)
+			{
+				MessageBox.Show(Strings.RepairProcessFailed + "Install.data could not be read.");
+				return;
+			}
+			Application.Run(new InstallerWindow(controller));
+		}
 	}
 }

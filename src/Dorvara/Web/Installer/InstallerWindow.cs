@@ -50,8 +50,9 @@ namespace Dorvara.Web.Installer {
 				log.Items[(int)entry] += " " + message;
 				return entry;
 			}
-			log.TopIndex = log.Items.Add(message);
-			return log.TopIndex;
+			int index = log.Items.Add(message);
+			log.TopIndex = index;
+			return index;
 		}
 
 		void ShowVariableDialog(IEnumerable<Variable> variables, ActionGroup.DialogWaitState waitState) {
