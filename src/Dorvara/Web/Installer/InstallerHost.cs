@@ -27,8 +27,6 @@ namespace Dorvara.Web.Installer {
 					session = argument.Substring("/session:".Length);
 				else if (argument.IndexOf('=') > 0)
 					scriptArguments.Add(new KeyValuePair<string, string>(argument.Substring(0, argument.IndexOf('=')), argument.Substring(argument.IndexOf('=') + 1)));
-				else
-					throw new ArgumentException("Unknown argument '" + argument + "'.");
 			}
 		}
 
