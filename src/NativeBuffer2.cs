@@ -31,9 +31,6 @@ internal struct NativeBuffer2<T> where T : struct
     {
         get
         {
-            if (index < 0 || index >= _count)
-                throw new ArgumentOutOfRangeException("index");
-
             return (T)Marshal.PtrToStructure(_address + Marshal.SizeOf(typeof(T)) * index, typeof(T));
         }
     }

@@ -8,9 +8,6 @@ namespace Dorvara.Annotations
     {
         public AssertionConditionAttribute(AssertionConditionType conditionType)
         {
-            ConditionType = conditionType;
         }
-
-        public AssertionConditionType ConditionType { get; private set; }
     }
 }

@@ -4,8 +4,6 @@ namespace Dorvara.Annotations
     internal enum AssertionConditionType
     {
         IS_TRUE,
-        IS_FALSE,
-        IS_NULL,
         IS_NOT_NULL
     }
 }
