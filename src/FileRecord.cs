@@ -24,7 +24,12 @@ internal sealed class FileRecord : ZipEntry
 		typeof(ZipEntry).GetField("versionToExtract", Hidden).SetValue(this, (ushort)version);
 	}
 
-	public new bool CanDecompress() => base.CanDecompress;
+	public new bool CanDecompress() => base.CanDecompress && this.IsCompressionMethodSupported();
+
+	/// <summary>
+	/// Stored and deflated only: the entry stream reads no other method.
+	/// </summary>
+	public new bool IsCompressionMethodSupported() => this.CompressionMethod == ICSharpCode.SharpZipLib.Zip.CompressionMethod.Stored || this.CompressionMethod == ICSharpCode.SharpZipLib.Zip.CompressionMethod.Deflated;
 
 	public int GetFlags() => this.Flags;
 

@@ -38,14 +38,14 @@ public sealed class FileStepTests : ScriptRun
 	}
 
 	[Fact]
-	public void ExecuteFileRunsTheProgramWithItsArgumentsAndWaits()
+	public void ExecuteFileRunsTheProgramInItsDirectoryAndWaits()
 	{
-		string script = Write("run.sh", "#!/bin/sh\necho \"$1\" > \"$2\"\n");
+		string script = Write("run.sh", "#!/bin/sh\nsleep 1\necho hello > ran.txt\n");
 		Process.Start("chmod", "+x " + script).WaitForExit();
 
-		Offline("<Download Project='app' File='run.sh'><ExecuteFile File='run.sh' Quiet='true' Arguments='hello " + Dir + "/ran.txt'/></Download>", "app", script);
+		Offline("<Download Project='app' File='run.sh'><ExecuteFile File='run.sh' Quiet='true'/></Download>", "app", script);
 
-		Assert.Equal("hello\n", File.ReadAllText(Path.Combine(Dir, "ran.txt")));
+		Assert.Equal("hello\n", File.ReadAllText(Path.Combine(Dir, "package", "ran.txt")));
 		Assert.DoesNotContain(Log, line => line.StartsWith("Executing"));
 	}
 

@@ -11,20 +11,12 @@ namespace Dorvara.Web.Installer.Script.Actions
 	public sealed class ExecuteFile : Action
 	{
 		string file;
-		string arguments;
 
 		[XmlAttribute]
 		public string File
 		{
 			get { return file; }
 			set { file = value; }
-		}
-
-		[XmlAttribute]
-		public string Arguments
-		{
-			get { return arguments; }
-			set { arguments = value; }
 		}
 
 		public override void Execute()
@@ -38,7 +30,7 @@ namespace Dorvara.Web.Installer.Script.Actions
 			if (directory == null)
 				throw new ApplicationException("Cannot find " + path + ".");
 
-			ProcessStartInfo startInfo = new ProcessStartInfo(Path.Combine(directory.FullName, Path.GetFileName(path)), Parent.ReplaceVariables(Arguments));
+			ProcessStartInfo startInfo = new ProcessStartInfo(Path.Combine(directory.FullName, Path.GetFileName(path)));
 			startInfo.UseShellExecute = false;
 			startInfo.WorkingDirectory = directory.FullName;
 			using (Process process = Process.Start(startInfo))
@@ -52,12 +44,6 @@ namespace Dorvara.Web.Installer.Script.Actions
 
 		[XmlIgnore]
 		internal override string ExecuteMessage
-		{
-			get { return "Executing " + Parent.ReplaceVariables(File); }
-		}
-
-		[XmlIgnore]
-		internal override string UndoMessage
 		{
 			get { return "Executing " + Parent.ReplaceVariables(File); }
 		}
