@@ -573,17 +573,23 @@ internal static class DataAccessHelpers
     public static bool CheckExistsInTransaction(SqlConnection conn, string sqlTableName, string sqlTableIdField, string objID)
     {
         conn.Open();
-        SqlTransaction transaction = conn.BeginTransaction(IsolationLevel.ReadUncommitted);
+        try
+        {
+            SqlTransaction transaction = conn.BeginTransaction(IsolationLevel.ReadUncommitted);
 
-        bool result = CheckExistsWithin(conn,
-            transaction,
-            sqlTableName,
-            sqlTableIdField,
-            objID);
+            bool result = CheckExistsWithin(conn,
+                transaction,
+                sqlTableName,
+                sqlTableIdField,
+                objID);
 
-        transaction.Commit();
-        conn.Close();
-        return result;
+            transaction.Commit();
+            return result;
+        }
+        finally
+        {
+            conn.Close();
+        }
     }
 
     /// <summary>
@@ -687,19 +693,18 @@ internal static class DataAccessHelpers
     public static void ParseSemicolonFields(string appName, ref string nspace, ref string assm, ref string Culture,
         ref string Version, ref string Token)
     {
-        int num = appName.IndexOf(';', 0);
+        int num = -1;
         int num2 = appName.IndexOf(';', num + 1);
         int num3 = appName.IndexOf(';', num2 + 1);
         int num4 = appName.IndexOf(';', num3 + 1);
         int num5 = appName.IndexOf(';', num4 + 1);
-        nspace = appName.Substring(num, num2 - num);
-        assm = appName.Substring(num2, num3 - num2);
-        Culture = appName.Substring(num3, num4 - num3);
-        Version = appName.Substring(num4, num5 - num4);
-        // Each Substring starts at a semicolon, so every output keeps its leading ';' and text
-        // before the first ';' is dropped. For "x;A;B;C;D;E", nspace is ";A" and Token is ";E".
-        // With fewer than five semicolons an index comes back -1 and Substring throws.
-        Token = appName.Substring(num5, appName.Length - num5);
+        nspace = appName.Substring(num + 1, num2 - num - 1);
+        assm = appName.Substring(num2 + 1, num3 - num2 - 1);
+        Culture = appName.Substring(num3 + 1, num4 - num3 - 1);
+        Version = appName.Substring(num4 + 1, num5 - num4 - 1);
+        // Each field runs up to the next ';': "A;B;C;D;E" gives nspace "A" to Token "E".
+        // With fewer than four semicolons an index comes back -1 and Substring throws.
+        Token = appName.Substring(num5 + 1);
     }
 
     /// <summary>
@@ -786,11 +791,20 @@ internal static class DataAccessHelpers
             cmd.Transaction = cmd.Connection.BeginTransaction(IsolationLevel.ReadUncommitted);
         }
 
-        cmd.ExecuteNonQuery();
-        if (transactional)
+        try
         {
-            cmd.Transaction.Commit();
-            cmd.Connection.Close();
+            cmd.ExecuteNonQuery();
+            if (transactional)
+            {
+                cmd.Transaction.Commit();
+            }
+        }
+        finally
+        {
+            if (transactional)
+            {
+                cmd.Connection.Close();
+            }
         }
 
         return sqlParameter2.Value;
@@ -805,20 +819,26 @@ internal static class DataAccessHelpers
         cmd.CommandType = CommandType.StoredProcedure;
         cmd.Parameters.Add(parameter);
         cmd.Connection.Open();
-        SqlTransaction transaction = cmd.Connection.BeginTransaction(IsolationLevel.ReadUncommitted);
-        cmd.Transaction = transaction;
-        DateTime result = DateTime.UtcNow;
-        SqlDataReader sqlDataReader = cmd.ExecuteReader();
-        while (sqlDataReader.Read())
+        try
         {
-            object obj = sqlDataReader["TimeStamp"];
-            result = ((obj == DBNull.Value) ? DateTime.UtcNow : Convert.ToDateTime(sqlDataReader["TimeStamp"]));
-        }
+            SqlTransaction transaction = cmd.Connection.BeginTransaction(IsolationLevel.ReadUncommitted);
+            cmd.Transaction = transaction;
+            DateTime result = DateTime.UtcNow;
+            SqlDataReader sqlDataReader = cmd.ExecuteReader();
+            while (sqlDataReader.Read())
+            {
+                object obj = sqlDataReader["TimeStamp"];
+                result = ((obj == DBNull.Value) ? DateTime.UtcNow : Convert.ToDateTime(sqlDataReader["TimeStamp"]));
+            }
 
-        sqlDataReader.Close();
-        cmd.Transaction.Commit();
-        cmd.Connection.Close();
-        return result;
+            sqlDataReader.Close();
+            cmd.Transaction.Commit();
+            return result;
+        }
+        finally
+        {
+            cmd.Connection.Close();
+        }
     }
 
     /// <summary>
@@ -862,6 +882,12 @@ internal static class DataAccessHelpers
             // least three markers. "##!k##!v##!fr" gives key k, value v and culture fr, and an
             // empty culture part falls back to the default. "##!" is tested before "#!#".
             string[] array = Regex.Split(valueString, "##!");
+            if (!Regex.IsMatch(array[2], @"^\w*$"))
+            {
+                // The value part becomes part of SQL column and parameter names, so it must be a plain name.
+                throw new ArgumentException("The value part must be a plain name.", "valueString");
+            }
+
             text.SetKey(array[1]);
             text.SetValue(array[2]);
             text.SetCulture((array[3].Length <= 0) ? defaultCultureInfo : new CultureInfo(array[3]));
@@ -893,8 +919,8 @@ internal static class DataAccessHelpers
     }
 
     /// <summary>
-    /// Parsed files are cached per serviceName in a static dictionary shared by all requests, so
-    /// edits to a file are not seen until the process restarts. Failures come back as message text,
+    /// Parsed files are cached per serviceName in a static dictionary shared by all requests (under
+    /// a lock), so edits to a file are not seen until the process restarts. Failures come back as message text,
     /// not exceptions.
     /// </summary>
     public static string GetXmlValue(string lang, string serviceName)
@@ -905,20 +931,23 @@ internal static class DataAccessHelpers
         }
 
         XmlDocument value;
-        if (!Documents.TryGetValue(serviceName, out value))
+        lock (Documents)
         {
-            string text = HttpContext.Current.Server.MapPath("App_Data/" + serviceName + ".xml");
-            if (File.Exists(text))
+            if (!Documents.TryGetValue(serviceName, out value))
             {
-                value = new XmlDocument();
-                // With no resolver, external entities and DTDs are not fetched while loading.
-                value.XmlResolver = null;
-                value.Load(text);
-                Documents.Add(serviceName, value);
-            }
-            else
-            {
-                return "Couldn't locate the message database (0)";
+                string text = HttpContext.Current.Server.MapPath("App_Data/" + serviceName + ".xml");
+                if (File.Exists(text))
+                {
+                    value = new XmlDocument();
+                    // With no resolver, external entities and DTDs are not fetched while loading.
+                    value.XmlResolver = null;
+                    value.Load(text);
+                    Documents.Add(serviceName, value);
+                }
+                else
+                {
+                    return "Couldn't locate the message database (0)";
+                }
             }
         }
 

@@ -69,11 +69,22 @@ public class DataAccessHelpersTests
         Assert.Equal(new object[] { "Title", null, fr }, new object[] { cultured.GetKey(), cultured.GetValue(), cultured.GetCulture() });
         Assert.Equal(new object[] { "Name", null, new CultureInfo("en") }, new object[] { plain.GetKey(), plain.GetValue(), plain.GetCulture() });
         Assert.Throws<ArgumentNullException>(() => DataAccessHelpers.ParseLocalized(null, fr));
+        // The value part ends up in SQL names, so only a plain name is taken.
+        Assert.Throws<ArgumentException>(() => DataAccessHelpers.ParseLocalized("##!Color##!dark red##!de", fr));
 
         Assert.Equal("Color\\red\\de", DataAccessHelpers.GetLocalizedKey(full));
         Assert.Equal("##", DataAccessHelpers.GetLocalizedKey(new LocalizedText2("##", "v", fr)));
         Assert.Equal("Name.[text.[en].[en,[text]2,[Name\\en", DataAccessHelpers.BuildLocalizedKeyWithSuffix(plain, 2));
         Assert.Equal(2, DataAccessHelpers.ParseLocalizedArray(new[] { "a", "#!#b#!#de" }, fr).Length);
+    }
+
+    [Fact]
+    public void SemicolonFieldsSplitIntoTheFiveNamesOfAnAssembly()
+    {
+        string nspace = null, assm = null, culture = null, version = null, token = null;
+        DataAccessHelpers.ParseSemicolonFields("Dorvara.Web;Installer;neutral;1.0.0.0;null", ref nspace, ref assm, ref culture, ref version, ref token);
+
+        Assert.Equal(new[] { "Dorvara.Web", "Installer", "neutral", "1.0.0.0", "null" }, new[] { nspace, assm, culture, version, token });
     }
 
     [Fact]

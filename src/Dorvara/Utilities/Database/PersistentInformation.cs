@@ -87,9 +87,12 @@ namespace Dorvara.Utilities.Database
 		/// <param name="t">The type of the desired descriptor.</param>
 		private static PersistentInformationDescriptor GetDescriptor( Type t )
 		{
-			if( !typeDescriptors.ContainsKey( t ) )
-				typeDescriptors.Add( t, new PersistentInformationDescriptor( t ) );
-			return typeDescriptors[t];
+			lock( typeDescriptors )
+			{
+				if( !typeDescriptors.ContainsKey( t ) )
+					typeDescriptors.Add( t, new PersistentInformationDescriptor( t ) );
+				return typeDescriptors[t];
+			}
 		}
 
 		#region Identity
@@ -699,6 +702,8 @@ namespace Dorvara.Utilities.Database
 			}
 			catch( SqlException exc )
 			{
+				transaction.Rollback( );
+				connection.Close( );
 				throw new ApplicationException( exc.Message + StringTable.GetString( -426039632 ) + command.CommandText );
 			}
 
@@ -774,7 +779,7 @@ namespace Dorvara.Utilities.Database
 						{
 							p = new FieldBinding();
 							p.SetMember( f );
-							p.SetReference( (ReferenceValue)f.GetFieldInfo().GetValue( this ) );
+							p.SetReference( GetOrCreate<ReferenceValue>( f.GetFieldInfo() ) );
 							p.SetFilter( fvA );
 
 							nrp.Add( p );
@@ -783,7 +788,7 @@ namespace Dorvara.Utilities.Database
 						{
 							p1 = new FieldBinding();
 							p1.SetMember( f );
-							p1.SetText( (LocalizedText)f.GetFieldInfo().GetValue( this ) );
+							p1.SetText( GetOrCreate<LocalizedText>( f.GetFieldInfo() ) );
 							p1.SetFilter( fvA );
 
 							nrp.Add( p1 );
@@ -1100,7 +1105,7 @@ namespace Dorvara.Utilities.Database
 						}
 
 						PersistentInformation iobj = (PersistentInformation)Activator.CreateInstance( f.GetFieldInfo( ).FieldType );
-						if( !DataAccessHelpers.IsValidEmail( value ) )
+						if( !int.TryParse( value, out _ ) )
 							throw new System.FormatException( StringTable.GetString( -426040429 ) + value + StringTable.GetString( -426040450 ) + fL.GetKey( ) + StringTable.GetString( -426038710 ) );
 
 						iobj.SetId( Convert.ToInt32( value ) );
@@ -1510,12 +1515,18 @@ namespace Dorvara.Utilities.Database
 					command.Connection = pm;
 					command.Transaction = t1;
 
-					SqlDataReader reader = command.ExecuteReader();
-					while( reader.Read() )
-						d = Convert.ToDateTime(reader[StringTable.GetString( -426038777 )]);
-					reader.Close();
-					t1.Commit();
-					pm.Close();
+					try
+					{
+						SqlDataReader reader = command.ExecuteReader();
+						while( reader.Read() )
+							d = Convert.ToDateTime(reader[StringTable.GetString( -426038777 )]);
+						reader.Close();
+						t1.Commit();
+					}
+					finally
+					{
+						pm.Close();
+					}
 					break;
 				}
 
