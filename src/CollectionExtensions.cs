@@ -385,6 +385,7 @@ internal static class CollectionExtensions
             private readonly IEnumerator<T> _it;
             private T _itCurrent;
             private Dictionary<T, int> _countMap = new Dictionary<T, int>();
+            private int _nullCount = -1;
 
             public OccurrenceEnumerator(Func<T, int, T> withoutOperator, IEnumerator<T> it)
             {
@@ -417,6 +418,14 @@ internal static class CollectionExtensions
 
                 _itSetCurrent(_it.Current);
 
+                // A null element cannot be a dictionary key, so nulls are counted on their own.
+                if (Current == null)
+                {
+                    if (++_nullCount > 0)
+                        _itSetCurrent(_withoutOperator(Current, _nullCount));
+                    return true;
+                }
+
                 int count;
                 // The first occurrence is stored as 0 and returned unchanged; the second repeat
                 // passes 1, the third 2, e.g. a,a,a gives a, f(a,1), f(a,2).
@@ -438,6 +447,7 @@ internal static class CollectionExtensions
             {
                 _it.Reset();
                 _countMap.Clear();
+                _nullCount = -1;
             }
         }
     }

@@ -139,10 +139,10 @@ internal sealed class DynamicRowList<T> : IList<T>
 			}
 			if (this.cache != null)
 			{
-				// A null slot means the item is not built yet, so an item that builds to null is
-				// rebuilt on every access.
+				// A slot holding null or the default value means the item is not built yet, so an
+				// item that builds to null or the default value is rebuilt on every access.
 				T item = this.cache[index];
-				if (item == null)
+				if (EqualityComparer<T>.Default.Equals(item, default(T)))
 				{
 					item = this.BuildItem(index);
 					this.cache[index] = item;
@@ -204,7 +204,7 @@ internal sealed class DynamicRowList<T> : IList<T>
 		context.target = array;
 		context.offset = arrayIndex;
 		context.source = this;
-		if (this.IsParallelEnabled())
+		if (!this.IsParallelEnabled())
 		{
 			for (int i = 0; i < this.Count; i++)
 			{
@@ -1109,6 +1109,10 @@ internal sealed class DirectoryWalker
 							// With no file error handler the exception reaches the outer catch and
 							// is reported as a directory error.
 							throw;
+						}
+						if (!this.continueRunning)
+						{
+							break;
 						}
 					}
 				}

@@ -193,15 +193,15 @@ internal static class FileUtilities {
     }
 
     /// <summary>
-    /// 确保文件名以默认扩展名结尾
+    /// 确保文件名以指定扩展名结尾
     /// </summary>
     /// <param name="path"></param>
     /// <param name="extension"></param>
     /// <returns></returns>
     public static string EnsureExtension( string path, string extension) {
-        // Appends DefaultExtension unless the path already ends with it, ignoring case.
-        if( path.EndsWith( FileUtilities.DefaultExtension, StringComparison.OrdinalIgnoreCase) == false) {
-            return path + FileUtilities.DefaultExtension;
+        // Appends extension unless the path already ends with it, ignoring case.
+        if( path.EndsWith( extension, StringComparison.OrdinalIgnoreCase) == false) {
+            return path + extension;
         }
 
         return path;

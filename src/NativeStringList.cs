@@ -66,6 +66,7 @@ struct NativeStringList
 		}
 		set
 		{
+			Marshal.FreeHGlobal( pointers[ index ] );
 			pointers[ index ] = Marshal.StringToHGlobalUni( value );
 		}
 	}

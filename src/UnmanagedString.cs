@@ -23,7 +23,9 @@ struct UnmanagedString
 	#endregion
 	public void CopyFrom( string str )
 	{
-		// Null leaves the pointer zero, so ToString returns null and Dispose frees nothing.
+		// A string already held is freed first. Null leaves the pointer zero, so ToString returns
+		// null and Dispose frees nothing.
+		Dispose();
 		pointer = str == null ? IntPtr.Zero : Marshal.StringToHGlobalUni( str );
 	}
 	#endregion
@@ -33,6 +35,7 @@ struct UnmanagedString
 		if( pointer != IntPtr.Zero )
 		{
 			Marshal.FreeHGlobal( pointer );
+			pointer = IntPtr.Zero;
 		}
 	}
 	#endregion

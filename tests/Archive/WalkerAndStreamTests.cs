@@ -51,6 +51,20 @@ public class WalkerAndStreamTests : IDisposable
     }
 
     [Fact]
+    public void AFileErrorHandlerThatStopsEndsTheWalk()
+    {
+        File.WriteAllText(Path.Combine(root, "e.txt"), "e.txt");
+        var walker = new DirectoryWalker(@"\.txt$");
+        var errors = new List<string>();
+        walker.FileFound = (sender, e) => throw new IOException();
+        walker.FileError = (sender, e) => { errors.Add(e.GetName()); e.SetShouldContinue(false); };
+
+        walker.Walk(root, true);
+
+        Assert.Single(errors);
+    }
+
+    [Fact]
     public void AFolderThatCannotBeListedGoesToTheErrorHandlerOrIsThrown()
     {
         string missing = Path.Combine(root, "missing");

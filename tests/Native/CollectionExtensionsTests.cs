@@ -57,4 +57,12 @@ public class CollectionExtensionsTests
         Assert.True(new[] { "A" }.StructurallyEqual(new[] { "a" }, false, (a, b) => string.Equals((string)a, (string)b, StringComparison.OrdinalIgnoreCase)));
         Assert.False(new[] { 1, 2 }.EqualsSequence(new[] { 1 }));
     }
+
+    [Fact]
+    public void RepeatedElementsIncludingNullsAreNumbered()
+    {
+        var numbered = new[] { "a", null, "a", null }.SelectOccurrences((s, n) => (s ?? "-") + n);
+
+        Assert.Equal(new[] { "a", null, "a1", "-1" }, numbered);
+    }
 }

@@ -63,4 +63,19 @@ public class NativeListTests
         Assert.Equal(loop, tasks.Skip(1));
         Assert.Throws<NotSupportedException>(() => ((IList<string>)rows).Insert(0, "x"));
     }
+
+    [Fact]
+    public void DynamicRowsAreCopiedInTasksOnlyWhenParallelCopyingIsOn()
+    {
+        var rows = new DynamicRowList<string>();
+        rows.SetColumnSources(new object[] { "#" });
+        rows.SetColumnIsList(new[] { false });
+        rows.SetAccessor((target, args) => throw new InvalidOperationException());
+        rows.SetCount(2);
+
+        // The plain loop lets the accessor's error through; Task.WaitAll wraps it.
+        Assert.Throws<InvalidOperationException>(() => rows.CopyTo(new string[2], 0));
+        rows.SetParallelEnabled(true);
+        Assert.Throws<AggregateException>(() => rows.CopyTo(new string[2], 0));
+    }
 }

@@ -57,6 +57,16 @@ public class NativeMemoryTests
     }
 
     [Fact]
+    public void ADisposedUnmanagedStringHoldsNothingAndDisposesAgainSafely()
+    {
+        var text = new UnmanagedString("abc");
+        text.Dispose();
+
+        Assert.Null(text.ToString());
+        text.Dispose();
+    }
+
+    [Fact]
     public void NativeBufferOwnsItsBlockAndFreesItOnce()
     {
         var block = new Block();
