@@ -55,8 +55,8 @@ internal sealed class EnumerableByteStream : Stream {
     }
 
     /// <summary>
-    /// Setting Position only stores the number; Read always advances the enumerator, so a seek does
-    /// not change which bytes come next, and Read never moves position.
+    /// Over a list, Read starts at Position and moves it past the bytes read, so a seek changes
+    /// which bytes come next.
     /// </summary>
     public override long Position {
         get {
@@ -80,9 +80,10 @@ internal sealed class EnumerableByteStream : Stream {
         Contracts.AssertArgument(offset + count <= buffer.Length, StringTable.GetString(-426037437), null);
         int read = 0;
         // Returns fewer than count bytes only when the sequence ends; 0 then means end of stream.
-        while (read < count && this.enumerator.MoveNext()) {
-            buffer[offset + read] = this.enumerator.Current;
+        while (read < count && (this.list != null ? this.position < this.list.Count : this.enumerator.MoveNext())) {
+            buffer[offset + read] = this.list != null ? this.list[(int)this.position] : this.enumerator.Current;
             ++read;
+            ++this.position;
         }
 
         return read;
@@ -102,8 +103,8 @@ internal sealed class EnumerableByteStream : Stream {
                 newPosition = this.position + offset;
                 break;
             case SeekOrigin.End:
-                // For End the offset is subtracted, so Seek(2, End) on 10 bytes gives 8.
-                newPosition = this.Length - offset;
+                // For End the offset is added, so Seek(-2, End) on 10 bytes gives 8.
+                newPosition = this.Length + offset;
                 break;
             default:
                 throw new ArgumentException(StringTable.GetString(-426037504));

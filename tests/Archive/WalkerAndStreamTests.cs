@@ -97,7 +97,7 @@ public class WalkerAndStreamTests : IDisposable
         var stream = new EnumerableByteStream(new byte[10]);
         Assert.True(stream.CanSeek);
         Assert.Equal(10, stream.Length);
-        Assert.Equal(8, stream.Seek(2, SeekOrigin.End));
+        Assert.Equal(8, stream.Seek(-2, SeekOrigin.End));
         Assert.Equal(9, stream.Seek(1, SeekOrigin.Current));
         Assert.Equal(3, stream.Seek(3, SeekOrigin.Begin));
         Assert.Equal(3, stream.Position);
