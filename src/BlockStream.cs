@@ -238,12 +238,18 @@ internal sealed class BlockStream
         int offset = 0;
         int remaining = GetBufferSize();
         // Loops because Read may return fewer bytes than asked. It stops at end of stream, leaving
-        // the buffer partly refilled.
+        // the buffer partly refilled; a stream that gives no byte at all fails the read.
         while ((remaining > 0))
         {
             long read = inputStream.Read(buffer, offset, remaining);
             if ((read <= 0))
             {
+                if ((offset == 0))
+                {
+                    currentBlockIndex = GetBlocksPerBuffer();
+                    return false;
+                }
+
                 break;
             }
 
@@ -251,6 +257,8 @@ internal sealed class BlockStream
             remaining -= ((int)(read));
         }
 
+        // The unread tail is zeroed, so blocks past the end never repeat the previous buffer.
+        Array.Clear(buffer, offset, remaining);
         this.currentBufferIndex++;
         return true;
     }

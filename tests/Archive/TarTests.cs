@@ -49,6 +49,23 @@ public class TarTests
     }
 
     [Fact]
+    public void BlockStreamReadsNoStaleBlockPastTheEndOfItsStream()
+    {
+        // Three blocks at factor 2: the second buffer holds one block and the end of the stream.
+        byte[] tar = new byte[3 * 512];
+        for (int index = 0; index < tar.Length; index++)
+        {
+            tar[index] = (byte)(1 + index / 512);
+        }
+
+        var reader = BlockStream.OpenReader(new MemoryStream(tar), 2);
+        Assert.Equal(1, reader.ReadBlock()[0]);
+        reader.SkipBlock();
+        Assert.Equal(3, reader.ReadBlock()[0]);
+        Assert.True(reader.IsEmptyBlock(reader.ReadBlock()));
+    }
+
+    [Fact]
     public void EntryFromAFolderIsADirectoryAndListsItsChildren()
     {
         string root = Path.Combine(Path.GetTempPath(), "tar-" + Guid.NewGuid().ToString("N"));
