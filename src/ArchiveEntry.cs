@@ -288,10 +288,11 @@ internal sealed class ArchiveEntry: ICloneable {
 
         var name = entryName;
 
-        // The name is made relative to the current directory when the path starts with it. For
+        // The name is made relative to the current directory when the path lies inside it. For
         // example, current directory C:\work and path C:\work\bin\a.dll give \bin\a.dll, then
-        // bin/a.dll after the next two steps.
-        if( name.IndexOf( Environment.CurrentDirectory) == 0) {
+        // bin/a.dll after the next two steps; C:\work2\a.dll is left whole.
+        if( name.IndexOf( Environment.CurrentDirectory) == 0 && ( name.Length == Environment.CurrentDirectory.Length
+            || name[ Environment.CurrentDirectory.Length] == System.IO.Path.DirectorySeparatorChar || Environment.CurrentDirectory.EndsWith( System.IO.Path.DirectorySeparatorChar.ToString()))) {
             name = name.Substring( Environment.CurrentDirectory.Length);
         }
 

@@ -96,7 +96,7 @@ internal sealed partial class HttpClientHelper
             request = ((HttpWebRequest)(WebRequest.Create(uri)));
             request.Method = StringTable.GetString(-426034677);
             request.ContentType = StringTable.GetString(-426034690);
-            request.ContentLength = data.Length;
+            request.ContentLength = Encoding.UTF8.GetByteCount(data);
             // Headers must be set for a POST. They are added before the request stream is opened,
             // because HttpWebRequest rejects header changes after that.
             foreach (string key in this.GetHeaders().AllKeys)

@@ -453,8 +453,17 @@ internal sealed class LzwDecompressStream : Stream {
 
         Byte[] header = new Byte[3];
         Int32 result = this.baseStream.Read(header, 0, header.Length);
+        Int32 count = result;
 
-        if(result < 0) {
+        // A stream may return the header in pieces, so reading goes on until all three bytes are
+        // in or the stream ends.
+        while((count > 0) && (result < header.Length)) {
+
+            count = this.baseStream.Read(header, result, header.Length - result);
+            result += count;
+        }
+
+        if(result < header.Length) {
 
             throw new DecompressionException(StringTable.GetString(-426018538));
         }
@@ -470,7 +479,7 @@ internal sealed class LzwDecompressStream : Stream {
         this.blockMode = (header[2] & BlockModeMask) > 0;
         this.maximumBits = header[2] & BitsMask;
 
-        if(this.maximumBits > MaximumBitsLimit) {
+        if((this.maximumBits > MaximumBitsLimit) || (this.maximumBits < InitialBits)) {
 
             throw new DecompressionException(String.Concat(new Object[] { StringTable.GetString(-426018635), this.maximumBits, StringTable.GetString(-426018665), MaximumBitsLimit, StringTable.GetString(-426018713) }));
         }
