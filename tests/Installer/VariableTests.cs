@@ -50,6 +50,15 @@ public sealed class VariableTests : ScriptRun
 		Assert.Null(install.GetVariable("Local"));
 	}
 
+	[Fact]
+	public void OneLetterNamesAndNamesWithDigitsExpand()
+	{
+		Publish("digits", "1.0", "<Variable Name='D' Value='drive'/><Variable Name='Net4Dir' Value='net48'/>"
+			+ "<Variable Name='Path' Value='%D%/%Net4Dir%/bin'/>");
+
+		Assert.Equal("drive/net48/bin", Online("digits").GetVariable("Path").GetExpandedValue());
+	}
+
 	const string DialogScript = "<Variable Name='Target' UserControl='BrowseDirectory' UserLabel='Where' Value='nowhere'/>"
 		+ "<Variable Name='Hidden' Value='x'/><Variable Name='Flag' UserControl='Checkbox' Value='false'/>"
 		+ "<ModifyTextFile FilePath='%Target%/f.txt'><InsertText>hi</InsertText></ModifyTextFile>";

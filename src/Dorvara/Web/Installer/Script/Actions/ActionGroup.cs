@@ -17,7 +17,7 @@ namespace Dorvara.Web.Installer.Script.Actions
         /// <summary>
         /// Variables are looked for between % and i.e. %SolutionDirectory% will be translated to the value of the variable specified in the script.config with name "SolutionDirectory"
         /// </summary>
-        private static readonly Regex variablePattern = new Regex(@"%[-_a-zA-Z]+[-_a-zA-Z0-9]%", RegexOptions.Compiled);
+        private static readonly Regex variablePattern = new Regex(@"%[-_a-zA-Z][-_a-zA-Z0-9]*%", RegexOptions.Compiled);
 
         private List<object> actionsAndVariables;
 
