@@ -27,6 +27,7 @@ public sealed class InstallController
 	private object originalUninstallData;
 	private InstallerHost arguments;
 	private Install install;
+	private string repairError;
 
 	private string projectDisplayName;
 	public string GetProjectDisplayName()
@@ -46,8 +47,8 @@ public sealed class InstallController
 
 	/// <summary>
 	/// In repair mode the saved Install.data from the data directory is loaded so the project,
-	/// display name and version are known before the UI shows them; if loading fails, an error is
-	/// logged and the controller is left with no install.
+	/// display name and version are known before the UI shows them; if loading fails, the
+	/// controller is left with no install and Uninstall logs the error.
 	/// </summary>
 	public InstallController(InstallerHost arguments)
 	{
@@ -61,7 +62,7 @@ public sealed class InstallController
 			}
 			catch (Exception exception)
 			{
-				this.Log(LogLevel.Error, Strings.RepairProcessFailed + exception.Message, null);
+				this.repairError = exception.Message;
 				return;
 			}
 
@@ -250,7 +251,7 @@ public sealed class InstallController
 
 	public void Install()
 	{
-		this.Log(LogLevel.Info, Messages.CheckingLatest(), null);
+		originalUninstallData = this.Log(LogLevel.Info, Messages.CheckingLatest(), null);
 
 		string checkForUpdateDisplayName;
 		string checkForUpdateVersion;
@@ -361,10 +362,17 @@ public sealed class InstallController
 
 	/// <summary>
 	/// Expects GetInstall to already hold the loaded Install.data, as the repair-mode constructor
-	/// sets it; the registry entry is removed only when Undo does not throw.
+	/// sets it; the registry entry is removed only when Undo does not throw. When the constructor
+	/// could not load it, only its error is logged.
 	/// </summary>
 	public void Uninstall()
 	{
+		if (this.GetInstall() == null)
+		{
+			this.Log(LogLevel.Error, Strings.RepairProcessFailed + this.repairError, null);
+			return;
+		}
+
 		// Setup the main install parameters
 		this.GetInstall().Undoing = true;
 		this.GetInstall().Log += this.RemoveInstallEvent;

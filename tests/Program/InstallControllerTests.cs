@@ -149,6 +149,9 @@ public sealed class InstallControllerTests : ScriptRun, IDisposable
 		Write("Install.data", "not xml");
 		InstallerHost host = new InstallerHost(new string[0], Dir);
 		Assert.True(host.Repair());
-		Assert.Null(new InstallController(host).GetInstall());
+		InstallController controller = Controller(host);
+		Assert.Null(controller.GetInstall());
+		controller.Uninstall();
+		Assert.Contains(lines, line => line.StartsWith("Error: " + Strings.RepairProcessFailed));
 	}
 }
