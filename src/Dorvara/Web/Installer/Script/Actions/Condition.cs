@@ -185,6 +185,7 @@ namespace Dorvara.Web.Installer.Script.Actions
                         v4 = (fileVersionLS & 0xFFFF);
                     }
                 }
+                System.Runtime.InteropServices.Marshal.FreeHGlobal(block);
 
                 return new Version((int)v1, (int)v2, (int)v3, (int)v4);
             }

@@ -42,8 +42,9 @@ namespace Dorvara.Web.Installer.Script.Actions {
 			// First expand possible wildcards
 			if (Directory.Exists(directory))
 				foreach (string filePath in Directory.GetFiles(directory, fileName))
-					// Add to complete list
-					ModifiedFilePaths.Add(filePath);
+					// Add to complete list, once
+					if (!ModifiedFilePaths.Contains(filePath))
+						ModifiedFilePaths.Add(filePath);
 		}
 
 		// Executes the action

@@ -7,6 +7,7 @@ namespace Dorvara.Web.Installer.Script.Actions {
 	public sealed class SetEnvironmentVariable : Action {
 		string m_Name;
 		string m_Value;
+		string m_PreviousValue;
 
 
 		// The name of the environment variable
@@ -23,6 +24,13 @@ namespace Dorvara.Web.Installer.Script.Actions {
 			set { m_Value = value; }
 		}
 
+		// The machine value the variable held before Execute (null when it had none), restored by Undo
+		[XmlAttribute]
+		public string PreviousValue {
+			get { return m_PreviousValue; }
+			set { m_PreviousValue = value; }
+		}
+
 		// Evaluates the value of the variable
 		public string ResolveValue() {
 			if (Value == null)
@@ -35,6 +43,7 @@ namespace Dorvara.Web.Installer.Script.Actions {
 			if (Root.CollectingOfflineInstallerFiles)
 				return;
 
+			PreviousValue = Environment.GetEnvironmentVariable(Name, EnvironmentVariableTarget.Machine);
 			// Writes to the machine scope, which needs administrative rights; a null resolved
 			// value deletes the variable.
 			Environment.SetEnvironmentVariable(Name, ResolveValue(), EnvironmentVariableTarget.Machine);
@@ -45,8 +54,8 @@ namespace Dorvara.Web.Installer.Script.Actions {
 			if (Root.CollectingOfflineInstallerFiles)
 				return;
 
-			// Undo always deletes the variable, so any value it held before Execute is lost.
-			Environment.SetEnvironmentVariable(Name, null, EnvironmentVariableTarget.Machine);
+			// Restores the value held before Execute; a variable that had none is deleted.
+			Environment.SetEnvironmentVariable(Name, PreviousValue, EnvironmentVariableTarget.Machine);
 		}
 
 		[XmlIgnore]

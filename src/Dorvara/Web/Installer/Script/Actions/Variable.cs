@@ -123,9 +123,7 @@ namespace Dorvara.Web.Installer.Script.Actions {
 		void FixCurrentDirectory() {
 			if (m_Value == null || m_Value == string.Empty)
 				return;
-			// Compares against two backslashes, so a value ending in a single "\" still gets
-			// another added.
-			if (!m_Value.EndsWith(@"\\"))
+			if (!m_Value.EndsWith(@"\"))
 				m_Value += @"\";
 		}
 
@@ -250,8 +248,13 @@ namespace Dorvara.Web.Installer.Script.Actions {
 					RegistryKey subKeyObject = parentKey.OpenSubKey(subSubKeyName);
 
 					// If no specific version is required or we match the version, dig further
-					if (subKeyValue == string.Empty || VersionMatchIn(subKeyObject, subKeyValue))
-						return ReadRegistryKeyRecurse(parentKey.OpenSubKey(subSubKeyName), ref registryPath);
+					if (subKeyValue == string.Empty || VersionMatchIn(subKeyObject, subKeyValue)) {
+						RegistryKey foundKey = ReadRegistryKeyRecurse(subKeyObject, ref registryPath);
+						if (foundKey != subKeyObject)
+							subKeyObject.Close();
+						return foundKey;
+					}
+					subKeyObject.Close();
 				}
 
 			// This was a dead-end
@@ -288,105 +291,113 @@ namespace Dorvara.Web.Installer.Script.Actions {
 
 				m_ReadingRegistry = true;
 
-				// Get the value from a source
-				if (m_Value == null && owner != null) {
-					switch (Source) {
-						case SourceType.Registry:
-							if (!owner.Root.CollectingOfflineInstallerFiles && !owner.Root.SavingOfflineInstallerScript) {
-								RegistryKey rootKey = null;
+				try {
+					// Get the value from a source
+					if (m_Value == null && owner != null) {
+						switch (Source) {
+							case SourceType.Registry:
+								if (!owner.Root.CollectingOfflineInstallerFiles && !owner.Root.SavingOfflineInstallerScript) {
+									RegistryKey rootKey = null;
 
-								if (SourceKey.StartsWith(Registry.ClassesRoot.Name))
-									rootKey = Registry.ClassesRoot;
-								else if (SourceKey.StartsWith(Registry.CurrentUser.Name))
-									rootKey = Registry.CurrentUser;
-								else if (SourceKey.StartsWith(Registry.LocalMachine.Name))
-									rootKey = Registry.LocalMachine;
-								else if (SourceKey.StartsWith(Registry.Users.Name))
-									rootKey = Registry.Users;
-								else if (SourceKey.StartsWith(Registry.CurrentConfig.Name))
-									rootKey = Registry.CurrentConfig;
-								else {
-									m_ReadingRegistry = false;
-									throw new ArgumentException("Invalid registry key specified in " + SourceKey);
-								}
+									if (SourceKey.StartsWith(Registry.ClassesRoot.Name))
+										rootKey = Registry.ClassesRoot;
+									else if (SourceKey.StartsWith(Registry.CurrentUser.Name))
+										rootKey = Registry.CurrentUser;
+									else if (SourceKey.StartsWith(Registry.LocalMachine.Name))
+										rootKey = Registry.LocalMachine;
+									else if (SourceKey.StartsWith(Registry.Users.Name))
+										rootKey = Registry.Users;
+									else if (SourceKey.StartsWith(Registry.CurrentConfig.Name))
+										rootKey = Registry.CurrentConfig;
+									else {
+										m_ReadingRegistry = false;
+										throw new ArgumentException("Invalid registry key specified in " + SourceKey);
+									}
 
-								// Skips the root name plus two characters, matching the
-								// doubled-backslash separator after it, e.g.
-								// "HKEY_LOCAL_MACHINE\\Software" leaves "Software".
-								string registryPath = SourceKey.Substring(rootKey.Name.Length + 2);
+									// Skips the root name plus two characters, matching the
+									// doubled-backslash separator after it, e.g.
+									// "HKEY_LOCAL_MACHINE\\Software" leaves "Software".
+									string registryPath = SourceKey.Substring(rootKey.Name.Length + 2);
 
-								using (RegistryKey key = ReadRegistryKeyRecurse(rootKey, ref registryPath)) {
-									if (key != null) {
-										RegistryKey subKey = key.OpenSubKey(registryPath);
+									using (RegistryKey key = ReadRegistryKeyRecurse(rootKey, ref registryPath)) {
+										if (key != null) {
+											RegistryKey subKey = key.OpenSubKey(registryPath);
 
-										// The last segment is tried as a subkey first, whose
-										// default value is used; otherwise it is read as a value
-										// name on the key.
-										object subKeyValue = subKey != null ? subKey.GetValue(string.Empty) : key.GetValue(registryPath);
+											// The last segment is tried as a subkey first, whose
+											// default value is used; otherwise it is read as a value
+											// name on the key.
+											object subKeyValue = subKey != null ? subKey.GetValue(string.Empty) : key.GetValue(registryPath);
+											if (subKey != null)
+												subKey.Close();
 
-										m_Value = subKeyValue != null ? subKeyValue.ToString() : null;
+											m_Value = subKeyValue != null ? subKeyValue.ToString() : null;
+										}
 									}
 								}
-							}
-							break;
+								break;
 
-						case SourceType.SystemDirectory:
-							if (!owner.Root.CollectingOfflineInstallerFiles && !owner.Root.SavingOfflineInstallerScript)
-								m_Value = Environment.GetFolderPath((Environment.SpecialFolder)Enum.Parse(typeof(Environment.SpecialFolder), SourceKey));
-							break;
+							case SourceType.SystemDirectory:
+								if (!owner.Root.CollectingOfflineInstallerFiles && !owner.Root.SavingOfflineInstallerScript)
+									m_Value = Environment.GetFolderPath((Environment.SpecialFolder)Enum.Parse(typeof(Environment.SpecialFolder), SourceKey));
+								break;
 
-						case SourceType.Condition:
-							// Do not compute the value, it can contain variables that should be evaluated later, not now
-							if (owner.Root.SavingOfflineInstallerScript) {
-								m_ReadingRegistry = false;
-								return null;
-							}
+							case SourceType.Condition:
+								// Do not compute the value, it can contain variables that should be evaluated later, not now
+								if (owner.Root.SavingOfflineInstallerScript) {
+									m_ReadingRegistry = false;
+									return null;
+								}
 
-							// For now we assume true if we are constructing the file list
-							if (owner.Root.CollectingOfflineInstallerFiles) {
-								m_ReadingRegistry = false; 
-								// Not cached, so the condition is evaluated for real once
-								// collection ends.
-								return Installer.s_ConditionTrue;
-							}
+								// For now we assume true if we are constructing the file list
+								if (owner.Root.CollectingOfflineInstallerFiles) {
+									m_ReadingRegistry = false; 
+									// Not cached, so the condition is evaluated for real once
+									// collection ends.
+									return Installer.s_ConditionTrue;
+								}
 
-							Condition condition = new Condition(SourceKey);
-							condition.owningGroup = owner;
-							// Condition is built without owningInstall here, unlike IsConditionMet.
-							m_Value = condition.Evaluate(owner.Root.Undoing) ? Installer.s_ConditionTrue : Installer.s_ConditionFalse;
-							break;
+								Condition condition = new Condition(SourceKey);
+								condition.owningGroup = owner;
+								// Condition is built without owningInstall here, unlike IsConditionMet.
+								m_Value = condition.Evaluate(owner.Root.Undoing) ? Installer.s_ConditionTrue : Installer.s_ConditionFalse;
+								break;
 
-						case SourceType.Evaluate:
-							// Do not compute the value, it can contain variables that should be evaluated later, not now
-							if (owner.Root.SavingOfflineInstallerScript) {
-								m_ReadingRegistry = false;
-								return null;
-							}
+							case SourceType.Evaluate:
+								// Do not compute the value, it can contain variables that should be evaluated later, not now
+								if (owner.Root.SavingOfflineInstallerScript) {
+									m_ReadingRegistry = false;
+									return null;
+								}
 
-							// For now we assume true if we are constructing the file list
-							if (owner.Root.CollectingOfflineInstallerFiles) {
-								m_ReadingRegistry = false;
-								return Installer.s_ConditionTrue;
-							}
+								// For now we assume true if we are constructing the file list
+								if (owner.Root.CollectingOfflineInstallerFiles) {
+									m_ReadingRegistry = false;
+									return Installer.s_ConditionTrue;
+								}
 
-							m_Value = ScriptEvaluator.EvaluateString(owner != null ? owner.ReplaceVariables(SourceKey) : SourceKey);
-							break;
+								m_Value = ScriptEvaluator.EvaluateString(owner != null ? owner.ReplaceVariables(SourceKey) : SourceKey);
+								break;
 
-						case SourceType.FileLastModifiedDate:
-							if (!owner.Root.CollectingOfflineInstallerFiles && !owner.Root.SavingOfflineInstallerScript)
-								m_Value = File.GetLastWriteTime(owner.ReplaceVariables(SourceKey)).ToString(System.Globalization.CultureInfo.InvariantCulture);
-							break;
+							case SourceType.FileLastModifiedDate:
+								if (!owner.Root.CollectingOfflineInstallerFiles && !owner.Root.SavingOfflineInstallerScript)
+									m_Value = File.GetLastWriteTime(owner.ReplaceVariables(SourceKey)).ToString(System.Globalization.CultureInfo.InvariantCulture);
+								break;
+						}
+						// Rename is applied before the directory change, so ChangeDirectory acts on
+						// the renamed value.
+						if (m_Value != null) {
+							if (Rename != null)
+								m_Value = Rename.Apply(m_Value);
+
+							// Adjust the directory of parent directory
+							if (ChangeDirectory != null)
+								PerformDirectoryAdjustment();
+						}
 					}
-					// Rename is applied before the directory change, so ChangeDirectory acts on
-					// the renamed value.
-					if (m_Value != null) {
-						if (Rename != null)
-							m_Value = Rename.Apply(m_Value);
-
-						// Adjust the directory of parent directory
-						if (ChangeDirectory != null)
-							PerformDirectoryAdjustment();
-					}
+				} catch {
+					// A source that throws must not leave the recursion trap set
+					m_ReadingRegistry = false;
+					throw;
 				}
 				
 				m_ReadingRegistry = false; // Stop recursion
