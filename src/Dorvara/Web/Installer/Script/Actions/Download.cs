@@ -189,7 +189,7 @@ namespace Dorvara.Web.Installer.Script.Actions
 				if( version != null)
 					client.QueryString["version"] = version;
 
-				client.QueryString["architecture"] = HostInfo.bnk();
+				client.QueryString["architecture"] = HostInfo.OperatingSystemArchitecture();
 				client.QueryString["_"] = "1";
 
 				client.QueryString["product"] = Root.NetworkInstall?"enterprise":"web";
@@ -267,7 +267,7 @@ namespace Dorvara.Web.Installer.Script.Actions
 			if( version != null)
 				parameters.Add("version", version);
 
-			parameters.Add("architecture", HostInfo.bnk());
+			parameters.Add("architecture", HostInfo.OperatingSystemArchitecture());
 
 			if( config != null)
 				parameters.Add( "config", config);

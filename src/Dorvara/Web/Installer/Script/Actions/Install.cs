@@ -85,7 +85,7 @@ namespace Dorvara.Web.Installer.Script.Actions
 				client.QueryString["projectName"] = project;
 				if (version != null)
 					client.QueryString["version"] = version;
-				client.QueryString["architecture"] = HostInfo.bnk();
+				client.QueryString["architecture"] = HostInfo.OperatingSystemArchitecture();
 				if (file != null)
 					client.QueryString["file"] = file;
 				else
