@@ -5,11 +5,7 @@ namespace Dorvara.Web.Installer.Script.Actions
 	/// <summary>
 	/// Extracts a downloaded zip archive, through SharpZipLib's FastZip.
 	/// </summary>
-	internal sealed class ArchiveExtractor
+	internal sealed class ArchiveExtractor : FastZip
 	{
-		internal void ahv(string archivePath, string targetDirectory, string fileFilter)
-		{
-			new FastZip().ExtractZip(archivePath, targetDirectory, fileFilter);
-		}
 	}
 }

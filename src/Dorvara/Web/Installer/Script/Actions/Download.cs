@@ -414,7 +414,7 @@ namespace Dorvara.Web.Installer.Script.Actions
             if (path.EndsWith(".7z")) {
                 try {
                     var archive7z = new ArchiveExtractor();
-                    archive7z.ahv(path, this.temporaryDirectory, string.Empty);
+                    archive7z.ExtractZip(path, this.temporaryDirectory, string.Empty);
                 } catch (Exception e) {
                     var md5Contents = string.Empty;
                     using (var fsSource = System.IO.File.OpenRead(path))
