@@ -199,9 +199,9 @@ namespace Dorvara.Web.Installer.Script.Actions
 
 				try
 				{
-                    string str = client.DownloadString(new Uri("http://deploy.example/pre-download"));
-					if( str.StartsWith( "::"))
-						throw new ServerResponseException( ResolvedProject(), str);
+                    string reply = client.DownloadString(new Uri("http://deploy.example/pre-download"));
+					if( reply.StartsWith( "::"))
+						throw new ServerResponseException( ResolvedProject(), reply);
 				}
 				catch (WebException we)
 				{
@@ -291,8 +291,8 @@ namespace Dorvara.Web.Installer.Script.Actions
 			{
                 using (HttpWebResponse response = request.GetResponse() as HttpWebResponse)
                 {
-                    long value;
-                    value = response.ContentLength;
+                    long contentLength;
+                    contentLength = response.ContentLength;
                     Root.DoUpdateProgress(0);
 
                     if (response.StatusCode != HttpStatusCode.NotModified)
@@ -314,8 +314,8 @@ namespace Dorvara.Web.Installer.Script.Actions
 
                                     n = s.Read(data, 0, data.Length);
 
-                                    if (value != -1)
-                                        Root.DoUpdateProgress((int)(((float)progressDone / value) * 100.0f));
+                                    if (contentLength != -1)
+                                        Root.DoUpdateProgress((int)(((float)progressDone / contentLength) * 100.0f));
                                 }
                             }
                         }
@@ -362,22 +362,22 @@ namespace Dorvara.Web.Installer.Script.Actions
         /// <summary>
         /// Registers the files of the given configuration for the offline installer.
         /// </summary>
-        /// <param name="downloadedFile">
+        /// <param name="config">
         /// The configuration whose files are registered.
         /// </param>
-        void ExtractDownload(string downloadedFile)
+        void ExtractDownload(string config)
         {
             if (!string.IsNullOrWhiteSpace(ResolvedPotentialFiles()))
             {
                 string[] files = ResolvedPotentialFiles().Split(new []{','});
                 foreach (string file in files)
                 {
-                    Root.DoDownload(ResolvedProject(), ResolvedVersion(), downloadedFile, file);
+                    Root.DoDownload(ResolvedProject(), ResolvedVersion(), config, file);
                 }
             }
             else
             {
-                Root.DoDownload(ResolvedProject(), ResolvedVersion(), downloadedFile, ResolvedFile());
+                Root.DoDownload(ResolvedProject(), ResolvedVersion(), config, ResolvedFile());
             }
         }
 
