@@ -215,8 +215,8 @@ namespace Dorvara.Web.Installer.Script.Actions
                     switch (conditionType)
                     {
                         case "file":
-                            bool isAbsolute;
-                            System.IO.DirectoryInfo directory = owningGroup.GetAbsoluteDirectory(paramList.Trim(), out isAbsolute);
+                            bool usingTemporaryDirectory;
+                            System.IO.DirectoryInfo directory = owningGroup.GetAbsoluteDirectory(paramList.Trim(), out usingTemporaryDirectory);
 
                             return directory != null && System.IO.File.Exists(System.IO.Path.Combine(directory.FullName, paramList.Trim()));
                         case "version-lt":

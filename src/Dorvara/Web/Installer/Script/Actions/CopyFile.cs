@@ -178,8 +178,8 @@ namespace Dorvara.Web.Installer.Script.Actions
 			if(TemporaryDirectory == null)
 				throw new NullReferenceException("Temporary directory is null. Cannot copy file "+ ResolvedSource());
 
-			bool isDirectory;
-			DirectoryInfo sourceDirectory = GetAbsoluteDirectory(ResolvedSource(), out isDirectory);
+			bool usingTemporaryDirectory;
+			DirectoryInfo sourceDirectory = GetAbsoluteDirectory(ResolvedSource(), out usingTemporaryDirectory);
             DirectoryInfo destinationDirectory = new DirectoryInfo(fileDir);
 
             List<string> savedSourceFileList = new List<string>();
@@ -193,7 +193,7 @@ namespace Dorvara.Web.Installer.Script.Actions
             if (savedSourceFileList.Count > 0)
             {
                 DestinationFilePaths = destinationFileList.ToArray();
-                if (!isDirectory)
+                if (!usingTemporaryDirectory)
                 {
                     SourceFilePaths = savedSourceFileList.ToArray();
                 }
