@@ -137,8 +137,7 @@ namespace Dorvara.Web.Installer.Script.Actions
             int lastPos = pattern.LastIndexOf(')');
             if ((openPos != -1) && (lastPos != -1) && (lastPos > openPos))
             {
-                string[] pair = new string[] { pattern.Substring(0, openPos), pattern.Substring(openPos + 1, lastPos - openPos - 1) };               
-                return pair;
+                return new string[] { pattern.Substring(0, openPos), pattern.Substring(openPos + 1, lastPos - openPos - 1) };
             }
 
             return null;
@@ -150,9 +149,7 @@ namespace Dorvara.Web.Installer.Script.Actions
             {
                 AssemblyName assemblyName = AssemblyName.GetAssemblyName(path);
 
-                Version version = assemblyName.Version;
-
-                return version;
+                return assemblyName.Version;
             }
             catch (BadImageFormatException)
             {
@@ -163,10 +160,10 @@ namespace Dorvara.Web.Installer.Script.Actions
                 IntPtr block = System.Runtime.InteropServices.Marshal.AllocHGlobal((int)versionInfoSize);
 
                 bool success = GetFileVersionInfo(path, dummy, versionInfoSize, block);
-                uint v1 = 0;
-                uint v2 = 0;
-                uint v3 = 0;
-                uint v4 = 0;
+                uint major = 0;
+                uint minor = 0;
+                uint build = 0;
+                uint revision = 0;
                 if (success)
                 {
                     int versionSize = 0;
@@ -179,15 +176,15 @@ namespace Dorvara.Web.Installer.Script.Actions
                         // 6.1.7601.0.
                         uint fileVersionMS = (uint)System.Runtime.InteropServices.Marshal.ReadInt32(pValue, 8);
                         uint fileVersionLS = (uint)System.Runtime.InteropServices.Marshal.ReadInt32(pValue, 12);
-                        v1 = (fileVersionMS & 0xFFFF0000) >> 0x10;
-                        v2 = (fileVersionMS & 0xFFFF);
-                        v3 = (fileVersionLS & 0xFFFF0000) >> 0x10;
-                        v4 = (fileVersionLS & 0xFFFF);
+                        major = (fileVersionMS & 0xFFFF0000) >> 0x10;
+                        minor = (fileVersionMS & 0xFFFF);
+                        build = (fileVersionLS & 0xFFFF0000) >> 0x10;
+                        revision = (fileVersionLS & 0xFFFF);
                     }
                 }
                 System.Runtime.InteropServices.Marshal.FreeHGlobal(block);
 
-                return new Version((int)v1, (int)v2, (int)v3, (int)v4);
+                return new Version((int)major, (int)minor, (int)build, (int)revision);
             }
         }
 
@@ -223,28 +220,28 @@ namespace Dorvara.Web.Installer.Script.Actions
                         {
                             // Expects "path, version". Fewer than two parts throw. Example: a file
                             // at 6.1.7601.0 against "6.2" is true.
-                            var j = paramList.Trim().Split(new char[] { ',' });
+                            var parts = paramList.Trim().Split(new char[] { ',' });
 
-                            return GetAssemblyVersion(j[0].Trim()) < new Version(j[1].Trim());
+                            return GetAssemblyVersion(parts[0].Trim()) < new Version(parts[1].Trim());
                         }
                         case "version":
                         {
                             // These compare assembly metadata only, so a native file throws here.
                             // Unspecified parts are -1, so "1.0" never equals an assembly at
                             // 1.0.0.0.
-                            var j = paramList.Trim().Split(new char[] { ',' });
+                            var parts = paramList.Trim().Split(new char[] { ',' });
 
-                            var assemblyName = AssemblyName.GetAssemblyName(j[0].Trim());
-                            var version = new Version(j[1].Trim());
+                            var assemblyName = AssemblyName.GetAssemblyName(parts[0].Trim());
+                            var version = new Version(parts[1].Trim());
 
                             return assemblyName.Version == version;
                         }
                         case "version-ne":
                         {
-                            var j = paramList.Trim().Split(new char[] { ',' });
+                            var parts = paramList.Trim().Split(new char[] { ',' });
 
-                            var assemblyName = AssemblyName.GetAssemblyName(j[0].Trim());
-                            var version = new Version(j[1].Trim());
+                            var assemblyName = AssemblyName.GetAssemblyName(parts[0].Trim());
+                            var version = new Version(parts[1].Trim());
 
                             return assemblyName.Version != version;
                         }
@@ -252,10 +249,10 @@ namespace Dorvara.Web.Installer.Script.Actions
                         {
                             // Requires exactly two parts, compared ordinally and untrimmed: "a,a"
                             // is true, but "a, a" is false.
-                            var j = paramList.Trim().Split(new char[] {','});
-                            if(j.Length == 2)
+                            var parts = paramList.Trim().Split(new char[] {','});
+                            if(parts.Length == 2)
                             {
-                                return (j[0] == j[1]);
+                                return (parts[0] == parts[1]);
                             }
                             throw new ApplicationException("Invalid equals syntax");
                         }
