@@ -24,8 +24,8 @@ public sealed class InstallController
 	private Action<IEnumerable<Variable>, ActionGroup.DialogWaitState> UserVariableDialog;
 
 	private string project;
-	private object originalUninstallData;
-	private InstallerHost arguments;
+	private object logEntry;
+	private InstallerHost host;
 	private Install install;
 	private string repairError;
 
@@ -50,15 +50,15 @@ public sealed class InstallController
 	/// display name and version are known before the UI shows them; if loading fails, the
 	/// controller is left with no install and Uninstall logs the error.
 	/// </summary>
-	public InstallController(InstallerHost arguments)
+	public InstallController(InstallerHost host)
 	{
-		this.SetHost(arguments);
+		this.SetHost(host);
 
 		if (this.GetHost().Repair())
 		{
 			try
 			{
-				this.SetInstall(InstallSerializer.Load<Install>(Path.Combine(arguments.DataDir(), "Install.data")));
+				this.SetInstall(InstallSerializer.Load<Install>(Path.Combine(host.DataDir(), "Install.data")));
 			}
 			catch (Exception exception)
 			{
@@ -67,7 +67,7 @@ public sealed class InstallController
 			}
 
 			// Ok, we identified the project, let the UI know
-			arguments.SetProject(this.GetInstall().Project);
+			host.SetProject(this.GetInstall().Project);
 			this.SetProjectDisplayName(this.GetInstall().ProjectDisplayName);
 			this.SetVersion(this.GetInstall().Version);
 		}
@@ -75,11 +75,11 @@ public sealed class InstallController
 
 	public InstallerHost GetHost()
 	{
-		return this.arguments;
+		return this.host;
 	}
-	private void SetHost(InstallerHost arguments)
+	private void SetHost(InstallerHost host)
 	{
-		this.arguments = arguments;
+		this.host = host;
 	}
 
 	public Install GetInstall()
@@ -177,9 +177,9 @@ public sealed class InstallController
 		return (this.Logger == null) ? null : this.Logger(type, message, data);
 	}
 
-	private void UpdateUserVariables(IEnumerable<Variable> userVariables, ActionGroup.DialogWaitState options)
+	private void UpdateUserVariables(IEnumerable<Variable> userVariables, ActionGroup.DialogWaitState waitState)
 	{
-		if (this.UserVariableDialog != null) this.UserVariableDialog(userVariables, options);
+		if (this.UserVariableDialog != null) this.UserVariableDialog(userVariables, waitState);
 	}
 
 	/// <summary>
@@ -237,11 +237,11 @@ public sealed class InstallController
 		return this.version;
 	}
 
-	private static string GetLocalAppFileLocation(string path)
+	private static string GetLocalAppFileLocation(string projectName)
 	{
 		// Dots in the project name become directory levels under the roaming application data
 		// folder, so "A.B" becomes "...\A\B".
-		string appDataPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), path.Replace('.', '\\'));
+		string appDataPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), projectName.Replace('.', '\\'));
 		if (!Directory.Exists(appDataPath))
 		{
 			Directory.CreateDirectory(appDataPath);
@@ -251,7 +251,7 @@ public sealed class InstallController
 
 	public void Install()
 	{
-		originalUninstallData = this.Log(LogLevel.Info, Messages.CheckingLatest(), null);
+		logEntry = this.Log(LogLevel.Info, Messages.CheckingLatest(), null);
 
 		string checkForUpdateDisplayName;
 		string checkForUpdateVersion;
@@ -343,7 +343,7 @@ public sealed class InstallController
 		// a complete install, so a failed install leaves no Add/Remove entry.
 		if (!installSucceeded) return;
 
-		this.Log(LogLevel.Info, Strings.Done, originalUninstallData);
+		this.Log(LogLevel.Info, Strings.Done, logEntry);
 
 		string installer = Path.Combine(this.GetHost().DataDir(), ReleaseConstants.UniqueInstallerName);
 		// An older copy is deleted first because File.Copy does not overwrite.
@@ -353,11 +353,11 @@ public sealed class InstallController
 		// Saving the install so we can undo later.
 		InstallSerializer.Save(this.GetInstall(), Path.Combine(this.GetHost().DataDir(), "Install.data"));
 
-		originalUninstallData = this.Log(LogLevel.Info, Messages.DetectingPreviousUninstallSettings(), null);
+		logEntry = this.Log(LogLevel.Info, Messages.DetectingPreviousUninstallSettings(), null);
 
 		AddApplicationToUninstaller(this.project, this.GetProjectDisplayName(), this.GetVersion(), installer);
 
-		this.Log(LogLevel.Info, Strings.Done, originalUninstallData);
+		this.Log(LogLevel.Info, Strings.Done, logEntry);
 	}
 
 	/// <summary>
