@@ -61,28 +61,27 @@ namespace Dorvara.Web.Installer {
 					TableLayoutPanel table = new TableLayoutPanel { ColumnCount = 3, AutoSize = true, Dock = DockStyle.Fill };
 					List<System.Action> apply = new List<System.Action>();
 					foreach (Variable variable in variables) {
-						Variable v = variable;
-						Label label = new Label { Text = v.UserLabel, AutoSize = true, Anchor = AnchorStyles.Left };
-						if (v.UserControl == Variable.UserControlType.Label) {
+						Label label = new Label { Text = variable.UserLabel, AutoSize = true, Anchor = AnchorStyles.Left };
+						if (variable.UserControl == Variable.UserControlType.Label) {
 							table.Controls.Add(label);
 							table.SetColumnSpan(label, 3);
-						} else if (v.UserControl == Variable.UserControlType.Checkbox) {
-							CheckBox check = new CheckBox { Text = v.UserLabel, AutoSize = true, Checked = v.GetExpandedValue() == Installer.s_ConditionTrue };
+						} else if (variable.UserControl == Variable.UserControlType.Checkbox) {
+							CheckBox check = new CheckBox { Text = variable.UserLabel, AutoSize = true, Checked = variable.GetExpandedValue() == Installer.s_ConditionTrue };
 							table.Controls.Add(check);
 							table.SetColumnSpan(check, 3);
-							apply.Add(() => v.Value = check.Checked ? Installer.s_ConditionTrue : Installer.s_ConditionFalse);
+							apply.Add(() => variable.Value = check.Checked ? Installer.s_ConditionTrue : Installer.s_ConditionFalse);
 						} else {
-							TextBox box = new TextBox { Text = v.GetExpandedValue(), Width = 300 };
+							TextBox box = new TextBox { Text = variable.GetExpandedValue(), Width = 300 };
 							table.Controls.Add(label);
 							table.Controls.Add(box);
-							if (v.UserControl == Variable.UserControlType.Textbox)
+							if (variable.UserControl == Variable.UserControlType.Textbox)
 								table.SetColumnSpan(box, 2);
 							else {
 								Button browse = new Button { Text = "...", Width = 30 };
-								browse.Click += delegate { box.Text = Browse(v.UserControl == Variable.UserControlType.BrowseFile, box.Text); };
+								browse.Click += delegate { box.Text = Browse(variable.UserControl == Variable.UserControlType.BrowseFile, box.Text); };
 								table.Controls.Add(browse);
 							}
-							apply.Add(() => v.Value = box.Text);
+							apply.Add(() => variable.Value = box.Text);
 						}
 					}
 					Button ok = new Button { Text = "OK", DialogResult = DialogResult.OK };
