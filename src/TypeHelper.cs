@@ -13,18 +13,10 @@ internal static class TypeHelper
     };
 
     /// <summary>
-    /// Whether the type is an interface.
-    /// </summary>
-    public static bool cfo(Type type)
-    {
-        return type.IsInterface;
-    }
-
-    /// <summary>
     /// The type of that name, looked up in this assembly, mscorlib, then every loaded assembly;
     /// null when none has it.
     /// </summary>
-    public static Type cfc(string name)
+    public static Type FindType(string name)
     {
         Type type = Type.GetType(name);
         if (type != null)
@@ -43,7 +35,7 @@ internal static class TypeHelper
     /// <summary>
     /// Turns a C# keyword alias such as "int" into the full type name; other names stay as given.
     /// </summary>
-    public static string cfi(string name)
+    public static string ExpandTypeAlias(string name)
     {
         Type type;
         return aliases.TryGetValue(name, out type) ? type.FullName : name;

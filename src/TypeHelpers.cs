@@ -21,7 +21,7 @@ static class TypeHelpers {
   } 
  
   public static bool AreBothInterfaces(Type first, Type second) { 
-    return TypeHelper.cfo(first) && TypeHelper.cfo(second);
+    return first.IsInterface && second.IsInterface;
   } 
  
   public static bool IsAssignableTo(this Type source, Type target) { 
@@ -121,7 +121,7 @@ static class TypeHelpers {
     int index = 0;
     
     for (; index < types.Length; index++) { 
-      types[index] = TypeHelper.cfc(convertNames ? TypeHelper.cfi(names[index]) : names[index]);
+      types[index] = TypeHelper.FindType(convertNames ? TypeHelper.ExpandTypeAlias(names[index]) : names[index]);
     } 
  
     return types;
