@@ -9,13 +9,13 @@ abstract class ListItemAccessor
 
 	public abstract object GetValue();
 
-	public abstract void SetValue( object p0 );
+	public abstract void SetValue( object value );
 
-	public abstract void __nacfe62835d906ec7f68f555c( ListItemAccessor p0 );
+	public abstract void CopyFrom( ListItemAccessor source );
 
-	public abstract void CopyToList( System.Collections.IList p0, int p1 );
+	public abstract void ReadFromList( System.Collections.IList list, int index );
 
-	public abstract void CopyFromList( System.Collections.IList p0, int p1 );
+	public abstract void WriteToList( System.Collections.IList list, int index );
 
 
 	/// <summary>

@@ -7,7 +7,7 @@ sealed class StructValueHolder<T> : ListItemAccessor
   where T : struct { 
   private T value;
  
-  public T GetValue2() { 
+  public T GetTypedValue() { 
     return this.value;
   } 
  
@@ -22,31 +22,31 @@ sealed class StructValueHolder<T> : ListItemAccessor
  
   [SpecialName]
   public override object GetValue() { 
-    return this.GetValue2();
+    return this.GetTypedValue();
   } 
  
   /// <summary>
   /// Unboxing throws InvalidCastException for another type and NullReferenceException for null.
   /// </summary>
   public override void SetValue(object newValue) { 
-    SetValue(((T)newValue));
+    SetValue((T)newValue);
   } 
  
   /// <summary>
   /// source must be a holder of the same T, otherwise the cast throws.
   /// </summary>
-  public override void __nacfe62835d906ec7f68f555c(ListItemAccessor source) { 
-    SetValue(((StructValueHolder<T>)source).GetValue2());
+  public override void CopyFrom(ListItemAccessor source) { 
+    SetValue(((StructValueHolder<T>)source).GetTypedValue());
   } 
  
   /// <summary>
   /// Reads list[index] into this holder. The list must implement IList&lt;T&gt;.
   /// </summary>
-  public override void CopyToList(IList list, int index) { 
+  public override void ReadFromList(IList list, int index) { 
     SetValue(((IList<T>)list)[index]);
   } 
  
-  public override void CopyFromList(IList list, int index) { 
-    ((IList<T>)list)[index] = this.GetValue2();
+  public override void WriteToList(IList list, int index) { 
+    ((IList<T>)list)[index] = this.GetTypedValue();
   } 
 } 

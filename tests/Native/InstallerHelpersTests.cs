@@ -19,9 +19,9 @@ public class InstallerHelpersTests
         ListItemAccessor other = ListItemAccessor.GetFactory(typeof(int))();
         var list = new List<int> { 7, 8 };
 
-        holder.CopyToList(list, 1);
-        other.__nacfe62835d906ec7f68f555c(holder);
-        other.CopyFromList(list, 0);
+        holder.ReadFromList(list, 1);
+        other.CopyFrom(holder);
+        other.WriteToList(list, 0);
 
         Assert.Equal(typeof(int), holder.GetElementType());
         Assert.Equal(new[] { 8, 8 }, list);
