@@ -21,11 +21,11 @@ struct BufferCursor : System.IDisposable
 	}
 	#endregion
 	/// <summary>
-	/// The view starts at this cursor's offset within the buffer from cyo.
+	/// The view starts at this cursor's offset within the buffer at GetHandle.
 	/// </summary>
-	public NativeBuffer2<T> AsView<T>() where T : struct
+	public NativeArrayView<T> AsView<T>() where T : struct
 	{
-		return new NativeBuffer2<T>( buffer.GetHandle(), offset );
+		return new NativeArrayView<T>( buffer.GetHandle(), offset );
 	}
 	#endregion
 }

@@ -12,7 +12,7 @@ internal struct NativeList<T> : IList<T>, IDisposable where T : struct
 	/// <summary>
 	/// Buffer instance.
 	/// </summary>
-	private NativeBuffer2<T> bufferInstance;
+	private NativeArrayView<T> bufferInstance;
 
 	/// <summary>
 	/// Initializes a new instance of the <see cref="NativeList{T}"/> struct.
@@ -20,7 +20,7 @@ internal struct NativeList<T> : IList<T>, IDisposable where T : struct
 	/// <param name="capacity">Capacity.</param>
 	public NativeList(int capacity)
 	{
-		this.bufferInstance = default(NativeBuffer2<T>);
+		this.bufferInstance = default(NativeArrayView<T>);
 
 		// A capacity of zero or less leaves the address at zero, and Clear and Dispose then do
 		// nothing.
@@ -43,7 +43,7 @@ internal struct NativeList<T> : IList<T>, IDisposable where T : struct
 	public NativeList(IEnumerable<T> list)
 	{
 		IList<T> actualList = null;
-		this.bufferInstance = default(NativeBuffer2<T>);
+		this.bufferInstance = default(NativeArrayView<T>);
 		if (list == null)
 		{
 			return;
@@ -76,10 +76,10 @@ internal struct NativeList<T> : IList<T>, IDisposable where T : struct
 	/// Allocate the specified capacity.
 	/// </summary>
 	/// <param name="capacity">Capacity.</param>
-	private static NativeBuffer2<T> Allocate(int capacity)
+	private static NativeArrayView<T> Allocate(int capacity)
 	{
 		IntPtr data = Marshal.AllocHGlobal(capacity * Marshal.SizeOf(typeof(T)));
-		return new NativeBuffer2<T>(data, capacity);
+		return new NativeArrayView<T>(data, capacity);
 	}
 
 	/// <summary>
@@ -203,7 +203,7 @@ internal struct NativeList<T> : IList<T>, IDisposable where T : struct
 				Marshal.DestroyStructure(this.bufferInstance.GetAddress() + (num * i), typeof(T));
 			}
 			Marshal.FreeHGlobal(this.bufferInstance.GetAddress());
-			this.bufferInstance = default(NativeBuffer2<T>);
+			this.bufferInstance = default(NativeArrayView<T>);
 		}
 	}
 

@@ -19,7 +19,7 @@ struct NativeStringArray : IDisposable {
   /// The pointers are read out of the buffer before the buffer itself is released.
   /// </summary>
   public void Dispose() { 
-    NativeBuffer2<IntPtr> pointers = new NativeBuffer2<IntPtr>(this.buffer.GetHandle(), this.count);
+    NativeArrayView<IntPtr> pointers = new NativeArrayView<IntPtr>(this.buffer.GetHandle(), this.count);
 
     int index = 0;
     
@@ -34,7 +34,7 @@ struct NativeStringArray : IDisposable {
   /// The strings are copied into managed memory and stay valid after Dispose.
   /// </summary>
   public string[] ToStringArray() { 
-    NativeBuffer2<IntPtr> pointers = new NativeBuffer2<IntPtr>(this.buffer.GetHandle(), this.count);
+    NativeArrayView<IntPtr> pointers = new NativeArrayView<IntPtr>(this.buffer.GetHandle(), this.count);
 
     string[] result = new string[pointers.Count];
     

@@ -6,12 +6,12 @@ using System.Runtime.InteropServices;
 /// A typed view of count elements at address; it owns nothing. The default value has address zero
 /// and count 0.
 /// </summary>
-internal struct NativeBuffer2<T> where T : struct
+internal struct NativeArrayView<T> where T : struct
 {
     private readonly IntPtr _address;
     private readonly int _count;
 
-    public NativeBuffer2(IntPtr address, int count)
+    public NativeArrayView(IntPtr address, int count)
     {
         _address = address;
         _count = count;
