@@ -62,12 +62,10 @@ internal struct NativeList<T> : IList<T>, IDisposable where T : struct
 		if (count > 0)
 		{
 			this.bufferInstance = Allocate(count);
-			int num2 = 0;
-			foreach (T local in actualList)
+			int index = 0;
+			foreach (T item in actualList)
 			{
-				int num3 = num2;
-				num2 = num3 + 1;
-				this.WriteSegment(num3, local);
+				this.WriteSegment(index++, item);
 			}
 		}
 	}
@@ -195,12 +193,12 @@ internal struct NativeList<T> : IList<T>, IDisposable where T : struct
 	{
 		if (this.bufferInstance.GetAddress() != IntPtr.Zero)
 		{
-			int num = Marshal.SizeOf(typeof(T));
+			int elementSize = Marshal.SizeOf(typeof(T));
 			for (int i = 0; i < this.bufferInstance.Count; i++)
 			{
 				// Each element is destroyed before the block is freed so that marshaled fields
 				// inside the elements are released too.
-				Marshal.DestroyStructure(this.bufferInstance.GetAddress() + (num * i), typeof(T));
+				Marshal.DestroyStructure(this.bufferInstance.GetAddress() + (elementSize * i), typeof(T));
 			}
 			Marshal.FreeHGlobal(this.bufferInstance.GetAddress());
 			this.bufferInstance = default(NativeArrayView<T>);
@@ -239,12 +237,12 @@ internal struct NativeList<T> : IList<T>, IDisposable where T : struct
 	/// <param name="item">Item.</param>
 	public bool Remove(T item)
 	{
-		int num = this.IndexOf(item);
-		if (num < 0)
+		int index = this.IndexOf(item);
+		if (index < 0)
 		{
 			return false;
 		}
-		this.RemoveAt(num);
+		this.RemoveAt(index);
 		return true;
 	}
 
