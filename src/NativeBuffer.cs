@@ -27,7 +27,7 @@ internal class NativeBuffer : NativeHandleBase
     /// Weak references let a wrapper be collected while still listed; dead entries are dropped only
     /// when WrapHandle looks the same handle up again.
     /// </summary>
-    static readonly Dictionary<IntPtr, WeakReference> _null2managed = new Dictionary<IntPtr, WeakReference>();
+    static readonly Dictionary<IntPtr, WeakReference> _wrappersByHandle = new Dictionary<IntPtr, WeakReference>();
 
     /// <summary>
     /// Replaces both the handle and the disposer, so a null disposer leaves the handle unfreed by
@@ -114,23 +114,23 @@ internal class NativeBuffer : NativeHandleBase
             return null;
 
         // Lookup
-        object tmp;
+        object cached;
         WeakReference reference;
         // Dictionary is not synchronised, so concurrent calls for new handles can corrupt the
         // table or throw on the duplicate Add.
-        if (_null2managed.TryGetValue(handle, out reference))
+        if (_wrappersByHandle.TryGetValue(handle, out reference))
         {
             // Cached object
-            tmp = reference.Target;
-            if (tmp == null)
+            cached = reference.Target;
+            if (cached == null)
             {
                 // Expired weak reference
-                _null2managed.Remove(handle);
+                _wrappersByHandle.Remove(handle);
             }
             else
             {
                 // Return cached object
-                return (TWrapper) tmp;
+                return (TWrapper) cached;
             }
         }
 
@@ -139,7 +139,7 @@ internal class NativeBuffer : NativeHandleBase
         // TWrapper needs a public constructor taking (IntPtr, Action<IntPtr>), since
         // CreateInstance binds to the two arguments and fails otherwise.
         var newObject = (TWrapper)Activator.CreateInstance(typeof (TWrapper), args);
-        _null2managed.Add(handle, new WeakReference(newObject));
+        _wrappersByHandle.Add(handle, new WeakReference(newObject));
         return newObject;
     }
 
