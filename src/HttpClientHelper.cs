@@ -68,9 +68,7 @@ internal sealed partial class HttpClientHelper
             AppendParameter(ref query, GetFormData().GetKey(index), GetFormData()[index]);
         }
 
-        string response;
-        response = SendRequest(GetUrl(), (query.ToString()));
-        return response;
+        return SendRequest(GetUrl(), query.ToString());
     }
 
     public string SendTo(string address)
@@ -93,7 +91,7 @@ internal sealed partial class HttpClientHelper
         if (GetMethod() == RequestMethod.Post)
         {
             Uri uri = new Uri(address);
-            request = ((HttpWebRequest)(WebRequest.Create(uri)));
+            request = (HttpWebRequest)WebRequest.Create(uri);
             request.Method = StringTable.GetString(-426034677);
             request.ContentType = StringTable.GetString(-426034690);
             request.ContentLength = Encoding.UTF8.GetByteCount(data);
@@ -114,19 +112,16 @@ internal sealed partial class HttpClientHelper
         else
         {
             var uri = new Uri((GetUrl() + (StringTable.GetString(-426034730) + data)));
-            request = ((HttpWebRequest)(WebRequest.Create(uri)));
+            request = (HttpWebRequest)WebRequest.Create(uri);
             request.Method = StringTable.GetString(-426034738);
         }
 
-        string result;
-        result = (string.Empty);
         // The reply is read whole as UTF-8.
-        using (var response = ((HttpWebResponse)(request.GetResponse())))
+        using (var response = (HttpWebResponse)request.GetResponse())
         using (Stream responseStream = response.GetResponseStream())
         using (var reader = new StreamReader(responseStream, Encoding.UTF8))
         {
-            result = reader.ReadToEnd();
-            return result;
+            return reader.ReadToEnd();
         }
     }
 
