@@ -19,7 +19,7 @@ internal static class Contracts
         if (!condition)
         {
             string text;
-            if ((message != null))
+            if (message != null)
             {
                 text = StringTable.GetString(-426037695) + message;
             }
@@ -47,7 +47,7 @@ internal static class Contracts
         if (!condition)
         {
             string suffix;
-            if ((message != null))
+            if (message != null)
             {
                 suffix = StringTable.GetString(-426037775) + message;
             }
@@ -67,7 +67,7 @@ internal static class Contracts
         if (!condition)
         {
             string suffix;
-            if ((message != null))
+            if (message != null)
             {
                 suffix = StringTable.GetString(-426037775) + message;
             }
@@ -90,7 +90,7 @@ internal static class Contracts
         if (((object)value) == null)
         {
             string suffix;
-            if ((message != null))
+            if (message != null)
             {
                 suffix = StringTable.GetString(-426037775) + message;
             }

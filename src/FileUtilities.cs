@@ -95,11 +95,9 @@ internal static class FileUtilities {
                 // In a PE32 optional header, 0xd0 is the data directory entry for the CLR runtime
                 // header (0x60 + 14 * 8). A non-zero address means the image carries .NET
                 // metadata.
-                int total = BitConverter.ToInt32( buf, 0xd0);
+                int clrHeaderAddress = BitConverter.ToInt32( buf, 0xd0);
 
-                bool isOK = total != 0;
-
-                return isOK;
+                return clrHeaderAddress != 0;
             }
             catch( Exception ) {
                 return false;
@@ -155,7 +153,7 @@ internal static class FileUtilities {
     public static void EnsureWritableDirectory( string path) {
         if( !Directory.Exists( path)) {
             // CreateDirectory also creates any missing parent folders.
-            DirectoryInfo info = Directory.CreateDirectory( path);
+            Directory.CreateDirectory( path);
         }
 
         if( !IsDirectoryWritable( path)) {
