@@ -320,15 +320,15 @@ internal static class CollectionExtensions
     /// </summary>
     public static TValue GetOrAddValue<TKey, TValue>(this Dictionary<TKey, TValue> hash, TKey key, TValue value)
     {
-        TValue retret;
+        TValue result;
         // Locks on the dictionary itself; this only protects against other code that locks the
         // same instance.
         lock (hash)
         {
-            if (!hash.TryGetValue(key, out retret))
-                hash.Add(key, retret = value);
+            if (!hash.TryGetValue(key, out result))
+                hash.Add(key, result = value);
         }
-        return retret;
+        return result;
     }
 
     /// <summary>
@@ -337,25 +337,25 @@ internal static class CollectionExtensions
     /// </summary>
     public static TValue GetOrAddComputed<TKey, TValue>(this Dictionary<TKey, TValue> hash, TKey key, Func<TKey, TValue> value)
     {
-        TValue retret;
+        TValue result;
         lock (hash)
         {
-            if (!hash.TryGetValue(key, out retret))
-                hash.Add(key, retret = value(key));
+            if (!hash.TryGetValue(key, out result))
+                hash.Add(key, result = value(key));
         }
-        return retret;
+        return result;
     }
     #endregion
 
     /// <summary>
     /// Counting is deferred; each enumeration starts a fresh count map.
     /// </summary>
-    public static IEnumerable<T> SelectOccurrences<T>([NotNull]this IEnumerable<T> enumerable, [NotNull] Func<T, int, T> amop)
+    public static IEnumerable<T> SelectOccurrences<T>([NotNull]this IEnumerable<T> enumerable, [NotNull] Func<T, int, T> withoutOperator)
     {
         if (enumerable == null)
             throw new ArgumentNullException("enumerable");
 
-        return new OccurrenceEnumerable<T>(enumerable, amop);
+        return new OccurrenceEnumerable<T>(enumerable, withoutOperator);
     }
 
     private sealed class OccurrenceEnumerable<T> : IEnumerable<T>
