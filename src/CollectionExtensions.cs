@@ -170,12 +170,12 @@ internal static class CollectionExtensions
         var sb = new System.Text.StringBuilder("{");
         var isFirst = true;
         lineLength = 0;
-        foreach (var a2 in a)
+        foreach (var item in a)
         {
-            var a2s = a2 == null ? "null" : a2.ToString();
+            var itemText = item == null ? "null" : item.ToString();
             // Counts the item plus its comma, so wrapping happens before the item that first
             // exceeds the width, e.g. width 5 with "ab","cd" gives "{ab,\ncd}".
-            lineLength += a2s.Length;
+            lineLength += itemText.Length;
             if (isFirst)
                 isFirst = false;
             else
@@ -186,10 +186,10 @@ internal static class CollectionExtensions
                 {
                     sb.Append(Environment.NewLine);
                     // A new line restarts its count with only the item that caused the wrap.
-                    lineLength = a2s.Length;
+                    lineLength = itemText.Length;
                 }
             }
-            sb.Append(a2s);
+            sb.Append(itemText);
         }
         sb.Append('}');
         return sb.ToString();
@@ -468,9 +468,9 @@ internal static class CollectionExtensions
         {
             var it = enumerable.GetEnumerator();
             var it2 = obj.GetEnumerator();
-            var b1 = it.MoveNext();
-            var b2 = it2.MoveNext();
-            while (b1 && b2 != false)
+            var hasFirst = it.MoveNext();
+            var hasSecond = it2.MoveNext();
+            while (hasFirst && hasSecond)
             {
                 // Nested collections are compared recursively instead of by the element check below.
                 if (equalsCollectionRecursively && it.Current is ICollection && it2.Current is ICollection)
@@ -482,11 +482,11 @@ internal static class CollectionExtensions
                     customEquals == null && !Equals(it.Current, it2.Current))
                     return false;
 
-                b1 = it.MoveNext();
-                b2 = it2.MoveNext();
+                hasFirst = it.MoveNext();
+                hasSecond = it2.MoveNext();
             }
             // One sequence ending early makes them unequal.
-            if (b1 != b2) return false;
+            if (hasFirst != hasSecond) return false;
             return true;
         }
         // Reached only when exactly one side is null.

@@ -114,7 +114,7 @@ internal static class FileUtilities {
         try {
             // File.Open with only mode and access requests FileShare.None. This fails while any
             // other handle holds the file, not only when reading is denied.
-            using( FileStream f2 = File.Open( fname, FileMode.Open, FileAccess.Read)) {
+            using( FileStream stream = File.Open( fname, FileMode.Open, FileAccess.Read)) {
                 return true;
             }
         }
@@ -134,11 +134,11 @@ internal static class FileUtilities {
         }
         // A fresh GUID name keeps the probe from overwriting an existing file. A failure to create
         // or delete the probe reports false.
-        string text = Path.Combine( path, Guid.NewGuid().ToString());
+        string probePath = Path.Combine( path, Guid.NewGuid().ToString());
         try {
-            using( FileStream fs = File.Open( text, FileMode.Create, FileAccess.ReadWrite)) {
+            using( FileStream fs = File.Open( probePath, FileMode.Create, FileAccess.ReadWrite)) {
             }
-            File.Delete( text);
+            File.Delete( probePath);
             return true;
         }
         catch {
