@@ -224,7 +224,7 @@ static class TypeHelpers {
     
     // A null value throws NullReferenceException here. A value that is no array or collection
     // throws ArgumentException.
-    Type collectionInterface = Enumerable.FirstOrDefault(value.GetType().GetInterfaces(), IsGenericCollectionType);
+    Type collectionInterface = Enumerable.FirstOrDefault(value.GetType().GetInterfaces(), IsGenericCollectionInterface);
     
     if (collectionInterface == null) {
       throw new ArgumentException();
@@ -335,14 +335,6 @@ static class TypeHelpers {
   } 
  
   private static bool IsGenericCollectionInterface(Type type) { 
-    if (!type.IsGenericType) {
-      return false;
-    }
-    
-    return type.GetGenericTypeDefinition() == typeof (ICollection<>);
-  } 
- 
-  private static bool IsGenericCollectionType(Type type) { 
     if (!type.IsGenericType) {
       return false;
     }
