@@ -95,11 +95,9 @@ internal static class FileUtilities {
                 // In a PE32 optional header, 0xd0 is the data directory entry for the CLR runtime
                 // header (0x60 + 14 * 8). A non-zero address means the image carries .NET
                 // metadata.
-                int total = BitConverter.ToInt32( buf, 0xd0);
+                int clrHeaderAddress = BitConverter.ToInt32( buf, 0xd0);
 
-                bool isOK = total != 0;
-
-                return isOK;
+                return clrHeaderAddress != 0;
             }
             catch( Exception ) {
                 return false;
@@ -116,7 +114,7 @@ internal static class FileUtilities {
         try {
             // File.Open with only mode and access requests FileShare.None. This fails while any
             // other handle holds the file, not only when reading is denied.
-            using( FileStream f2 = File.Open( fname, FileMode.Open, FileAccess.Read)) {
+            using( FileStream stream = File.Open( fname, FileMode.Open, FileAccess.Read)) {
                 return true;
             }
         }
@@ -136,11 +134,11 @@ internal static class FileUtilities {
         }
         // A fresh GUID name keeps the probe from overwriting an existing file. A failure to create
         // or delete the probe reports false.
-        string text = Path.Combine( path, Guid.NewGuid().ToString());
+        string probePath = Path.Combine( path, Guid.NewGuid().ToString());
         try {
-            using( FileStream fs = File.Open( text, FileMode.Create, FileAccess.ReadWrite)) {
+            using( FileStream fs = File.Open( probePath, FileMode.Create, FileAccess.ReadWrite)) {
             }
-            File.Delete( text);
+            File.Delete( probePath);
             return true;
         }
         catch {
@@ -155,7 +153,7 @@ internal static class FileUtilities {
     public static void EnsureWritableDirectory( string path) {
         if( !Directory.Exists( path)) {
             // CreateDirectory also creates any missing parent folders.
-            DirectoryInfo info = Directory.CreateDirectory( path);
+            Directory.CreateDirectory( path);
         }
 
         if( !IsDirectoryWritable( path)) {

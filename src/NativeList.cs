@@ -12,7 +12,7 @@ internal struct NativeList<T> : IList<T>, IDisposable where T : struct
 	/// <summary>
 	/// Buffer instance.
 	/// </summary>
-	private NativeBuffer2<T> bufferInstance;
+	private NativeArrayView<T> bufferInstance;
 
 	/// <summary>
 	/// Initializes a new instance of the <see cref="NativeList{T}"/> struct.
@@ -20,7 +20,7 @@ internal struct NativeList<T> : IList<T>, IDisposable where T : struct
 	/// <param name="capacity">Capacity.</param>
 	public NativeList(int capacity)
 	{
-		this.bufferInstance = default(NativeBuffer2<T>);
+		this.bufferInstance = default(NativeArrayView<T>);
 
 		// A capacity of zero or less leaves the address at zero, and Clear and Dispose then do
 		// nothing.
@@ -43,7 +43,7 @@ internal struct NativeList<T> : IList<T>, IDisposable where T : struct
 	public NativeList(IEnumerable<T> list)
 	{
 		IList<T> actualList = null;
-		this.bufferInstance = default(NativeBuffer2<T>);
+		this.bufferInstance = default(NativeArrayView<T>);
 		if (list == null)
 		{
 			return;
@@ -62,12 +62,10 @@ internal struct NativeList<T> : IList<T>, IDisposable where T : struct
 		if (count > 0)
 		{
 			this.bufferInstance = Allocate(count);
-			int num2 = 0;
-			foreach (T local in actualList)
+			int index = 0;
+			foreach (T item in actualList)
 			{
-				int num3 = num2;
-				num2 = num3 + 1;
-				this.WriteSegment(num3, local);
+				this.WriteSegment(index++, item);
 			}
 		}
 	}
@@ -76,10 +74,10 @@ internal struct NativeList<T> : IList<T>, IDisposable where T : struct
 	/// Allocate the specified capacity.
 	/// </summary>
 	/// <param name="capacity">Capacity.</param>
-	private static NativeBuffer2<T> Allocate(int capacity)
+	private static NativeArrayView<T> Allocate(int capacity)
 	{
 		IntPtr data = Marshal.AllocHGlobal(capacity * Marshal.SizeOf(typeof(T)));
-		return new NativeBuffer2<T>(data, capacity);
+		return new NativeArrayView<T>(data, capacity);
 	}
 
 	/// <summary>
@@ -195,15 +193,15 @@ internal struct NativeList<T> : IList<T>, IDisposable where T : struct
 	{
 		if (this.bufferInstance.GetAddress() != IntPtr.Zero)
 		{
-			int num = Marshal.SizeOf(typeof(T));
+			int elementSize = Marshal.SizeOf(typeof(T));
 			for (int i = 0; i < this.bufferInstance.Count; i++)
 			{
 				// Each element is destroyed before the block is freed so that marshaled fields
 				// inside the elements are released too.
-				Marshal.DestroyStructure(this.bufferInstance.GetAddress() + (num * i), typeof(T));
+				Marshal.DestroyStructure(this.bufferInstance.GetAddress() + (elementSize * i), typeof(T));
 			}
 			Marshal.FreeHGlobal(this.bufferInstance.GetAddress());
-			this.bufferInstance = default(NativeBuffer2<T>);
+			this.bufferInstance = default(NativeArrayView<T>);
 		}
 	}
 
@@ -239,12 +237,12 @@ internal struct NativeList<T> : IList<T>, IDisposable where T : struct
 	/// <param name="item">Item.</param>
 	public bool Remove(T item)
 	{
-		int num = this.IndexOf(item);
-		if (num < 0)
+		int index = this.IndexOf(item);
+		if (index < 0)
 		{
 			return false;
 		}
-		this.RemoveAt(num);
+		this.RemoveAt(index);
 		return true;
 	}
 

@@ -21,7 +21,7 @@ static class TypeHelpers {
   } 
  
   public static bool AreBothInterfaces(Type first, Type second) { 
-    return TypeHelper.cfo(first) && TypeHelper.cfo(second);
+    return first.IsInterface && second.IsInterface;
   } 
  
   public static bool IsAssignableTo(this Type source, Type target) { 
@@ -121,7 +121,7 @@ static class TypeHelpers {
     int index = 0;
     
     for (; index < types.Length; index++) { 
-      types[index] = TypeHelper.cfc(convertNames ? TypeHelper.cfi(names[index]) : names[index]);
+      types[index] = TypeHelper.FindType(convertNames ? TypeHelper.ExpandTypeAlias(names[index]) : names[index]);
     } 
  
     return types;
@@ -224,7 +224,7 @@ static class TypeHelpers {
     
     // A null value throws NullReferenceException here. A value that is no array or collection
     // throws ArgumentException.
-    Type collectionInterface = Enumerable.FirstOrDefault(value.GetType().GetInterfaces(), IsGenericCollectionType);
+    Type collectionInterface = Enumerable.FirstOrDefault(value.GetType().GetInterfaces(), IsGenericCollectionInterface);
     
     if (collectionInterface == null) {
       throw new ArgumentException();
@@ -335,14 +335,6 @@ static class TypeHelpers {
   } 
  
   private static bool IsGenericCollectionInterface(Type type) { 
-    if (!type.IsGenericType) {
-      return false;
-    }
-    
-    return type.GetGenericTypeDefinition() == typeof (ICollection<>);
-  } 
- 
-  private static bool IsGenericCollectionType(Type type) { 
     if (!type.IsGenericType) {
       return false;
     }
