@@ -27,22 +27,22 @@ public class DescriptorTests
         var descriptor = new PersistentInformationDescriptor(typeof(DescribedRecord));
         var bindings = descriptor.GetBindings();
 
-        Assert.Equal(MemberKind.Field, bindings["Code"].abv());
-        var code = (Field)bindings["Code"].abx();
+        Assert.Equal(MemberKind.Field, bindings["Code"].GetKind());
+        var code = (Field)bindings["Code"].GetSource();
         Assert.True(code.IsRequired() && code.GetPattern().IsMatch("ABC") && !code.GetPattern().IsMatch("a1"));
         Assert.Equal(20, code.GetLength());
         Assert.Equal(FieldKind.Optional, code.GetConverter());
         Assert.Equal(AccessLevel.Private, code.GetWriteAccess());
-        Assert.Equal(FieldKind.Normal, ((Field)bindings["Color"].abx()).GetConverter());
-        Assert.Same(bindings["Color"].abx(), descriptor.GetPrimaryFields()["Color"]);
-        Assert.Same(bindings["Title"].abx(), descriptor.GetSecondaryFields()["Title"]);
+        Assert.Equal(FieldKind.Normal, ((Field)bindings["Color"].GetSource()).GetConverter());
+        Assert.Same(bindings["Color"].GetSource(), descriptor.GetPrimaryFields()["Color"]);
+        Assert.Same(bindings["Title"].GetSource(), descriptor.GetSecondaryFields()["Title"]);
         Assert.Equal(new[] { "Code", "Parent" }, descriptor.GetFields().Keys);
         Assert.Equal("KeyParent", descriptor.GetFields()["Parent"].GetName());
 
-        Assert.Equal(MemberKind.FieldInfo, bindings["Note"].abv());
-        Assert.Equal("Remark", ((FieldInfo)bindings["Note"].abx()).Name);
-        Assert.Equal(MemberKind.PropertyInfo, bindings["Extra"].abv());
-        Assert.IsAssignableFrom<PropertyInfo>(bindings["Extra"].abx());
+        Assert.Equal(MemberKind.FieldInfo, bindings["Note"].GetKind());
+        Assert.Equal("Remark", ((FieldInfo)bindings["Note"].GetSource()).Name);
+        Assert.Equal(MemberKind.PropertyInfo, bindings["Extra"].GetKind());
+        Assert.IsAssignableFrom<PropertyInfo>(bindings["Extra"].GetSource());
         Assert.Equal("Search", descriptor.GetMethodMap()["Find"].Name);
 
         Assert.Equal("Records", descriptor.GetDisplayName());

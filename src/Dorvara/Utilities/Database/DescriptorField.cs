@@ -8,7 +8,7 @@ namespace Dorvara.Utilities.Database
 		private MemberKind kind;
 		private object source;
 
-		public MemberKind abv()
+		public MemberKind GetKind()
 		{
 			return kind;
 		}
@@ -18,7 +18,7 @@ namespace Dorvara.Utilities.Database
 			kind = value;
 		}
 
-		public object abx()
+		public object GetSource()
 		{
 			return source;
 		}

@@ -459,9 +459,9 @@ namespace Dorvara.Utilities.Database
 				{
 					Field f;
 					DescriptorField m = dt.GetBindings()[s];
-					if( m.abv( ) == MemberKind.Field )
+					if( m.GetKind( ) == MemberKind.Field )
 					{
-						f = (Field)m.abx( );
+						f = (Field)m.GetSource( );
 						sql += f.GetName() + StringTable.GetString( -426039866 ) + f.GetName();
 						c.Parameters.Add( new SqlParameter(
 							StringTable.GetString( -426039624 ) + f.GetName( ),
@@ -549,9 +549,9 @@ namespace Dorvara.Utilities.Database
 				{
 					Field f;
 					DescriptorField t = dt.GetBindings()[s];
-					if( t.abv( ) == MemberKind.Field )
+					if( t.GetKind( ) == MemberKind.Field )
 					{
-						f = (Field)t.abx( );
+						f = (Field)t.GetSource( );
 						sql += f.GetName() + StringTable.GetString( -426039866 ) + f.GetName();
 						command.Parameters.Add( new SqlParameter(
 							StringTable.GetString( -426039624 ) + f.GetName( ),
@@ -592,9 +592,9 @@ namespace Dorvara.Utilities.Database
 						updateSelf = true;
 						continue;
 					}
-					if( dt.GetBindings( ).TryGetValue( f.GetKey( ), out t ) && t.abv( ) == MemberKind.Field )
+					if( dt.GetBindings( ).TryGetValue( f.GetKey( ), out t ) && t.GetKind( ) == MemberKind.Field )
 					{
-						fv = (Field)t.abx( );
+						fv = (Field)t.GetSource( );
 						if( f.GetValue( ) != null || fv.GetFieldInfo( ).FieldType == typeof( ReferenceValue ) )
 						{
 							FieldBinding p = new FieldBinding( );
@@ -772,9 +772,9 @@ namespace Dorvara.Utilities.Database
 				foreach( LocalizedText2 fvA in field )
 				{
 					DescriptorField m;
-					if( dt.GetBindings().TryGetValue( fvA.GetKey(), out m ) && m.abv( ) == MemberKind.Field )
+					if( dt.GetBindings().TryGetValue( fvA.GetKey(), out m ) && m.GetKind( ) == MemberKind.Field )
 					{
-						f = (Field)m.abx();
+						f = (Field)m.GetSource();
 						if( fvA.GetValue() != null || f.GetFieldInfo().FieldType == typeof( ReferenceValue ) )
 						{
 							p = new FieldBinding();
@@ -959,14 +959,14 @@ namespace Dorvara.Utilities.Database
 					foreach( LocalizedText2 f in fields )
 					{
 						DescriptorField m;
-						if( d1.GetBindings().TryGetValue( f.GetKey(), out m ) && m.abv( ) == MemberKind.Field )
-							ValidateField( (Field)m.abx( ), f );
+						if( d1.GetBindings().TryGetValue( f.GetKey(), out m ) && m.GetKind( ) == MemberKind.Field )
+							ValidateField( (Field)m.GetSource( ), f );
 					}
 				else
 				{
 					foreach( DescriptorField d in d1.GetBindings().Values )
-						if( d.abv( )==MemberKind.Field )
-							ValidateField( (Field)d.abx( ), new LocalizedText2( null, null, null ) );
+						if( d.GetKind( )==MemberKind.Field )
+							ValidateField( (Field)d.GetSource( ), new LocalizedText2( null, null, null ) );
 				}
 			}
 		}
@@ -1000,13 +1000,13 @@ namespace Dorvara.Utilities.Database
 						if( GetDescriptor( tp ).GetBindings().TryGetValue( f.GetKey(), out m  ) )
 							break;
 
-					if( m == null || m.abv() != MemberKind.Field) 
+					if( m == null || m.GetKind() != MemberKind.Field) 
 						if( processAll ) 
 							throw new System.ApplicationException( StringTable.GetString( -426040296 ) + f.GetKey() + StringTable.GetString( -426040314 ) );
 
-					if( m!=null && m.abv()==MemberKind.Field )
+					if( m!=null && m.GetKind()==MemberKind.Field )
 					{
-						Field ki = (Field)m.abx();
+						Field ki = (Field)m.GetSource();
 						if( ki.GetReadAccess() > a )
 							throw new PersistenceException( StringTable.GetString( -426040332 ) + f.GetKey() + StringTable.GetString( -426040358 ) );
 
@@ -1083,9 +1083,9 @@ namespace Dorvara.Utilities.Database
 				if( !GetDescriptor( tp ).GetBindings().TryGetValue( fL.GetKey(), out m  ) )
 					continue;
 
-				if( m.abv() == MemberKind.Field )
+				if( m.GetKind() == MemberKind.Field )
 				{
-					f = (Field)m.abx();
+					f = (Field)m.GetSource();
 					if( fL.GetValue() != null && f.GetFieldInfo().FieldType == typeof( ReferenceValue ) )
 					{
 						ReferenceValue ml = GetOrCreate<ReferenceValue>( f.GetFieldInfo() );
@@ -1138,17 +1138,17 @@ namespace Dorvara.Utilities.Database
 					else
 						throw new System.ApplicationException( StringTable.GetString( -426040490 ) + fe + StringTable.GetString( -426040513 ) );
 				}
-				else if( m.abv()==MemberKind.FieldInfo && ((FieldInfo)m.abx()).FieldType == typeof(string) )
+				else if( m.GetKind()==MemberKind.FieldInfo && ((FieldInfo)m.GetSource()).FieldType == typeof(string) )
 				{
 					if(System.Web.HttpContext.Current!=null)
 						value = System.Web.HttpContext.Current.Server.HtmlEncode( value );
-					((FieldInfo)m.abx()).SetValue(this, value);
+					((FieldInfo)m.GetSource()).SetValue(this, value);
 				}
-				else if( m.abv()==MemberKind.PropertyInfo && ((PropertyInfo)m.abx()).PropertyType==typeof(string) && ((PropertyInfo)m.abx()).CanWrite)
+				else if( m.GetKind()==MemberKind.PropertyInfo && ((PropertyInfo)m.GetSource()).PropertyType==typeof(string) && ((PropertyInfo)m.GetSource()).CanWrite)
 				{
 					if(System.Web.HttpContext.Current!=null)
 						value = System.Web.HttpContext.Current.Server.HtmlEncode( value );
-					((PropertyInfo)m.abx()).SetValue(this, value, null);
+					((PropertyInfo)m.GetSource()).SetValue(this, value, null);
 				}
 				return;
 			}
@@ -1192,10 +1192,10 @@ namespace Dorvara.Utilities.Database
 				if( m == null ) continue;
 				try
 				{
-					switch( m.abv() )
+					switch( m.GetKind() )
 					{
 						case MemberKind.Field:
-							f=(Field)m.abx();
+							f=(Field)m.GetSource();
 							if( dmA.GetValue() != null && f.GetFieldInfo().FieldType == typeof( ReferenceValue ) )
 							{
 								ml = (ReferenceValue)f.GetFieldInfo().GetValue( this );
@@ -1212,11 +1212,11 @@ namespace Dorvara.Utilities.Database
 							}
 							return val;
 						case MemberKind.PropertyInfo:
-							pi = (PropertyInfo)m.abx( );
+							pi = (PropertyInfo)m.GetSource( );
 							val = DataAccessHelpers.FormatValue( pi.GetValue( this, null ), pi.PropertyType );
 							return val;						
 						case MemberKind.FieldInfo:
-							o = ((FieldInfo)m.abx()).GetValue(this);
+							o = ((FieldInfo)m.GetSource()).GetValue(this);
 							val = o!=null ? o.ToString() : null;
 							return val;
 					}
