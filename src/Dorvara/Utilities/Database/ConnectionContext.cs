@@ -18,14 +18,14 @@ namespace Dorvara.Utilities.Database
 		/// <summary>
 		/// Opens the connection on first use.
 		/// </summary>
-		public SqlConnection ra()
+		public SqlConnection GetConnection()
 		{
 			if (connection.State != ConnectionState.Open)
 				connection.Open();
 			return connection;
 		}
 
-		public SqlTransaction rb()
+		public SqlTransaction GetTransaction()
 		{
 			return null;
 		}

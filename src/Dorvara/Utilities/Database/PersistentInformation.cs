@@ -213,8 +213,8 @@ namespace Dorvara.Utilities.Database
 		{
 			// Get command for inserting this object.			
 			SqlCommand command = BuildInsertCommand( dt );
-			command.Connection = pm.ra( );
-			command.Transaction = pm.rb( );
+			command.Connection = pm.GetConnection( );
+			command.Transaction = pm.GetTransaction( );
 
 			// check if the id is autoset
 			if( dt.IsEnabled( ) )
@@ -442,7 +442,7 @@ namespace Dorvara.Utilities.Database
 		public void ExecuteDelete( PersistentInformationDescriptor dt, ConnectionContext pm )
 		{
 			// create command 
-			SqlCommand c = new SqlCommand( string.Empty, pm.ra( ), pm.rb( ) );
+			SqlCommand c = new SqlCommand( string.Empty, pm.GetConnection( ), pm.GetTransaction( ) );
 			string sql = StringTable.GetString( -426039822 ) + dt.GetCategoryName() + StringTable.GetString( -426038613 );
 
 			for( int i = 0; i < dt.GetTags().Length; i++ )
@@ -808,8 +808,8 @@ namespace Dorvara.Utilities.Database
 			if( command == null )
 				return;
 
-			command.Connection = pm.ra( );
-			command.Transaction = pm.rb( );
+			command.Connection = pm.GetConnection( );
+			command.Transaction = pm.GetTransaction( );
 
 			command.ExecuteNonQuery( );
 		}
@@ -839,8 +839,8 @@ namespace Dorvara.Utilities.Database
 			string s = string.Concat( asdf );
 			command = new SqlCommand(
 				s,
-				pm.ra( ),
-				pm.rb( ) );
+				pm.GetConnection( ),
+				pm.GetTransaction( ) );
 			command.Parameters.Add( new SqlParameter(
 				StringTable.GetString( -426039856 ),
 				foreignId ) );
@@ -864,8 +864,8 @@ namespace Dorvara.Utilities.Database
 				string deleteStr = StringTable.GetString( -426040191 ) + dt.GetCategoryName() + StringTable.GetString( -426040205 ) + paramValueField + StringTable.GetString( -426040217 );
 				del = new SqlCommand(
 					deleteStr,
-					pm.ra( ),
-					pm.rb( ) );
+					pm.GetConnection( ),
+					pm.GetTransaction( ) );
 				del.Parameters.Add( new SqlParameter(
 					StringTable.GetString( -426039856 ),
 					GetId( ) ) );
