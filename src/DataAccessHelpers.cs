@@ -851,8 +851,7 @@ internal static class DataAccessHelpers
             return "##";
         }
 
-        TextNormalizer normalizer = new TextNormalizer(s);
-        return normalizer.od();
+        return new TextNormalizer(s).Normalize();
     }
 
     /// <summary>

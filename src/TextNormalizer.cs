@@ -12,7 +12,7 @@ internal sealed class TextNormalizer
         this.text = text;
     }
 
-    public string od()
+    public string Normalize()
     {
         return Regex.Replace(this.text.Trim(), @"\s+", " ");
     }
