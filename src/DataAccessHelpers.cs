@@ -210,7 +210,7 @@ internal static class DataAccessHelpers
     /// <summary>
     /// Like ContainsString, a null or empty list accepts any key.
     /// </summary>
-    public static bool ContainsLocalizedValue(LocalizedText2[] values, string key)
+    public static bool ContainsLocalizedValue(LocalizedFieldKey[] values, string key)
     {
         if (values != null)
         {
@@ -225,14 +225,14 @@ internal static class DataAccessHelpers
         return true;
     }
 
-    public static bool ArrayContainsLocalized(LocalizedText2[] values, string key)
+    public static bool ArrayContainsLocalized(LocalizedFieldKey[] values, string key)
     {
         if (values == null)
         {
             return false;
         }
 
-        foreach (LocalizedText2 item in values)
+        foreach (LocalizedFieldKey item in values)
         {
             if (item.GetKey() == key)
             {
@@ -268,7 +268,7 @@ internal static class DataAccessHelpers
         return text.Remove(text.Length - 1);
     }
 
-    internal static DescriptorField FindDescriptorField(ICollection<PersistentInformationDescriptor> descriptors, LocalizedText2 field)
+    internal static DescriptorField FindDescriptorField(ICollection<PersistentInformationDescriptor> descriptors, LocalizedFieldKey field)
     {
         foreach (PersistentInformationDescriptor item in descriptors)
         {
@@ -297,7 +297,7 @@ internal static class DataAccessHelpers
     /// The culture must be set here, since its language name is read directly. For key "Name", no
     /// value, culture en and count 2, the result is "Name.[text.[en].[en,[text]2,[Name\en".
     /// </summary>
-    internal static string BuildLocalizedKeyWithSuffix(LocalizedText2 field, int count)
+    internal static string BuildLocalizedKeyWithSuffix(LocalizedFieldKey field, int count)
     {
         string prefix = ((field.GetValue() != null) ? (".[" + field.GetValue()) : string.Empty);
         string language = field.GetCulture().TwoLetterISOLanguageName;
@@ -314,7 +314,7 @@ internal static class DataAccessHelpers
     /// This builds the column name that the localized query methods look up. Key "Name", value "x"
     /// and culture fr give "Name\x\fr". The key "##" is returned bare, without value or culture.
     /// </summary>
-    internal static string GetLocalizedKey(LocalizedText2 field)
+    internal static string GetLocalizedKey(LocalizedFieldKey field)
     {
         string text = field.GetKey();
         if (field.GetKey() == "##")
@@ -377,7 +377,7 @@ internal static class DataAccessHelpers
         return array;
     }
 
-    public static string[] QueryLocalizedValues(SqlCommand command, bool xactional, LocalizedText2[] fields)
+    public static string[] QueryLocalizedValues(SqlCommand command, bool xactional, LocalizedFieldKey[] fields)
     {
         string[] array = new string[0];
         int num = 0;
@@ -389,7 +389,7 @@ internal static class DataAccessHelpers
             for (int i = 0; i < dataRowCollection.Count; i++)
             {
                 DataRow dataRow = dataRowCollection[i];
-                foreach (LocalizedText2 field in fields)
+                foreach (LocalizedFieldKey field in fields)
                 {
                     object obj = dataRow[GetLocalizedKey(field)];
                     array[num] = FormatValue(obj, obj.GetType());
@@ -401,7 +401,7 @@ internal static class DataAccessHelpers
         return array;
     }
 
-    internal static string[] QueryLocalizedWithTotal(SqlCommand command, bool xactional, LocalizedText2[] fields, ref int recordCount)
+    internal static string[] QueryLocalizedWithTotal(SqlCommand command, bool xactional, LocalizedFieldKey[] fields, ref int recordCount)
     {
         recordCount = 0;
         string[] array = new string[0];
@@ -425,7 +425,7 @@ internal static class DataAccessHelpers
                     }
                 }
 
-                foreach (LocalizedText2 field in fields)
+                foreach (LocalizedFieldKey field in fields)
                 {
                     object obj2 = dataRow[GetLocalizedKey(field)];
                     array[num] = FormatValue(obj2, obj2.GetType());
@@ -862,7 +862,7 @@ internal static class DataAccessHelpers
         return new CultureInfo((culture == null) ? "en" : culture).LCID;
     }
 
-    public static LocalizedText2 ParseLocalized(string valueString, CultureInfo defaultCultureInfo)
+    public static LocalizedFieldKey ParseLocalized(string valueString, CultureInfo defaultCultureInfo)
     {
         if (defaultCultureInfo == null)
         {
@@ -874,7 +874,7 @@ internal static class DataAccessHelpers
             throw new ArgumentNullException("valueString");
         }
 
-        LocalizedText2 text = new LocalizedText2();
+        LocalizedFieldKey text = new LocalizedFieldKey();
         if (valueString.Contains("##!"))
         {
             // The split keeps the text before the first marker as element 0, so the input needs at
@@ -907,7 +907,7 @@ internal static class DataAccessHelpers
         return text;
     }
 
-    public static LocalizedText2[] ParseLocalizedArray(string[] s, CultureInfo defaultCultureInfo)
+    public static LocalizedFieldKey[] ParseLocalizedArray(string[] s, CultureInfo defaultCultureInfo)
     {
         if (s == null)
         {

@@ -7,7 +7,7 @@ using System.Text;
 /// </summary>
 internal sealed class ReferenceValue {
     private IDictionary<string, LocalizedText> entries;
-    public string GetValue( LocalizedText2 key) {
+    public string GetValue( LocalizedFieldKey key) {
         if( GetEntries() != null) {
             LocalizedText obj;
             if( GetEntries().TryGetValue( key.GetValue(), out obj)) {
@@ -18,7 +18,7 @@ internal sealed class ReferenceValue {
         return null;
     }
 
-    public void SetValue( LocalizedText2 key, string value) {
+    public void SetValue( LocalizedFieldKey key, string value) {
         LocalizedText obj = null;
 
         if( GetEntries() == null) {

@@ -61,9 +61,9 @@ public class DataAccessHelpersTests
     public void LocalizedKeysParseInTheirThreeFormsAndBuildColumnNames()
     {
         var fr = new CultureInfo("fr");
-        LocalizedText2 full = DataAccessHelpers.ParseLocalized("##!Color##!red##!de", fr);
-        LocalizedText2 cultured = DataAccessHelpers.ParseLocalized("#!#Title#!#", fr);
-        LocalizedText2 plain = DataAccessHelpers.ParseLocalized("Name", null);
+        LocalizedFieldKey full = DataAccessHelpers.ParseLocalized("##!Color##!red##!de", fr);
+        LocalizedFieldKey cultured = DataAccessHelpers.ParseLocalized("#!#Title#!#", fr);
+        LocalizedFieldKey plain = DataAccessHelpers.ParseLocalized("Name", null);
 
         Assert.Equal(new object[] { "Color", "red", new CultureInfo("de") }, new object[] { full.GetKey(), full.GetValue(), full.GetCulture() });
         Assert.Equal(new object[] { "Title", null, fr }, new object[] { cultured.GetKey(), cultured.GetValue(), cultured.GetCulture() });
@@ -73,7 +73,7 @@ public class DataAccessHelpersTests
         Assert.Throws<ArgumentException>(() => DataAccessHelpers.ParseLocalized("##!Color##!dark red##!de", fr));
 
         Assert.Equal("Color\\red\\de", DataAccessHelpers.GetLocalizedKey(full));
-        Assert.Equal("##", DataAccessHelpers.GetLocalizedKey(new LocalizedText2("##", "v", fr)));
+        Assert.Equal("##", DataAccessHelpers.GetLocalizedKey(new LocalizedFieldKey("##", "v", fr)));
         Assert.Equal("Name.[text.[en].[en,[text]2,[Name\\en", DataAccessHelpers.BuildLocalizedKeyWithSuffix(plain, 2));
         Assert.Equal(2, DataAccessHelpers.ParseLocalizedArray(new[] { "a", "#!#b#!#de" }, fr).Length);
     }

@@ -29,18 +29,18 @@ public class LocalizedValueTests
     public void ReferenceValueStoresTextsByValueKeyAndCulture()
     {
         var reference = new ReferenceValue();
-        var redEn = new LocalizedText2("Color", "red", En);
+        var redEn = new LocalizedFieldKey("Color", "red", En);
         Assert.Null(reference.GetValue(redEn));
         Assert.Equal(" ", reference.Serialize());
 
         reference.SetValue(redEn, "Red");
-        reference.SetValue(new LocalizedText2("Color", "red", De), "Rot");
-        reference.SetValue(new LocalizedText2("Color", "blue", En), "Blue");
+        reference.SetValue(new LocalizedFieldKey("Color", "red", De), "Rot");
+        reference.SetValue(new LocalizedFieldKey("Color", "blue", En), "Blue");
 
         Assert.Equal("Red", reference.GetValue(redEn));
-        Assert.Equal("Rot", reference.GetValue(new LocalizedText2("Color", "red", De)));
-        Assert.Equal("Blue", reference.GetValue(new LocalizedText2("Color", "blue", En)));
-        Assert.Null(reference.GetValue(new LocalizedText2("Color", "green", En)));
+        Assert.Equal("Rot", reference.GetValue(new LocalizedFieldKey("Color", "red", De)));
+        Assert.Equal("Blue", reference.GetValue(new LocalizedFieldKey("Color", "blue", En)));
+        Assert.Null(reference.GetValue(new LocalizedFieldKey("Color", "green", En)));
         Assert.Equal(2, reference.GetEntries().Count);
     }
 

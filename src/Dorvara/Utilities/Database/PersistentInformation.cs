@@ -270,7 +270,7 @@ namespace Dorvara.Utilities.Database
 								FieldBinding p = new FieldBinding( );
 								p.SetMember( f );
 								p.SetReference( grp1 );
-								p.SetFilter( new LocalizedText2( f.GetName(), k, ci1 ) );
+								p.SetFilter( new LocalizedFieldKey( f.GetName(), k, ci1 ) );
 
 								list.Add( p );
 							}
@@ -288,7 +288,7 @@ namespace Dorvara.Utilities.Database
 					FieldBinding p = new FieldBinding( );
 					p.SetMember( f );
 					p.SetText( lls );
-					p.SetFilter( new LocalizedText2( f.GetName(), null, k ) );
+					p.SetFilter( new LocalizedFieldKey( f.GetName(), null, k ) );
 
 					list.Add( p );
 				}
@@ -399,7 +399,7 @@ namespace Dorvara.Utilities.Database
 
 		#region Validation
 
-		public bool IsValidFilter( LocalizedText2[] p)
+		public bool IsValidFilter( LocalizedFieldKey[] p)
 		{
 			return true;
 		}
@@ -498,7 +498,7 @@ namespace Dorvara.Utilities.Database
 		/// Loads the given fields of this object from the database, or all fields if none are given.
 		/// </summary>
 		/// <param name="field">The fields to load.</param>
-		public void LoadSelected( IEnumerable<LocalizedText2> field )
+		public void LoadSelected( IEnumerable<LocalizedFieldKey> field )
 		{
 			foreach( Type tp in GetTypesBaseFirst( ) )
 			{
@@ -569,7 +569,7 @@ namespace Dorvara.Utilities.Database
 		/// </summary>
 		/// <param name="dt">The descriptor for the current type.</param>
 		/// <param name="field">Fields to be loaded.</param>
-		public void LoadRecord( PersistentInformationDescriptor dt, IEnumerable<LocalizedText2> field )
+		public void LoadRecord( PersistentInformationDescriptor dt, IEnumerable<LocalizedFieldKey> field )
 		{
 			ICollection<Field> fields;
 
@@ -579,11 +579,11 @@ namespace Dorvara.Utilities.Database
 			List<FieldBinding> nrp = new List<FieldBinding>();
 
 			StringBuilder statement = new StringBuilder( StringTable.GetString( -426038599 ) );
-			if( field != null && field.Any<LocalizedText2>( ) )
+			if( field != null && field.Any<LocalizedFieldKey>( ) )
 			{
 				bool updateSelf = false;
 				List<Field> f1 = new List<Field>( );
-				foreach( LocalizedText2 f in field )
+				foreach( LocalizedFieldKey f in field )
 				{
 					Field fv;
 					DescriptorField t;
@@ -735,7 +735,7 @@ namespace Dorvara.Utilities.Database
 		{
 			LoadFiltered( p, DataAccessHelpers.ParseLocalizedArray( fe, culture ) );
 		}
-		public void LoadFiltered( ConnectionContext pm, LocalizedText2[] field )
+		public void LoadFiltered( ConnectionContext pm, LocalizedFieldKey[] field )
 		{
 			ValidateFields( false, field );
 
@@ -748,7 +748,7 @@ namespace Dorvara.Utilities.Database
 			}
 		}
 
-		public void UpdateFields( PersistentInformationDescriptor dt, ConnectionContext pm, LocalizedText2[] field )
+		public void UpdateFields( PersistentInformationDescriptor dt, ConnectionContext pm, LocalizedFieldKey[] field )
 		{
 
 			// ensure we have required access rights
@@ -769,7 +769,7 @@ namespace Dorvara.Utilities.Database
 			if( field != null && field.Length > 0 )
 			{
 				List<Field> list = new List<Field>();
-				foreach( LocalizedText2 fvA in field )
+				foreach( LocalizedFieldKey fvA in field )
 				{
 					DescriptorField m;
 					if( dt.GetBindings().TryGetValue( fvA.GetKey(), out m ) && m.GetKind( ) == MemberKind.Field )
@@ -882,7 +882,7 @@ namespace Dorvara.Utilities.Database
 		/// <param name="fi">Field to validate.</param>
 		/// <param name="fName">Value of the field.</param>
 		/// <param name="dwA1">The field key.</param>
-		protected void ValidateFieldValue( Field fi, string fName, LocalizedText2 dwA1 )
+		protected void ValidateFieldValue( Field fi, string fName, LocalizedFieldKey dwA1 )
 		{
 			if( !fi.IsRequired() ) 
 				if( string.IsNullOrEmpty( fName ) ) 
@@ -899,7 +899,7 @@ namespace Dorvara.Utilities.Database
 		/// </summary>
 		/// <param name="fi">Field to check.</param>
 		/// <param name="foField">The field key.</param>
-		protected void ValidateField( Field fi, LocalizedText2 foField )
+		protected void ValidateField( Field fi, LocalizedFieldKey foField )
 		{
 			ReferenceValue ml;
 			LocalizedText lls;
@@ -949,14 +949,14 @@ namespace Dorvara.Utilities.Database
 		/// <summary>
 		/// Validates the given fields of this object, or all fields if none are given.
 		/// </summary>
-		public void ValidateFields( bool throwIfAllFail , LocalizedText2[] fields )
+		public void ValidateFields( bool throwIfAllFail , LocalizedFieldKey[] fields )
 		{
 			foreach( Type tp in GetTypesBaseFirst( ) )
 			{
 				var d1 = GetDescriptor( tp );
 
 				if( fields!=null )
-					foreach( LocalizedText2 f in fields )
+					foreach( LocalizedFieldKey f in fields )
 					{
 						DescriptorField m;
 						if( d1.GetBindings().TryGetValue( f.GetKey(), out m ) && m.GetKind( ) == MemberKind.Field )
@@ -966,7 +966,7 @@ namespace Dorvara.Utilities.Database
 				{
 					foreach( DescriptorField d in d1.GetBindings().Values )
 						if( d.GetKind( )==MemberKind.Field )
-							ValidateField( (Field)d.GetSource( ), new LocalizedText2( null, null, null ) );
+							ValidateField( (Field)d.GetSource( ), new LocalizedFieldKey( null, null, null ) );
 				}
 			}
 		}
@@ -981,7 +981,7 @@ namespace Dorvara.Utilities.Database
 		/// </summary>
 		/// <param name="a">AccessLevel for permissions check.</param>
 		/// <param name="processAll">If set, unknown fields cause an exception.</param>
-		public void MapColumnNames( AccessLevel a, bool processAll, string prefix, Dictionary<LocalizedText2,string> pl, LocalizedText2[] field )
+		public void MapColumnNames( AccessLevel a, bool processAll, string prefix, Dictionary<LocalizedFieldKey,string> pl, LocalizedFieldKey[] field )
 		{
 			string fname = (prefix != null ? prefix + StringTable.GetString( -426038815 ) : string.Empty);
 
@@ -1030,7 +1030,7 @@ namespace Dorvara.Utilities.Database
 		/// Maps the given fields to their column names, rejecting unknown fields.
 		/// </summary>
 		/// <param name="a">AccessLevel for permissions check.</param>
-		internal void MapColumns( AccessLevel a, Dictionary<LocalizedText2,string> pl, LocalizedText2[] field)
+		internal void MapColumns( AccessLevel a, Dictionary<LocalizedFieldKey,string> pl, LocalizedFieldKey[] field)
 		{
 			MapColumnNames( a, true, null, pl, field );
 		}
@@ -1075,7 +1075,7 @@ namespace Dorvara.Utilities.Database
 		public void AssignValue( string fe, string value, CultureInfo culture, bool throwIfNotFound )
 		{
 			Field f;
-			LocalizedText2 fL = DataAccessHelpers.ParseLocalized(fe, culture);
+			LocalizedFieldKey fL = DataAccessHelpers.ParseLocalized(fe, culture);
 
 			foreach( Type tp in GetTypesBaseFirst( ) )
 			{
@@ -1179,7 +1179,7 @@ namespace Dorvara.Utilities.Database
 				return GetAccessLevel().ToString();
 
 			Field f;
-			LocalizedText2 dmA = DataAccessHelpers.ParseLocalized(fe, culture);
+			LocalizedFieldKey dmA = DataAccessHelpers.ParseLocalized(fe, culture);
 			DescriptorField m;
 			string val;
 			ReferenceValue ml;
@@ -1478,7 +1478,7 @@ namespace Dorvara.Utilities.Database
 		#endregion
 
 		#region Object Retrieval and Lookup
-		public bool TryGetDateProperty( LocalizedText2 fi, ref DateTime output)
+		public bool TryGetDateProperty( LocalizedFieldKey fi, ref DateTime output)
 		{
 			foreach( Type tp in GetTypesBaseFirst( ) )
 			{
@@ -1552,7 +1552,7 @@ namespace Dorvara.Utilities.Database
 					accessLevel = AccessLevel.System;
 					try
 					{
-						UpdateFields( GetDescriptor( tp ), pm, new LocalizedText2[] { new LocalizedText2( StringTable.GetString( -426040998 ), null, null) } );
+						UpdateFields( GetDescriptor( tp ), pm, new LocalizedFieldKey[] { new LocalizedFieldKey( StringTable.GetString( -426040998 ), null, null) } );
 						return;
 					}
 					catch( Exception )
@@ -1582,7 +1582,7 @@ namespace Dorvara.Utilities.Database
 			private Field member;
 			private LocalizedText text;
 			private ReferenceValue reference;
-			private LocalizedText2 filter;
+			private LocalizedFieldKey filter;
 
 			public Field GetMember( )
 			{
@@ -1614,12 +1614,12 @@ namespace Dorvara.Utilities.Database
 				this.reference = reference;
 			}
 
-			public LocalizedText2 GetFilter( )
+			public LocalizedFieldKey GetFilter( )
 			{
 				return this.filter;
 			}
 
-			public void SetFilter( LocalizedText2 filter )
+			public void SetFilter( LocalizedFieldKey filter )
 			{
 				this.filter = filter;
 			}

@@ -3,13 +3,13 @@ using System.Globalization;
 /// <summary>
 /// Names one value of a field: the field key, the reference value key (if any) and the culture.
 /// </summary>
-internal struct LocalizedText2
+internal struct LocalizedFieldKey
 {
     private string key;
     private string value;
     private CultureInfo culture;
 
-    public LocalizedText2(string key, string value, CultureInfo culture)
+    public LocalizedFieldKey(string key, string value, CultureInfo culture)
     {
         this.key = key;
         this.value = value;
