@@ -246,30 +246,30 @@ namespace Dorvara.Utilities.Database
 
 		protected SqlCommand BuildInsertCommand( PersistentInformationDescriptor dt )
 		{
-			ReferenceValue grp = null;
-			LocalizedText grn = null;
+			ReferenceValue reference = null;
+			LocalizedText text = null;
 
 			List<FieldBinding> list = new List<FieldBinding>();
 
 			foreach( Field f in dt.GetPrimaryFields().Values )
 			{
-				ReferenceValue grp1 = (ReferenceValue)f.GetFieldInfo().GetValue( this );
-				if( grp1 == null )
+				ReferenceValue fieldReference = (ReferenceValue)f.GetFieldInfo().GetValue( this );
+				if( fieldReference == null )
 					continue;
 
-				if( grp1.GetEntries() != null )
-					foreach( string k in grp1.GetEntries().Keys )
+				if( fieldReference.GetEntries() != null )
+					foreach( string k in fieldReference.GetEntries().Keys )
 					{
-						LocalizedText grn1 = grp1.GetEntries()[k];
+						LocalizedText entryText = fieldReference.GetEntries()[k];
 
-						if( grn1 == null ) 
+						if( entryText == null ) 
 							continue;
-						if( grn1.GetTextMap() != null )
-							foreach( CultureInfo ci1 in grn1.GetTextMap().Keys )
+						if( entryText.GetTextMap() != null )
+							foreach( CultureInfo ci1 in entryText.GetTextMap().Keys )
 							{
 								FieldBinding p = new FieldBinding( );
 								p.SetMember( f );
-								p.SetReference( grp1 );
+								p.SetReference( fieldReference );
 								p.SetFilter( new LocalizedFieldKey( f.GetName(), k, ci1 ) );
 
 								list.Add( p );
@@ -280,14 +280,14 @@ namespace Dorvara.Utilities.Database
 
 			foreach( Field f in dt.GetSecondaryFields().Values )
 			{
-				LocalizedText lls = (LocalizedText)f.GetFieldInfo().GetValue( this );
-				if( lls == null )
+				LocalizedText fieldText = (LocalizedText)f.GetFieldInfo().GetValue( this );
+				if( fieldText == null )
 					continue;
-				foreach( CultureInfo k in lls.GetTextMap().Keys )
+				foreach( CultureInfo k in fieldText.GetTextMap().Keys )
 				{
 					FieldBinding p = new FieldBinding( );
 					p.SetMember( f );
-					p.SetText( lls );
+					p.SetText( fieldText );
 					p.SetFilter( new LocalizedFieldKey( f.GetName(), null, k ) );
 
 					list.Add( p );
@@ -354,10 +354,10 @@ namespace Dorvara.Utilities.Database
 						statement.Append( '@' );
 						statement.Append( f.GetName( ) );
 						statement.Append( StringTable.GetString( -426037775 ) );
-						grp = (ReferenceValue)f.GetFieldInfo( ).GetValue( this );
+						reference = (ReferenceValue)f.GetFieldInfo( ).GetValue( this );
 						command.Parameters.Add( new SqlParameter(
 							StringTable.GetString( -426039624 ) + f.GetName( ),
-							grp == null ? StringTable.GetString( -426039632 ) : grp.Serialize( ) ) );
+							reference == null ? StringTable.GetString( -426039632 ) : reference.Serialize( ) ) );
 					}
 				}
 				foreach( Field f in dt.GetSecondaryFields( ).Values )
@@ -367,10 +367,10 @@ namespace Dorvara.Utilities.Database
 						statement.Append( '@' );
 						statement.Append( f.GetName( ) );
 						statement.Append( StringTable.GetString( -426037775 ) );
-						grn = (LocalizedText)f.GetFieldInfo( ).GetValue( this );
+						text = (LocalizedText)f.GetFieldInfo( ).GetValue( this );
 						command.Parameters.Add( new SqlParameter(
 							StringTable.GetString( -426039624 ) + f.GetName( ),
-							grn == null ? StringTable.GetString( -426039632 ) : grn.ToMarkup( ) ) );
+							text == null ? StringTable.GetString( -426039632 ) : text.ToMarkup( ) ) );
 					}
 				}
 				statement.Remove( statement.Length - 2, 2 ); // remove the last separator
