@@ -576,7 +576,7 @@ namespace Dorvara.Utilities.Database
 			// translate the fields to load from keys to Fields,
 			// filter out localized and referenced properties
 
-			List<FieldBinding> nrp = new List<FieldBinding>();
+			List<FieldBinding> localizedBindings = new List<FieldBinding>();
 
 			StringBuilder statement = new StringBuilder( StringTable.GetString( -426038599 ) );
 			if( field != null && field.Any<LocalizedFieldKey>( ) )
@@ -602,7 +602,7 @@ namespace Dorvara.Utilities.Database
 							p.SetReference( GetOrCreate<ReferenceValue>( fv.GetFieldInfo( ) ) );
 							p.SetFilter( f );
 
-							nrp.Add( p );
+							localizedBindings.Add( p );
 						}
 						else if( fv.GetFieldInfo( ).FieldType == typeof( LocalizedText ) )
 						{
@@ -611,7 +611,7 @@ namespace Dorvara.Utilities.Database
 							p.SetText( GetOrCreate<LocalizedText>( fv.GetFieldInfo( ) ) );
 							p.SetFilter( f );
 
-							nrp.Add( p );
+							localizedBindings.Add( p );
 						}
 						else
 							f1.Add( fv );
@@ -623,11 +623,11 @@ namespace Dorvara.Utilities.Database
 					statement.Append( StringTable.GetString( -426039596 ) );
 				foreach( Field n in f1 )
 					statement.Append( n.GetName() ).Append( StringTable.GetString( -426037775 ) );
-				foreach( FieldBinding n in nrp )
+				foreach( FieldBinding n in localizedBindings )
 					statement.Append( DataAccessHelpers.BuildLocalizedKeyWithSuffix( n.GetFilter( ), n.GetMember( ).GetLength( ) ) ).Append( StringTable.GetString( -426037775 ) );
 
 
-				if( f1.Count == 0 && nrp.Count == 0 && !updateSelf )
+				if( f1.Count == 0 && localizedBindings.Count == 0 && !updateSelf )
 					return;
 
 				statement.Remove( statement.Length - 2, 2 );
@@ -722,7 +722,7 @@ namespace Dorvara.Utilities.Database
 					id = Convert.ToInt32( iI.ToString( ) );
 				}
 
-				ApplyRow( row, fields, nrp );
+				ApplyRow( row, fields, localizedBindings );
 			}
 			else
 				throw new RecordNotFoundException( id );
@@ -765,7 +765,7 @@ namespace Dorvara.Utilities.Database
 			FieldBinding p1;
 			ICollection<Field> fields;
 
-			List<FieldBinding> nrp = new List<FieldBinding>();
+			List<FieldBinding> localizedBindings = new List<FieldBinding>();
 			if( field != null && field.Length > 0 )
 			{
 				List<Field> list = new List<Field>();
@@ -782,7 +782,7 @@ namespace Dorvara.Utilities.Database
 							p.SetReference( GetOrCreate<ReferenceValue>( f.GetFieldInfo() ) );
 							p.SetFilter( fvA );
 
-							nrp.Add( p );
+							localizedBindings.Add( p );
 						}
 						else if( f.GetFieldInfo().FieldType == typeof( LocalizedText ) )
 						{
@@ -791,7 +791,7 @@ namespace Dorvara.Utilities.Database
 							p1.SetText( GetOrCreate<LocalizedText>( f.GetFieldInfo() ) );
 							p1.SetFilter( fvA );
 
-							nrp.Add( p1 );
+							localizedBindings.Add( p1 );
 						}
 						else
 							list.Add( f );
@@ -803,7 +803,7 @@ namespace Dorvara.Utilities.Database
 				fields = dt.GetFields().Values;
 
 			// build the sql command
-			SqlCommand command = BuildUpdateCommand( dt, fields, nrp );
+			SqlCommand command = BuildUpdateCommand( dt, fields, localizedBindings );
 
 			if( command == null )
 				return;
@@ -901,43 +901,43 @@ namespace Dorvara.Utilities.Database
 		/// <param name="foField">The field key.</param>
 		protected void ValidateField( Field fi, LocalizedFieldKey foField )
 		{
-			ReferenceValue ml;
-			LocalizedText lls;
+			ReferenceValue reference;
+			LocalizedText text;
 			object o = fi.GetFieldInfo( ).GetValue( this );
 			if( fi.GetFieldInfo().FieldType == typeof( ReferenceValue ) )
 			{
-				ml = (ReferenceValue)o;
-				if( ml != null )
+				reference = (ReferenceValue)o;
+				if( reference != null )
 				{
-					if( foField.GetKey( )==null && ml.GetEntries() != null )
+					if( foField.GetKey( )==null && reference.GetEntries() != null )
 					{
-						foreach( LocalizedText lls1 in ml.GetEntries( ).Values )
+						foreach( LocalizedText entry in reference.GetEntries( ).Values )
 						{
-							if( lls1.GetTextMap() != null )
-								foreach( string s1 in lls1.GetTextMap().Values )
+							if( entry.GetTextMap() != null )
+								foreach( string s1 in entry.GetTextMap().Values )
 									ValidateFieldValue( fi, s1, foField );
 						}
 					}
 					else
 					{
-						ValidateFieldValue( fi, ml.GetValue(foField), foField );
+						ValidateFieldValue( fi, reference.GetValue(foField), foField );
 						return;
 					}
 				}
 			}
 			else if( fi.GetFieldInfo( ).FieldType == typeof( LocalizedText ) )
 			{
-				lls = (LocalizedText)o;
-				if( lls != null )
+				text = (LocalizedText)o;
+				if( text != null )
 				{
-					if( foField.GetKey() == null && lls.GetTextMap() != null )
+					if( foField.GetKey() == null && text.GetTextMap() != null )
 					{
-						foreach( string s in lls.GetTextMap( ).Values )
+						foreach( string s in text.GetTextMap( ).Values )
 							ValidateFieldValue( fi, s, foField );
 					}
 					else
 					{
-						ValidateFieldValue( fi, lls.GetText( foField.GetCulture( ) ), foField );
+						ValidateFieldValue( fi, text.GetText( foField.GetCulture( ) ), foField );
 						return;
 					}
 				}
@@ -1088,13 +1088,13 @@ namespace Dorvara.Utilities.Database
 					f = (Field)m.GetSource();
 					if( fL.GetValue() != null && f.GetFieldInfo().FieldType == typeof( ReferenceValue ) )
 					{
-						ReferenceValue ml = GetOrCreate<ReferenceValue>( f.GetFieldInfo() );
-						ml.SetValue( fL, value );
+						ReferenceValue reference = GetOrCreate<ReferenceValue>( f.GetFieldInfo() );
+						reference.SetValue( fL, value );
 					}
 					else if( f.GetFieldInfo().FieldType == typeof( LocalizedText ) )
 					{
-						LocalizedText lls = GetOrCreate<LocalizedText>( f.GetFieldInfo() );
-						lls.SetText( fL.GetCulture( ), value );
+						LocalizedText text = GetOrCreate<LocalizedText>( f.GetFieldInfo() );
+						text.SetText( fL.GetCulture( ), value );
 					}
 					else if( f.GetFieldInfo( ).FieldType.IsSubclassOf( typeof( PersistentInformation ) ) )
 					{
@@ -1182,8 +1182,8 @@ namespace Dorvara.Utilities.Database
 			LocalizedFieldKey dmA = DataAccessHelpers.ParseLocalized(fe, culture);
 			DescriptorField m;
 			string val;
-			ReferenceValue ml;
-			LocalizedText lls;
+			ReferenceValue reference;
+			LocalizedText text;
 			PropertyInfo pi;
 			object o;
 			foreach( Type tp in GetTypesBaseFirst( ) )
@@ -1198,13 +1198,13 @@ namespace Dorvara.Utilities.Database
 							f=(Field)m.GetSource();
 							if( dmA.GetValue() != null && f.GetFieldInfo().FieldType == typeof( ReferenceValue ) )
 							{
-								ml = (ReferenceValue)f.GetFieldInfo().GetValue( this );
-								val = ml == null ? null : ml.GetValue(dmA);
+								reference = (ReferenceValue)f.GetFieldInfo().GetValue( this );
+								val = reference == null ? null : reference.GetValue(dmA);
 							}
 							else if( f.GetFieldInfo().FieldType == typeof( LocalizedText ) )
 							{
-								lls = (LocalizedText)f.GetFieldInfo().GetValue( this );
-								val = lls == null ? null : lls.GetText(dmA.GetCulture());
+								text = (LocalizedText)f.GetFieldInfo().GetValue( this );
+								val = text == null ? null : text.GetText(dmA.GetCulture());
 							}
 							else
 							{
@@ -1259,7 +1259,7 @@ namespace Dorvara.Utilities.Database
 		/// <summary>
 		/// Gets update sql command for object.
 		/// </summary>
-		private SqlCommand BuildUpdateCommand( PersistentInformationDescriptor dt, IEnumerable<Field> field, IEnumerable<FieldBinding> nrp )
+		private SqlCommand BuildUpdateCommand( PersistentInformationDescriptor dt, IEnumerable<Field> field, IEnumerable<FieldBinding> localizedBindings )
 		{
 			StringBuilder update = new StringBuilder( StringTable.GetString( -426040191 ) );
 			update.Append( dt.GetCategoryName() ).Append( StringTable.GetString( -426040205 ) );
@@ -1289,7 +1289,7 @@ namespace Dorvara.Utilities.Database
 				update.Append( StringTable.GetString( -426038613 ) ).Append( BuildWhereClause( dt, command ) );
 			}
 
-			foreach( FieldBinding p in nrp )
+			foreach( FieldBinding p in localizedBindings )
 			{
 				if( p.GetMember().GetConverter() == FieldKind.Transient ) continue;
 				if( (int)GetAccessLevel() >= (int)p.GetMember().GetWriteAccess() )
@@ -1353,14 +1353,14 @@ namespace Dorvara.Utilities.Database
 				command.Parameters.Add(new SqlParameter( StringTable.GetString( -426039856 ), GetId()));
 
 			// fill in the values for the parameters in the command-string
-			FillParameters( command, false, field, nrp );
+			FillParameters( command, false, field, localizedBindings );
 
 			return command;
 		}
 		/// <summary>
 		/// Assigns all fields in the datarow and returned fields list to the object.
 		/// </summary>
-		private void ApplyRow( DataRow dr, IEnumerable<Field> field, IEnumerable<FieldBinding> nrp )
+		private void ApplyRow( DataRow dr, IEnumerable<Field> field, IEnumerable<FieldBinding> localizedBindings )
 		{
 			Field f = null;
 			object o = null;
@@ -1398,7 +1398,7 @@ namespace Dorvara.Utilities.Database
 				}
 			}
 
-			foreach( FieldBinding p in nrp )
+			foreach( FieldBinding p in localizedBindings )
 			{
 				if( (int)GetAccessLevel() >= (int)p.GetMember().GetReadAccess() )
 				{
@@ -1423,7 +1423,7 @@ namespace Dorvara.Utilities.Database
 		/// Fills in command parameters with its data.
 		/// </summary>
 		/// <param name="command">The command to add the parameters to.</param>
-		private void FillParameters( SqlCommand command, bool forceAll, IEnumerable<Field> field, IEnumerable<FieldBinding> nrp )
+		private void FillParameters( SqlCommand command, bool forceAll, IEnumerable<Field> field, IEnumerable<FieldBinding> localizedBindings )
 		{
 			Field f = null;
 			object o = null;
@@ -1463,7 +1463,7 @@ namespace Dorvara.Utilities.Database
 				}
 			}
 			
-			foreach( FieldBinding p in nrp )
+			foreach( FieldBinding p in localizedBindings )
 			{
 				string s;
 				s = null;
