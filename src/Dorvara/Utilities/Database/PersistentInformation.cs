@@ -410,7 +410,7 @@ namespace Dorvara.Utilities.Database
 
 		public bool CanDelete( )
 		{
-			return !IsNew() && (int)GetAccessLevel() >= 4;
+			return !IsNew() && GetAccessLevel() >= AccessLevel.System;
 		}
 
 		/// <summary>
@@ -1006,18 +1006,18 @@ namespace Dorvara.Utilities.Database
 
 					if( m!=null && m.GetKind()==MemberKind.Field )
 					{
-						Field ki = (Field)m.GetSource();
-						if( ki.GetReadAccess() > a )
+						Field boundField = (Field)m.GetSource();
+						if( boundField.GetReadAccess() > a )
 							throw new PersistenceException( StringTable.GetString( -426040332 ) + f.GetKey() + StringTable.GetString( -426040358 ) );
 
-						if( f.GetKey()!=ki.GetName())
+						if( f.GetKey()!=boundField.GetName())
 						{
-							f.SetKey( ki.GetName() );
-							field[i].SetKey( ki.GetName() );
+							f.SetKey( boundField.GetName() );
+							field[i].SetKey( boundField.GetName() );
 						}
 
-						if( f.GetValue()!=null || ki.GetFieldInfo().FieldType == typeof( LocalizedText ) )
-							pl.Add( f, fname + DataAccessHelpers.BuildLocalizedKeyWithSuffix( f, ki.GetLength() ) );
+						if( f.GetValue()!=null || boundField.GetFieldInfo().FieldType == typeof( LocalizedText ) )
+							pl.Add( f, fname + DataAccessHelpers.BuildLocalizedKeyWithSuffix( f, boundField.GetLength() ) );
 						else
 						{ if( !pl.ContainsKey( f ) ) pl.Add( f, fname + f.GetKey() + StringTable.GetString( -426040385 ) + DataAccessHelpers.GetLocalizedKey( f ) ); }
 					}
@@ -1109,7 +1109,7 @@ namespace Dorvara.Utilities.Database
 							throw new System.FormatException( StringTable.GetString( -426040429 ) + value + StringTable.GetString( -426040450 ) + fL.GetKey( ) + StringTable.GetString( -426038710 ) );
 
 						iobj.SetId( Convert.ToInt32( value ) );
-						PersistentInformation ka = iobj; ka.accessLevel = AccessLevel.Reconstruct;
+						iobj.accessLevel = AccessLevel.Reconstruct;
 						f.GetFieldInfo( ).SetValue( this, iobj );
 					}
 					else if( f.GetFieldInfo().FieldType == typeof( string ))
@@ -1265,22 +1265,22 @@ namespace Dorvara.Utilities.Database
 			update.Append( dt.GetCategoryName() ).Append( StringTable.GetString( -426040205 ) );
 			SqlCommand command;
 
-			bool sth = false;
-			foreach( Field ly in field )
+			bool hasUpdates = false;
+			foreach( Field f in field )
 			{
-				if( ly.GetConverter() == FieldKind.Transient ) continue;
-				if( (int)GetAccessLevel() >= (int)ly.GetWriteAccess() )
+				if( f.GetConverter() == FieldKind.Transient ) continue;
+				if( GetAccessLevel() >= f.GetWriteAccess() )
 				{
-					if( ly.GetConverter() != FieldKind.Optional || ly.GetFieldInfo().GetValue( this ) != null )
+					if( f.GetConverter() != FieldKind.Optional || f.GetFieldInfo().GetValue( this ) != null )
 					{
-						update.Append( ly.GetName() ).Append( StringTable.GetString( -426039866 ) ).Append( ly.GetName() ).Append( StringTable.GetString( -426037775 ) );
-						sth = true;
+						update.Append( f.GetName() ).Append( StringTable.GetString( -426039866 ) ).Append( f.GetName() ).Append( StringTable.GetString( -426037775 ) );
+						hasUpdates = true;
 					}
 				}
 			}
 
 			command = new SqlCommand( );
-			if( !sth )
+			if( !hasUpdates )
 				update.Clear( );
 			else
 			{
@@ -1292,7 +1292,7 @@ namespace Dorvara.Utilities.Database
 			foreach( FieldBinding p in localizedBindings )
 			{
 				if( p.GetMember().GetConverter() == FieldKind.Transient ) continue;
-				if( (int)GetAccessLevel() >= (int)p.GetMember().GetWriteAccess() )
+				if( GetAccessLevel() >= p.GetMember().GetWriteAccess() )
 				{
 					if( p.GetMember().GetConverter()!=FieldKind.Optional || p.GetMember().GetFieldInfo().GetValue(this)!=null)
 					{
@@ -1339,12 +1339,12 @@ namespace Dorvara.Utilities.Database
 								.Append( StringTable.GetString( -426040867 ) )
 								.Append( p.GetFilter().GetKey() ).Append( StringTable.GetString( -426038213 ) ).Append( p.GetFilter().GetCulture() )
 								.Append( StringTable.GetString( -426040908 ) );
-						sth = true;
+						hasUpdates = true;
 					}
 				}
 			}
 
-			if( !sth )
+			if( !hasUpdates )
 				return null;
 			command.CommandText = update.ToString();
 
@@ -1368,7 +1368,7 @@ namespace Dorvara.Utilities.Database
 			foreach( Field f1 in field )
 			{
 				f = f1;
-				if( (int)GetAccessLevel() >= (int)f.GetReadAccess() )
+				if( GetAccessLevel() >= f.GetReadAccess() )
 				{
 					o = dr[f.GetName()];
 					if( o != null && o != DBNull.Value )
@@ -1377,9 +1377,7 @@ namespace Dorvara.Utilities.Database
 						{
 							PersistentInformation iobj = (PersistentInformation)Activator.CreateInstance(f.GetFieldInfo().FieldType );
 							iobj.SetId( Convert.ToInt32( o ) );
-							PersistentInformation ka1 = iobj;
-							int ka = f.IsIgnored() ? (int)accessLevel : (int)AccessLevel.Reconstruct;
-							ka1.accessLevel = (AccessLevel)ka;
+							iobj.accessLevel = f.IsIgnored() ? accessLevel : AccessLevel.Reconstruct;
 
 							f.GetFieldInfo().SetValue( this, iobj );
 							continue;
@@ -1400,7 +1398,7 @@ namespace Dorvara.Utilities.Database
 
 			foreach( FieldBinding p in localizedBindings )
 			{
-				if( (int)GetAccessLevel() >= (int)p.GetMember().GetReadAccess() )
+				if( GetAccessLevel() >= p.GetMember().GetReadAccess() )
 				{
 					if( p.GetFilter().GetValue() != null )
 					{
@@ -1435,7 +1433,7 @@ namespace Dorvara.Utilities.Database
 				if( f.GetConverter() == FieldKind.Transient )
 					continue;
 
-				if( forceAll || (int)GetAccessLevel() >= (int)f.GetWriteAccess() && ( f.GetConverter() != FieldKind.Optional || o != null ) )
+				if( forceAll || GetAccessLevel() >= f.GetWriteAccess() && ( f.GetConverter() != FieldKind.Optional || o != null ) )
 				{
 					if( f.GetName().StartsWith( StringTable.GetString( -426040985 ) ) )
 					{
