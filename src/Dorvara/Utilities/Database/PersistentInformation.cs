@@ -678,9 +678,9 @@ namespace Dorvara.Utilities.Database
 
 				string sql = statement.ToString( ) + StringTable.GetString( -426039898 ) + dt.GetCategoryName() + StringTable.GetString( -426038613 );
 
-				for( int dsH = 0; dsH < ck.Length; dsH++ )
+				for( int i = 0; i < ck.Length; i++ )
 				{
-					sql = sql + ck[dsH].Item1 + StringTable.GetString( -426039866 ) + ck[dsH].Item1 + ( dsH == ck.Length - 1 ? string.Empty : StringTable.GetString( -426039875 ) );
+					sql = sql + ck[i].Item1 + StringTable.GetString( -426039866 ) + ck[i].Item1 + ( i == ck.Length - 1 ? string.Empty : StringTable.GetString( -426039875 ) );
 				}
 
 				command = new SqlCommand( sql )
@@ -718,8 +718,8 @@ namespace Dorvara.Utilities.Database
 				DataRow row = dataSet.Tables[0].Rows[0];
 				if( dataSet.Tables[0].Columns[StringTable.GetString( -426038206 )] != null )
 				{
-					object iI = row[StringTable.GetString( -426038206 )];
-					id = Convert.ToInt32( iI.ToString( ) );
+					object idValue = row[StringTable.GetString( -426038206 )];
+					id = Convert.ToInt32( idValue.ToString( ) );
 				}
 
 				ApplyRow( row, fields, localizedBindings );
@@ -769,18 +769,18 @@ namespace Dorvara.Utilities.Database
 			if( field != null && field.Length > 0 )
 			{
 				List<Field> list = new List<Field>();
-				foreach( LocalizedFieldKey fvA in field )
+				foreach( LocalizedFieldKey fieldKey in field )
 				{
 					DescriptorField m;
-					if( dt.GetBindings().TryGetValue( fvA.GetKey(), out m ) && m.GetKind( ) == MemberKind.Field )
+					if( dt.GetBindings().TryGetValue( fieldKey.GetKey(), out m ) && m.GetKind( ) == MemberKind.Field )
 					{
 						f = (Field)m.GetSource();
-						if( fvA.GetValue() != null || f.GetFieldInfo().FieldType == typeof( ReferenceValue ) )
+						if( fieldKey.GetValue() != null || f.GetFieldInfo().FieldType == typeof( ReferenceValue ) )
 						{
 							p = new FieldBinding();
 							p.SetMember( f );
 							p.SetReference( GetOrCreate<ReferenceValue>( f.GetFieldInfo() ) );
-							p.SetFilter( fvA );
+							p.SetFilter( fieldKey );
 
 							localizedBindings.Add( p );
 						}
@@ -789,7 +789,7 @@ namespace Dorvara.Utilities.Database
 							p1 = new FieldBinding();
 							p1.SetMember( f );
 							p1.SetText( GetOrCreate<LocalizedText>( f.GetFieldInfo() ) );
-							p1.SetFilter( fvA );
+							p1.SetFilter( fieldKey );
 
 							localizedBindings.Add( p1 );
 						}
@@ -829,14 +829,14 @@ namespace Dorvara.Utilities.Database
 			SqlDataReader reader;
 			string paramId = null;
 			DataAccessHelpers.ParseLocalized( iduserForeignField, new CultureInfo( StringTable.GetString( -426038795 ) ) );
-			string[] asdf = new string [5];
-			asdf[0] = StringTable.GetString( -426038599 ); 
-			asdf[1] = iduserForeignField; 
-			asdf[2] = StringTable.GetString( -426040149 ); 
-			asdf[3] = paramTable; 
-			asdf[4] = StringTable.GetString( -426040169 );
+			string[] parts = new string [5];
+			parts[0] = StringTable.GetString( -426038599 ); 
+			parts[1] = iduserForeignField; 
+			parts[2] = StringTable.GetString( -426040149 ); 
+			parts[3] = paramTable; 
+			parts[4] = StringTable.GetString( -426040169 );
 			SqlCommand command, del;
-			string s = string.Concat( asdf );
+			string s = string.Concat( parts );
 			command = new SqlCommand(
 				s,
 				pm.GetConnection( ),
@@ -881,8 +881,8 @@ namespace Dorvara.Utilities.Database
 		/// </summary>
 		/// <param name="fi">Field to validate.</param>
 		/// <param name="fName">Value of the field.</param>
-		/// <param name="dwA1">The field key.</param>
-		protected void ValidateFieldValue( Field fi, string fName, LocalizedFieldKey dwA1 )
+		/// <param name="fieldKey">The field key.</param>
+		protected void ValidateFieldValue( Field fi, string fName, LocalizedFieldKey fieldKey )
 		{
 			if( !fi.IsRequired() ) 
 				if( string.IsNullOrEmpty( fName ) ) 
@@ -898,8 +898,8 @@ namespace Dorvara.Utilities.Database
 		/// Validates the values of a field, including its localized and referenced values.
 		/// </summary>
 		/// <param name="fi">Field to check.</param>
-		/// <param name="foField">The field key.</param>
-		protected void ValidateField( Field fi, LocalizedFieldKey foField )
+		/// <param name="fieldKey">The field key.</param>
+		protected void ValidateField( Field fi, LocalizedFieldKey fieldKey )
 		{
 			ReferenceValue reference;
 			LocalizedText text;
@@ -909,18 +909,18 @@ namespace Dorvara.Utilities.Database
 				reference = (ReferenceValue)o;
 				if( reference != null )
 				{
-					if( foField.GetKey( )==null && reference.GetEntries() != null )
+					if( fieldKey.GetKey( )==null && reference.GetEntries() != null )
 					{
 						foreach( LocalizedText entry in reference.GetEntries( ).Values )
 						{
 							if( entry.GetTextMap() != null )
 								foreach( string s1 in entry.GetTextMap().Values )
-									ValidateFieldValue( fi, s1, foField );
+									ValidateFieldValue( fi, s1, fieldKey );
 						}
 					}
 					else
 					{
-						ValidateFieldValue( fi, reference.GetValue(foField), foField );
+						ValidateFieldValue( fi, reference.GetValue(fieldKey), fieldKey );
 						return;
 					}
 				}
@@ -930,20 +930,20 @@ namespace Dorvara.Utilities.Database
 				text = (LocalizedText)o;
 				if( text != null )
 				{
-					if( foField.GetKey() == null && text.GetTextMap() != null )
+					if( fieldKey.GetKey() == null && text.GetTextMap() != null )
 					{
 						foreach( string s in text.GetTextMap( ).Values )
-							ValidateFieldValue( fi, s, foField );
+							ValidateFieldValue( fi, s, fieldKey );
 					}
 					else
 					{
-						ValidateFieldValue( fi, text.GetText( foField.GetCulture( ) ), foField );
+						ValidateFieldValue( fi, text.GetText( fieldKey.GetCulture( ) ), fieldKey );
 						return;
 					}
 				}
 			}
 			else if( fi.GetFieldInfo( ).FieldType == typeof( string ) )
-				ValidateFieldValue( fi, (string)o, foField );
+				ValidateFieldValue( fi, (string)o, fieldKey );
 		}
 
 		/// <summary>
@@ -1075,26 +1075,26 @@ namespace Dorvara.Utilities.Database
 		public void AssignValue( string fe, string value, CultureInfo culture, bool throwIfNotFound )
 		{
 			Field f;
-			LocalizedFieldKey fL = DataAccessHelpers.ParseLocalized(fe, culture);
+			LocalizedFieldKey fieldKey = DataAccessHelpers.ParseLocalized(fe, culture);
 
 			foreach( Type tp in GetTypesBaseFirst( ) )
 			{
 				DescriptorField m;
-				if( !GetDescriptor( tp ).GetBindings().TryGetValue( fL.GetKey(), out m  ) )
+				if( !GetDescriptor( tp ).GetBindings().TryGetValue( fieldKey.GetKey(), out m  ) )
 					continue;
 
 				if( m.GetKind() == MemberKind.Field )
 				{
 					f = (Field)m.GetSource();
-					if( fL.GetValue() != null && f.GetFieldInfo().FieldType == typeof( ReferenceValue ) )
+					if( fieldKey.GetValue() != null && f.GetFieldInfo().FieldType == typeof( ReferenceValue ) )
 					{
 						ReferenceValue reference = GetOrCreate<ReferenceValue>( f.GetFieldInfo() );
-						reference.SetValue( fL, value );
+						reference.SetValue( fieldKey, value );
 					}
 					else if( f.GetFieldInfo().FieldType == typeof( LocalizedText ) )
 					{
 						LocalizedText text = GetOrCreate<LocalizedText>( f.GetFieldInfo() );
-						text.SetText( fL.GetCulture( ), value );
+						text.SetText( fieldKey.GetCulture( ), value );
 					}
 					else if( f.GetFieldInfo( ).FieldType.IsSubclassOf( typeof( PersistentInformation ) ) )
 					{
@@ -1106,7 +1106,7 @@ namespace Dorvara.Utilities.Database
 
 						PersistentInformation iobj = (PersistentInformation)Activator.CreateInstance( f.GetFieldInfo( ).FieldType );
 						if( !int.TryParse( value, out _ ) )
-							throw new System.FormatException( StringTable.GetString( -426040429 ) + value + StringTable.GetString( -426040450 ) + fL.GetKey( ) + StringTable.GetString( -426038710 ) );
+							throw new System.FormatException( StringTable.GetString( -426040429 ) + value + StringTable.GetString( -426040450 ) + fieldKey.GetKey( ) + StringTable.GetString( -426038710 ) );
 
 						iobj.SetId( Convert.ToInt32( value ) );
 						iobj.accessLevel = AccessLevel.Reconstruct;
@@ -1179,7 +1179,7 @@ namespace Dorvara.Utilities.Database
 				return GetAccessLevel().ToString();
 
 			Field f;
-			LocalizedFieldKey dmA = DataAccessHelpers.ParseLocalized(fe, culture);
+			LocalizedFieldKey fieldKey = DataAccessHelpers.ParseLocalized(fe, culture);
 			DescriptorField m;
 			string val;
 			ReferenceValue reference;
@@ -1188,7 +1188,7 @@ namespace Dorvara.Utilities.Database
 			object o;
 			foreach( Type tp in GetTypesBaseFirst( ) )
 			{
-				m = GetDescriptor( tp ).GetBindings()[dmA.GetKey()];
+				m = GetDescriptor( tp ).GetBindings()[fieldKey.GetKey()];
 				if( m == null ) continue;
 				try
 				{
@@ -1196,15 +1196,15 @@ namespace Dorvara.Utilities.Database
 					{
 						case MemberKind.Field:
 							f=(Field)m.GetSource();
-							if( dmA.GetValue() != null && f.GetFieldInfo().FieldType == typeof( ReferenceValue ) )
+							if( fieldKey.GetValue() != null && f.GetFieldInfo().FieldType == typeof( ReferenceValue ) )
 							{
 								reference = (ReferenceValue)f.GetFieldInfo().GetValue( this );
-								val = reference == null ? null : reference.GetValue(dmA);
+								val = reference == null ? null : reference.GetValue(fieldKey);
 							}
 							else if( f.GetFieldInfo().FieldType == typeof( LocalizedText ) )
 							{
 								text = (LocalizedText)f.GetFieldInfo().GetValue( this );
-								val = text == null ? null : text.GetText(dmA.GetCulture());
+								val = text == null ? null : text.GetText(fieldKey.GetCulture());
 							}
 							else
 							{
@@ -1223,7 +1223,7 @@ namespace Dorvara.Utilities.Database
 				}
 				catch(System.Reflection.TargetInvocationException exc)
 				{
-					throw new ApplicationException( StringTable.GetString( -426040555 ) + dmA.GetKey() + StringTable.GetString( -426040588 ) + exc.InnerException.Message );
+					throw new ApplicationException( StringTable.GetString( -426040555 ) + fieldKey.GetKey() + StringTable.GetString( -426040588 ) + exc.InnerException.Message );
 				}
 			}
 			return null;
@@ -1402,16 +1402,16 @@ namespace Dorvara.Utilities.Database
 				{
 					if( p.GetFilter().GetValue() != null )
 					{
-						var sASdf = p.GetFilter().GetKey() + StringTable.GetString( -426038213 ) + p.GetFilter().GetValue() + StringTable.GetString( -426038213 ) + p.GetFilter().GetCulture();
-						var d23r32 = dr[sASdf];
-						if( d23r32 != null && d23r32 != DBNull.Value )
-							p.GetReference().SetValue( p.GetFilter(), d23r32.ToString() );
+						var column = p.GetFilter().GetKey() + StringTable.GetString( -426038213 ) + p.GetFilter().GetValue() + StringTable.GetString( -426038213 ) + p.GetFilter().GetCulture();
+						var value = dr[column];
+						if( value != null && value != DBNull.Value )
+							p.GetReference().SetValue( p.GetFilter(), value.ToString() );
 					}
 					else
 					{
-						object d23r = dr[p.GetFilter().GetKey() + StringTable.GetString( -426038213 ) + p.GetFilter().GetCulture()];
-						if( d23r != null && d23r != DBNull.Value )
-							p.GetText().SetText( p.GetFilter().GetCulture(), d23r.ToString() );
+						object value = dr[p.GetFilter().GetKey() + StringTable.GetString( -426038213 ) + p.GetFilter().GetCulture()];
+						if( value != null && value != DBNull.Value )
+							p.GetText().SetText( p.GetFilter().GetCulture(), value.ToString() );
 					}
 				}
 			}
@@ -1507,11 +1507,11 @@ namespace Dorvara.Utilities.Database
 							+ GetDescriptor( tp ).GetCategoryName()
 							+ StringTable.GetString( -426040169 ) );
 					command.Parameters.Add( new SqlParameter( StringTable.GetString( -426039856 ), GetId() ) );
-					var pm = CreateConnection();
-					pm.Open();
-					var t1 = pm.BeginTransaction(IsolationLevel.ReadUncommitted);
-					command.Connection = pm;
-					command.Transaction = t1;
+					var connection = CreateConnection();
+					connection.Open();
+					var transaction = connection.BeginTransaction(IsolationLevel.ReadUncommitted);
+					command.Connection = connection;
+					command.Transaction = transaction;
 
 					try
 					{
@@ -1519,11 +1519,11 @@ namespace Dorvara.Utilities.Database
 						while( reader.Read() )
 							d = Convert.ToDateTime(reader[StringTable.GetString( -426038777 )]);
 						reader.Close();
-						t1.Commit();
+						transaction.Commit();
 					}
 					finally
 					{
-						pm.Close();
+						connection.Close();
 					}
 					break;
 				}
