@@ -18,8 +18,8 @@ internal static class DataAccessHelpers
     private static string connectionString;
 
     private static readonly Regex email = new Regex(@"((""((((\x20|\x09)*(\x0d\x0a))?(\x20|\x09)+)?(([\x01-\x08\x0b\x0c\x0e-\x1f\x7f]|\x21|[\x23-\x5b]|[\x5d-\x7e]|[\x80-\xff]|(\\[\x01-\x09\x0b\x0c\x0d-\x7f])))*((\x20|\x09)*(\x0d\x0a))?(\x20|\x09)+)?(""))|((((\x20|\x09)*(\x0d\x0a))?(\x20|\x09)+)?((([\x21\x23-\x27\x2a\x2b\x2d\x2f-\x39\x3d\x3f\x41-\x5a\x5e-\x7e]+|(""((((\x20|\x09)*(\x0d\x0a))?(\x20|\x09)+)?(([\x01-\x08\x0b\x0c\x0e-\x1f\x7f]|\x21|[\x23-\x5b]|[\x5d-\x7e]|[\x80-\xff]|(\\[\x01-\x09\x0b\x0c\x0d-\x7f])))*((\x20|\x09)*(\x0d\x0a))?(\x20|\x09)+)?("")))*(\x2e([\x21\x23-\x27\x2a\x2b\x2d\x2f-\x39\x3d\x3f\x41-\x5a\x5e-\x7e]+|(""((((\x20|\x09)*(\x0d\x0a))?(\x20|\x09)+)?(([\x01-\x08\x0b\x0c\x0e-\x1f\x7f]|\x21|[\x23-\x5b]|[\x5d-\x7e]|[\x80-\xff]|(\\[\x01-\x09\x0b\x0c\x0d-\x7f])))*((\x20|\x09)*(\x0d\x0a))?(\x20|\x09)+)?(""))))*@(([\x21\x23-\x27\x2a\x2b\x2d\x2f-\x39\x3d\x3f\x41-\x5a\x5e-\x7e]+|(\x5b((((\x20|\x09)*(\x0d\x0a))?(\x20|\x09)+)?([\x01-\x08\x0b\x0c\x0e-\x1f\x7f\x21-\x5a\x5e-\x7e\x80-\xff]|(\\[\x01-\x09\x0b\x0c\x0d-\x7f])))*((\x20|\x09)*(\x0d\x0a))?(\x20|\x09)+)?(\x5d)))(((\x20|\x09)*(\x0d\x0a))?(\x20|\x09)+)?))))(?!.*[^.\x5C].*@.*\x40)");
-    private static readonly Regex test1 = new Regex(@"(^(\x20|\x09)|(([\x00-\x08\x0b\x0c\x0e-\x1f\x7f]|\x0d(?!\x0a))+\x0d\x0a))");
-    private static readonly Regex test2 = new Regex(@"((\x20|\x09)$)");
+    private static readonly Regex leadingBlankOrControl = new Regex(@"(^(\x20|\x09)|(([\x00-\x08\x0b\x0c\x0e-\x1f\x7f]|\x0d(?!\x0a))+\x0d\x0a))");
+    private static readonly Regex trailingBlank = new Regex(@"((\x20|\x09)$)");
     private static Dictionary<string, XmlDocument> Documents = new Dictionary<string, XmlDocument>();
 
     public static string GetConnectionString()
@@ -391,8 +391,8 @@ internal static class DataAccessHelpers
                 DataRow dataRow = dataRowCollection[i];
                 foreach (LocalizedFieldKey field in fields)
                 {
-                    object obj = dataRow[GetLocalizedKey(field)];
-                    array[num] = FormatValue(obj, obj.GetType());
+                    object value = dataRow[GetLocalizedKey(field)];
+                    array[num] = FormatValue(value, value.GetType());
                     num++;
                 }
             }
@@ -418,17 +418,17 @@ internal static class DataAccessHelpers
                 // column must exist and hold an int, or the lookup or the cast throws.
                 if (recordCount == 0)
                 {
-                    object obj = dataRow["##RECORDCOUNT"];
-                    if (obj != null)
+                    object total = dataRow["##RECORDCOUNT"];
+                    if (total != null)
                     {
-                        recordCount = (int)obj;
+                        recordCount = (int)total;
                     }
                 }
 
                 foreach (LocalizedFieldKey field in fields)
                 {
-                    object obj2 = dataRow[GetLocalizedKey(field)];
-                    array[num] = FormatValue(obj2, obj2.GetType());
+                    object value = dataRow[GetLocalizedKey(field)];
+                    array[num] = FormatValue(value, value.GetType());
                     num++;
                 }
             }
@@ -663,8 +663,8 @@ internal static class DataAccessHelpers
     /// </summary>
     public static bool IsValidEmail(string message)
     {
-        if (message != null && !DataAccessHelpers.test1.IsMatch(message) && DataAccessHelpers.email.IsMatch(message) &&
-            !DataAccessHelpers.test2.IsMatch(message))
+        if (message != null && !DataAccessHelpers.leadingBlankOrControl.IsMatch(message) && DataAccessHelpers.email.IsMatch(message) &&
+            !DataAccessHelpers.trailingBlank.IsMatch(message))
         {
             return true;
         }
@@ -693,18 +693,18 @@ internal static class DataAccessHelpers
     public static void ParseSemicolonFields(string appName, ref string nspace, ref string assm, ref string Culture,
         ref string Version, ref string Token)
     {
-        int num = -1;
-        int num2 = appName.IndexOf(';', num + 1);
-        int num3 = appName.IndexOf(';', num2 + 1);
-        int num4 = appName.IndexOf(';', num3 + 1);
-        int num5 = appName.IndexOf(';', num4 + 1);
-        nspace = appName.Substring(num + 1, num2 - num - 1);
-        assm = appName.Substring(num2 + 1, num3 - num2 - 1);
-        Culture = appName.Substring(num3 + 1, num4 - num3 - 1);
-        Version = appName.Substring(num4 + 1, num5 - num4 - 1);
+        int start = -1;
+        int nspaceEnd = appName.IndexOf(';', start + 1);
+        int assmEnd = appName.IndexOf(';', nspaceEnd + 1);
+        int cultureEnd = appName.IndexOf(';', assmEnd + 1);
+        int versionEnd = appName.IndexOf(';', cultureEnd + 1);
+        nspace = appName.Substring(start + 1, nspaceEnd - start - 1);
+        assm = appName.Substring(nspaceEnd + 1, assmEnd - nspaceEnd - 1);
+        Culture = appName.Substring(assmEnd + 1, cultureEnd - assmEnd - 1);
+        Version = appName.Substring(cultureEnd + 1, versionEnd - cultureEnd - 1);
         // Each field runs up to the next ';': "A;B;C;D;E" gives nspace "A" to Token "E".
         // With fewer than four semicolons an index comes back -1 and Substring throws.
-        Token = appName.Substring(num5 + 1);
+        Token = appName.Substring(versionEnd + 1);
     }
 
     /// <summary>
@@ -712,18 +712,18 @@ internal static class DataAccessHelpers
     /// </summary>
     public static long GetDirectorySize(DirectoryInfo fi)
     {
-        long num = 0L;
+        long size = 0L;
         foreach (FileInfo fileInfo in fi.GetFiles())
         {
-            num += fileInfo.Length;
+            size += fileInfo.Length;
         }
 
-        foreach (DirectoryInfo fi2 in fi.GetDirectories())
+        foreach (DirectoryInfo subdirectory in fi.GetDirectories())
         {
-            num += GetDirectorySize(fi2);
+            size += GetDirectorySize(subdirectory);
         }
 
-        return num;
+        return size;
     }
 
     /// <summary>
@@ -782,9 +782,9 @@ internal static class DataAccessHelpers
             cmd.Parameters.Add(sqlParameter);
         }
 
-        SqlParameter sqlParameter2 = new SqlParameter("@RET_VALUE", SqlDbType.Int);
-        sqlParameter2.Direction = ParameterDirection.ReturnValue;
-        cmd.Parameters.Add(sqlParameter2);
+        SqlParameter returnValue = new SqlParameter("@RET_VALUE", SqlDbType.Int);
+        returnValue.Direction = ParameterDirection.ReturnValue;
+        cmd.Parameters.Add(returnValue);
         if (transactional)
         {
             cmd.Connection.Open();
@@ -807,7 +807,7 @@ internal static class DataAccessHelpers
             }
         }
 
-        return sqlParameter2.Value;
+        return returnValue.Value;
     }
 
     /// <summary>
@@ -827,8 +827,8 @@ internal static class DataAccessHelpers
             SqlDataReader sqlDataReader = cmd.ExecuteReader();
             while (sqlDataReader.Read())
             {
-                object obj = sqlDataReader["TimeStamp"];
-                result = ((obj == DBNull.Value) ? DateTime.UtcNow : Convert.ToDateTime(sqlDataReader["TimeStamp"]));
+                object timeStamp = sqlDataReader["TimeStamp"];
+                result = ((timeStamp == DBNull.Value) ? DateTime.UtcNow : Convert.ToDateTime(sqlDataReader["TimeStamp"]));
             }
 
             sqlDataReader.Close();
@@ -967,22 +967,17 @@ internal static class DataAccessHelpers
     {
         if (typeof(T) == typeof(string))
         {
-            string text = val;
-            return text;
+            return val;
         }
 
         if (typeof(T) == typeof(int))
         {
-            string value = val;
-
-            return Convert.ToInt32(value);
+            return Convert.ToInt32(val);
         }
 
         if (typeof(T) == typeof(bool))
         {
-            string value2 = val;
-
-            return Convert.ToBoolean(value2);
+            return Convert.ToBoolean(val);
         }
 
         throw new ApplicationException("Couldn't convert from string to obj.GetValueFromString");
@@ -1003,13 +998,13 @@ internal static class DataAccessHelpers
             name = parts[1];
             if (parts.Length > 2)
             {
-                return (T)(object)ConvertFromString<T>(parts[2]);
+                return (T)ConvertFromString<T>(parts[2]);
             }
 
             return default(T);
         }
 
-        return (T)(object)ConvertFromString<T>(value);
+        return (T)ConvertFromString<T>(value);
     }
 
     public static void SendMailToDefault(string to, string subject, string body, MailPriority priority)
