@@ -665,9 +665,9 @@ namespace Dorvara.Utilities.Database
 			else
 				// custom primary key
 			{
-				Tuple<string, string>[] ck = null;
-				accessLevel = (AccessLevel)Math.Max( (int)accessLevel, (int)ResolveAccessLevel( ref ck ) );
-				if( ck == null )
+				Tuple<string, string>[] customKey = null;
+				accessLevel = (AccessLevel)Math.Max( (int)accessLevel, (int)ResolveAccessLevel( ref customKey ) );
+				if( customKey == null )
 				{
 					// no custom key found
 					transaction.Rollback( );
@@ -678,9 +678,9 @@ namespace Dorvara.Utilities.Database
 
 				string sql = statement.ToString( ) + StringTable.GetString( -426039898 ) + dt.GetCategoryName() + StringTable.GetString( -426038613 );
 
-				for( int i = 0; i < ck.Length; i++ )
+				for( int i = 0; i < customKey.Length; i++ )
 				{
-					sql = sql + ck[i].Item1 + StringTable.GetString( -426039866 ) + ck[i].Item1 + ( i == ck.Length - 1 ? string.Empty : StringTable.GetString( -426039875 ) );
+					sql = sql + customKey[i].Item1 + StringTable.GetString( -426039866 ) + customKey[i].Item1 + ( i == customKey.Length - 1 ? string.Empty : StringTable.GetString( -426039875 ) );
 				}
 
 				command = new SqlCommand( sql )
@@ -689,8 +689,8 @@ namespace Dorvara.Utilities.Database
 					Transaction = transaction
 				};
 
-				foreach( var pp in ck )
-					command.Parameters.Add( new SqlParameter( StringTable.GetString( -426039624 ) + pp.Item1, pp.Item2 ) );
+				foreach( var pair in customKey )
+					command.Parameters.Add( new SqlParameter( StringTable.GetString( -426039624 ) + pair.Item1, pair.Item2 ) );
 			}
 
 			// fill dataset
@@ -880,18 +880,18 @@ namespace Dorvara.Utilities.Database
 		/// Validates the specified value of a field.
 		/// </summary>
 		/// <param name="fi">Field to validate.</param>
-		/// <param name="fName">Value of the field.</param>
+		/// <param name="value">Value of the field.</param>
 		/// <param name="fieldKey">The field key.</param>
-		protected void ValidateFieldValue( Field fi, string fName, LocalizedFieldKey fieldKey )
+		protected void ValidateFieldValue( Field fi, string value, LocalizedFieldKey fieldKey )
 		{
 			if( !fi.IsRequired() ) 
-				if( string.IsNullOrEmpty( fName ) ) 
+				if( string.IsNullOrEmpty( value ) ) 
 					return;
 
-			if( fName == null )
+			if( value == null )
 				return;
 
-			if( fi.GetPattern() != null && !fi.GetPattern().Match( fName ).Success )
+			if( fi.GetPattern() != null && !fi.GetPattern().Match( value ).Success )
 				throw new System.FormatException( fi.GetFormat() ?? string.Format( StringTable.GetString( -426040259 ), fi.GetName() ) );
 		}
 		/// <summary>
@@ -1451,8 +1451,7 @@ namespace Dorvara.Utilities.Database
 					}
 					else if( f.GetFieldInfo( ).FieldType == typeof( decimal ) )
 					{
-						decimal m;
-						m = (decimal)o;
+						decimal m = (decimal)o;
 						command.Parameters.Add( new SqlParameter( StringTable.GetString( -426039624 ) + f.GetName( ),
 							m == -1m ? (object)DBNull.Value : o ) );
 					}
