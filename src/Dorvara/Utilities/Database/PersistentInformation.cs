@@ -213,8 +213,8 @@ namespace Dorvara.Utilities.Database
 		{
 			// Get command for inserting this object.			
 			SqlCommand command = BuildInsertCommand( dt );
-			command.Connection = pm.ra( );
-			command.Transaction = pm.rb( );
+			command.Connection = pm.GetConnection( );
+			command.Transaction = pm.GetTransaction( );
 
 			// check if the id is autoset
 			if( dt.IsEnabled( ) )
@@ -246,31 +246,31 @@ namespace Dorvara.Utilities.Database
 
 		protected SqlCommand BuildInsertCommand( PersistentInformationDescriptor dt )
 		{
-			ReferenceValue grp = null;
-			LocalizedText grn = null;
+			ReferenceValue reference = null;
+			LocalizedText text = null;
 
 			List<FieldBinding> list = new List<FieldBinding>();
 
 			foreach( Field f in dt.GetPrimaryFields().Values )
 			{
-				ReferenceValue grp1 = (ReferenceValue)f.GetFieldInfo().GetValue( this );
-				if( grp1 == null )
+				ReferenceValue fieldReference = (ReferenceValue)f.GetFieldInfo().GetValue( this );
+				if( fieldReference == null )
 					continue;
 
-				if( grp1.GetEntries() != null )
-					foreach( string k in grp1.GetEntries().Keys )
+				if( fieldReference.GetEntries() != null )
+					foreach( string k in fieldReference.GetEntries().Keys )
 					{
-						LocalizedText grn1 = grp1.GetEntries()[k];
+						LocalizedText entryText = fieldReference.GetEntries()[k];
 
-						if( grn1 == null ) 
+						if( entryText == null ) 
 							continue;
-						if( grn1.GetTextMap() != null )
-							foreach( CultureInfo ci1 in grn1.GetTextMap().Keys )
+						if( entryText.GetTextMap() != null )
+							foreach( CultureInfo ci1 in entryText.GetTextMap().Keys )
 							{
 								FieldBinding p = new FieldBinding( );
 								p.SetMember( f );
-								p.SetReference( grp1 );
-								p.SetFilter( new LocalizedText2( f.GetName(), k, ci1 ) );
+								p.SetReference( fieldReference );
+								p.SetFilter( new LocalizedFieldKey( f.GetName(), k, ci1 ) );
 
 								list.Add( p );
 							}
@@ -280,15 +280,15 @@ namespace Dorvara.Utilities.Database
 
 			foreach( Field f in dt.GetSecondaryFields().Values )
 			{
-				LocalizedText lls = (LocalizedText)f.GetFieldInfo().GetValue( this );
-				if( lls == null )
+				LocalizedText fieldText = (LocalizedText)f.GetFieldInfo().GetValue( this );
+				if( fieldText == null )
 					continue;
-				foreach( CultureInfo k in lls.GetTextMap().Keys )
+				foreach( CultureInfo k in fieldText.GetTextMap().Keys )
 				{
 					FieldBinding p = new FieldBinding( );
 					p.SetMember( f );
-					p.SetText( lls );
-					p.SetFilter( new LocalizedText2( f.GetName(), null, k ) );
+					p.SetText( fieldText );
+					p.SetFilter( new LocalizedFieldKey( f.GetName(), null, k ) );
 
 					list.Add( p );
 				}
@@ -354,10 +354,10 @@ namespace Dorvara.Utilities.Database
 						statement.Append( '@' );
 						statement.Append( f.GetName( ) );
 						statement.Append( StringTable.GetString( -426037775 ) );
-						grp = (ReferenceValue)f.GetFieldInfo( ).GetValue( this );
+						reference = (ReferenceValue)f.GetFieldInfo( ).GetValue( this );
 						command.Parameters.Add( new SqlParameter(
 							StringTable.GetString( -426039624 ) + f.GetName( ),
-							grp == null ? StringTable.GetString( -426039632 ) : grp.Serialize( ) ) );
+							reference == null ? StringTable.GetString( -426039632 ) : reference.Serialize( ) ) );
 					}
 				}
 				foreach( Field f in dt.GetSecondaryFields( ).Values )
@@ -367,10 +367,10 @@ namespace Dorvara.Utilities.Database
 						statement.Append( '@' );
 						statement.Append( f.GetName( ) );
 						statement.Append( StringTable.GetString( -426037775 ) );
-						grn = (LocalizedText)f.GetFieldInfo( ).GetValue( this );
+						text = (LocalizedText)f.GetFieldInfo( ).GetValue( this );
 						command.Parameters.Add( new SqlParameter(
 							StringTable.GetString( -426039624 ) + f.GetName( ),
-							grn == null ? StringTable.GetString( -426039632 ) : grn.ToMarkup( ) ) );
+							text == null ? StringTable.GetString( -426039632 ) : text.ToMarkup( ) ) );
 					}
 				}
 				statement.Remove( statement.Length - 2, 2 ); // remove the last separator
@@ -399,7 +399,7 @@ namespace Dorvara.Utilities.Database
 
 		#region Validation
 
-		public bool IsValidFilter( LocalizedText2[] p)
+		public bool IsValidFilter( LocalizedFieldKey[] p)
 		{
 			return true;
 		}
@@ -410,7 +410,7 @@ namespace Dorvara.Utilities.Database
 
 		public bool CanDelete( )
 		{
-			return !IsNew() && (int)GetAccessLevel() >= 4;
+			return !IsNew() && GetAccessLevel() >= AccessLevel.System;
 		}
 
 		/// <summary>
@@ -442,7 +442,7 @@ namespace Dorvara.Utilities.Database
 		public void ExecuteDelete( PersistentInformationDescriptor dt, ConnectionContext pm )
 		{
 			// create command 
-			SqlCommand c = new SqlCommand( string.Empty, pm.ra( ), pm.rb( ) );
+			SqlCommand c = new SqlCommand( string.Empty, pm.GetConnection( ), pm.GetTransaction( ) );
 			string sql = StringTable.GetString( -426039822 ) + dt.GetCategoryName() + StringTable.GetString( -426038613 );
 
 			for( int i = 0; i < dt.GetTags().Length; i++ )
@@ -459,9 +459,9 @@ namespace Dorvara.Utilities.Database
 				{
 					Field f;
 					DescriptorField m = dt.GetBindings()[s];
-					if( m.abv( ) == MemberKind.Field )
+					if( m.GetKind( ) == MemberKind.Field )
 					{
-						f = (Field)m.abx( );
+						f = (Field)m.GetSource( );
 						sql += f.GetName() + StringTable.GetString( -426039866 ) + f.GetName();
 						c.Parameters.Add( new SqlParameter(
 							StringTable.GetString( -426039624 ) + f.GetName( ),
@@ -498,7 +498,7 @@ namespace Dorvara.Utilities.Database
 		/// Loads the given fields of this object from the database, or all fields if none are given.
 		/// </summary>
 		/// <param name="field">The fields to load.</param>
-		public void LoadSelected( IEnumerable<LocalizedText2> field )
+		public void LoadSelected( IEnumerable<LocalizedFieldKey> field )
 		{
 			foreach( Type tp in GetTypesBaseFirst( ) )
 			{
@@ -549,9 +549,9 @@ namespace Dorvara.Utilities.Database
 				{
 					Field f;
 					DescriptorField t = dt.GetBindings()[s];
-					if( t.abv( ) == MemberKind.Field )
+					if( t.GetKind( ) == MemberKind.Field )
 					{
-						f = (Field)t.abx( );
+						f = (Field)t.GetSource( );
 						sql += f.GetName() + StringTable.GetString( -426039866 ) + f.GetName();
 						command.Parameters.Add( new SqlParameter(
 							StringTable.GetString( -426039624 ) + f.GetName( ),
@@ -569,21 +569,21 @@ namespace Dorvara.Utilities.Database
 		/// </summary>
 		/// <param name="dt">The descriptor for the current type.</param>
 		/// <param name="field">Fields to be loaded.</param>
-		public void LoadRecord( PersistentInformationDescriptor dt, IEnumerable<LocalizedText2> field )
+		public void LoadRecord( PersistentInformationDescriptor dt, IEnumerable<LocalizedFieldKey> field )
 		{
 			ICollection<Field> fields;
 
 			// translate the fields to load from keys to Fields,
 			// filter out localized and referenced properties
 
-			List<FieldBinding> nrp = new List<FieldBinding>();
+			List<FieldBinding> localizedBindings = new List<FieldBinding>();
 
 			StringBuilder statement = new StringBuilder( StringTable.GetString( -426038599 ) );
-			if( field != null && field.Any<LocalizedText2>( ) )
+			if( field != null && field.Any<LocalizedFieldKey>( ) )
 			{
 				bool updateSelf = false;
 				List<Field> f1 = new List<Field>( );
-				foreach( LocalizedText2 f in field )
+				foreach( LocalizedFieldKey f in field )
 				{
 					Field fv;
 					DescriptorField t;
@@ -592,9 +592,9 @@ namespace Dorvara.Utilities.Database
 						updateSelf = true;
 						continue;
 					}
-					if( dt.GetBindings( ).TryGetValue( f.GetKey( ), out t ) && t.abv( ) == MemberKind.Field )
+					if( dt.GetBindings( ).TryGetValue( f.GetKey( ), out t ) && t.GetKind( ) == MemberKind.Field )
 					{
-						fv = (Field)t.abx( );
+						fv = (Field)t.GetSource( );
 						if( f.GetValue( ) != null || fv.GetFieldInfo( ).FieldType == typeof( ReferenceValue ) )
 						{
 							FieldBinding p = new FieldBinding( );
@@ -602,7 +602,7 @@ namespace Dorvara.Utilities.Database
 							p.SetReference( GetOrCreate<ReferenceValue>( fv.GetFieldInfo( ) ) );
 							p.SetFilter( f );
 
-							nrp.Add( p );
+							localizedBindings.Add( p );
 						}
 						else if( fv.GetFieldInfo( ).FieldType == typeof( LocalizedText ) )
 						{
@@ -611,7 +611,7 @@ namespace Dorvara.Utilities.Database
 							p.SetText( GetOrCreate<LocalizedText>( fv.GetFieldInfo( ) ) );
 							p.SetFilter( f );
 
-							nrp.Add( p );
+							localizedBindings.Add( p );
 						}
 						else
 							f1.Add( fv );
@@ -623,11 +623,11 @@ namespace Dorvara.Utilities.Database
 					statement.Append( StringTable.GetString( -426039596 ) );
 				foreach( Field n in f1 )
 					statement.Append( n.GetName() ).Append( StringTable.GetString( -426037775 ) );
-				foreach( FieldBinding n in nrp )
+				foreach( FieldBinding n in localizedBindings )
 					statement.Append( DataAccessHelpers.BuildLocalizedKeyWithSuffix( n.GetFilter( ), n.GetMember( ).GetLength( ) ) ).Append( StringTable.GetString( -426037775 ) );
 
 
-				if( f1.Count == 0 && nrp.Count == 0 && !updateSelf )
+				if( f1.Count == 0 && localizedBindings.Count == 0 && !updateSelf )
 					return;
 
 				statement.Remove( statement.Length - 2, 2 );
@@ -665,9 +665,9 @@ namespace Dorvara.Utilities.Database
 			else
 				// custom primary key
 			{
-				Tuple<string, string>[] ck = null;
-				accessLevel = (AccessLevel)Math.Max( (int)accessLevel, (int)ResolveAccessLevel( ref ck ) );
-				if( ck == null )
+				Tuple<string, string>[] customKey = null;
+				accessLevel = (AccessLevel)Math.Max( (int)accessLevel, (int)ResolveAccessLevel( ref customKey ) );
+				if( customKey == null )
 				{
 					// no custom key found
 					transaction.Rollback( );
@@ -678,9 +678,9 @@ namespace Dorvara.Utilities.Database
 
 				string sql = statement.ToString( ) + StringTable.GetString( -426039898 ) + dt.GetCategoryName() + StringTable.GetString( -426038613 );
 
-				for( int dsH = 0; dsH < ck.Length; dsH++ )
+				for( int i = 0; i < customKey.Length; i++ )
 				{
-					sql = sql + ck[dsH].Item1 + StringTable.GetString( -426039866 ) + ck[dsH].Item1 + ( dsH == ck.Length - 1 ? string.Empty : StringTable.GetString( -426039875 ) );
+					sql = sql + customKey[i].Item1 + StringTable.GetString( -426039866 ) + customKey[i].Item1 + ( i == customKey.Length - 1 ? string.Empty : StringTable.GetString( -426039875 ) );
 				}
 
 				command = new SqlCommand( sql )
@@ -689,8 +689,8 @@ namespace Dorvara.Utilities.Database
 					Transaction = transaction
 				};
 
-				foreach( var pp in ck )
-					command.Parameters.Add( new SqlParameter( StringTable.GetString( -426039624 ) + pp.Item1, pp.Item2 ) );
+				foreach( var pair in customKey )
+					command.Parameters.Add( new SqlParameter( StringTable.GetString( -426039624 ) + pair.Item1, pair.Item2 ) );
 			}
 
 			// fill dataset
@@ -718,11 +718,11 @@ namespace Dorvara.Utilities.Database
 				DataRow row = dataSet.Tables[0].Rows[0];
 				if( dataSet.Tables[0].Columns[StringTable.GetString( -426038206 )] != null )
 				{
-					object iI = row[StringTable.GetString( -426038206 )];
-					id = Convert.ToInt32( iI.ToString( ) );
+					object idValue = row[StringTable.GetString( -426038206 )];
+					id = Convert.ToInt32( idValue.ToString( ) );
 				}
 
-				ApplyRow( row, fields, nrp );
+				ApplyRow( row, fields, localizedBindings );
 			}
 			else
 				throw new RecordNotFoundException( id );
@@ -735,7 +735,7 @@ namespace Dorvara.Utilities.Database
 		{
 			LoadFiltered( p, DataAccessHelpers.ParseLocalizedArray( fe, culture ) );
 		}
-		public void LoadFiltered( ConnectionContext pm, LocalizedText2[] field )
+		public void LoadFiltered( ConnectionContext pm, LocalizedFieldKey[] field )
 		{
 			ValidateFields( false, field );
 
@@ -748,7 +748,7 @@ namespace Dorvara.Utilities.Database
 			}
 		}
 
-		public void UpdateFields( PersistentInformationDescriptor dt, ConnectionContext pm, LocalizedText2[] field )
+		public void UpdateFields( PersistentInformationDescriptor dt, ConnectionContext pm, LocalizedFieldKey[] field )
 		{
 
 			// ensure we have required access rights
@@ -765,33 +765,33 @@ namespace Dorvara.Utilities.Database
 			FieldBinding p1;
 			ICollection<Field> fields;
 
-			List<FieldBinding> nrp = new List<FieldBinding>();
+			List<FieldBinding> localizedBindings = new List<FieldBinding>();
 			if( field != null && field.Length > 0 )
 			{
 				List<Field> list = new List<Field>();
-				foreach( LocalizedText2 fvA in field )
+				foreach( LocalizedFieldKey fieldKey in field )
 				{
 					DescriptorField m;
-					if( dt.GetBindings().TryGetValue( fvA.GetKey(), out m ) && m.abv( ) == MemberKind.Field )
+					if( dt.GetBindings().TryGetValue( fieldKey.GetKey(), out m ) && m.GetKind( ) == MemberKind.Field )
 					{
-						f = (Field)m.abx();
-						if( fvA.GetValue() != null || f.GetFieldInfo().FieldType == typeof( ReferenceValue ) )
+						f = (Field)m.GetSource();
+						if( fieldKey.GetValue() != null || f.GetFieldInfo().FieldType == typeof( ReferenceValue ) )
 						{
 							p = new FieldBinding();
 							p.SetMember( f );
 							p.SetReference( GetOrCreate<ReferenceValue>( f.GetFieldInfo() ) );
-							p.SetFilter( fvA );
+							p.SetFilter( fieldKey );
 
-							nrp.Add( p );
+							localizedBindings.Add( p );
 						}
 						else if( f.GetFieldInfo().FieldType == typeof( LocalizedText ) )
 						{
 							p1 = new FieldBinding();
 							p1.SetMember( f );
 							p1.SetText( GetOrCreate<LocalizedText>( f.GetFieldInfo() ) );
-							p1.SetFilter( fvA );
+							p1.SetFilter( fieldKey );
 
-							nrp.Add( p1 );
+							localizedBindings.Add( p1 );
 						}
 						else
 							list.Add( f );
@@ -803,13 +803,13 @@ namespace Dorvara.Utilities.Database
 				fields = dt.GetFields().Values;
 
 			// build the sql command
-			SqlCommand command = BuildUpdateCommand( dt, fields, nrp );
+			SqlCommand command = BuildUpdateCommand( dt, fields, localizedBindings );
 
 			if( command == null )
 				return;
 
-			command.Connection = pm.ra( );
-			command.Transaction = pm.rb( );
+			command.Connection = pm.GetConnection( );
+			command.Transaction = pm.GetTransaction( );
 
 			command.ExecuteNonQuery( );
 		}
@@ -829,18 +829,18 @@ namespace Dorvara.Utilities.Database
 			SqlDataReader reader;
 			string paramId = null;
 			DataAccessHelpers.ParseLocalized( iduserForeignField, new CultureInfo( StringTable.GetString( -426038795 ) ) );
-			string[] asdf = new string [5];
-			asdf[0] = StringTable.GetString( -426038599 ); 
-			asdf[1] = iduserForeignField; 
-			asdf[2] = StringTable.GetString( -426040149 ); 
-			asdf[3] = paramTable; 
-			asdf[4] = StringTable.GetString( -426040169 );
+			string[] parts = new string [5];
+			parts[0] = StringTable.GetString( -426038599 ); 
+			parts[1] = iduserForeignField; 
+			parts[2] = StringTable.GetString( -426040149 ); 
+			parts[3] = paramTable; 
+			parts[4] = StringTable.GetString( -426040169 );
 			SqlCommand command, del;
-			string s = string.Concat( asdf );
+			string s = string.Concat( parts );
 			command = new SqlCommand(
 				s,
-				pm.ra( ),
-				pm.rb( ) );
+				pm.GetConnection( ),
+				pm.GetTransaction( ) );
 			command.Parameters.Add( new SqlParameter(
 				StringTable.GetString( -426039856 ),
 				foreignId ) );
@@ -864,8 +864,8 @@ namespace Dorvara.Utilities.Database
 				string deleteStr = StringTable.GetString( -426040191 ) + dt.GetCategoryName() + StringTable.GetString( -426040205 ) + paramValueField + StringTable.GetString( -426040217 );
 				del = new SqlCommand(
 					deleteStr,
-					pm.ra( ),
-					pm.rb( ) );
+					pm.GetConnection( ),
+					pm.GetTransaction( ) );
 				del.Parameters.Add( new SqlParameter(
 					StringTable.GetString( -426039856 ),
 					GetId( ) ) );
@@ -880,93 +880,93 @@ namespace Dorvara.Utilities.Database
 		/// Validates the specified value of a field.
 		/// </summary>
 		/// <param name="fi">Field to validate.</param>
-		/// <param name="fName">Value of the field.</param>
-		/// <param name="dwA1">The field key.</param>
-		protected void ValidateFieldValue( Field fi, string fName, LocalizedText2 dwA1 )
+		/// <param name="value">Value of the field.</param>
+		/// <param name="fieldKey">The field key.</param>
+		protected void ValidateFieldValue( Field fi, string value, LocalizedFieldKey fieldKey )
 		{
 			if( !fi.IsRequired() ) 
-				if( string.IsNullOrEmpty( fName ) ) 
+				if( string.IsNullOrEmpty( value ) ) 
 					return;
 
-			if( fName == null )
+			if( value == null )
 				return;
 
-			if( fi.GetPattern() != null && !fi.GetPattern().Match( fName ).Success )
+			if( fi.GetPattern() != null && !fi.GetPattern().Match( value ).Success )
 				throw new System.FormatException( fi.GetFormat() ?? string.Format( StringTable.GetString( -426040259 ), fi.GetName() ) );
 		}
 		/// <summary>
 		/// Validates the values of a field, including its localized and referenced values.
 		/// </summary>
 		/// <param name="fi">Field to check.</param>
-		/// <param name="foField">The field key.</param>
-		protected void ValidateField( Field fi, LocalizedText2 foField )
+		/// <param name="fieldKey">The field key.</param>
+		protected void ValidateField( Field fi, LocalizedFieldKey fieldKey )
 		{
-			ReferenceValue ml;
-			LocalizedText lls;
+			ReferenceValue reference;
+			LocalizedText text;
 			object o = fi.GetFieldInfo( ).GetValue( this );
 			if( fi.GetFieldInfo().FieldType == typeof( ReferenceValue ) )
 			{
-				ml = (ReferenceValue)o;
-				if( ml != null )
+				reference = (ReferenceValue)o;
+				if( reference != null )
 				{
-					if( foField.GetKey( )==null && ml.GetEntries() != null )
+					if( fieldKey.GetKey( )==null && reference.GetEntries() != null )
 					{
-						foreach( LocalizedText lls1 in ml.GetEntries( ).Values )
+						foreach( LocalizedText entry in reference.GetEntries( ).Values )
 						{
-							if( lls1.GetTextMap() != null )
-								foreach( string s1 in lls1.GetTextMap().Values )
-									ValidateFieldValue( fi, s1, foField );
+							if( entry.GetTextMap() != null )
+								foreach( string s1 in entry.GetTextMap().Values )
+									ValidateFieldValue( fi, s1, fieldKey );
 						}
 					}
 					else
 					{
-						ValidateFieldValue( fi, ml.GetValue(foField), foField );
+						ValidateFieldValue( fi, reference.GetValue(fieldKey), fieldKey );
 						return;
 					}
 				}
 			}
 			else if( fi.GetFieldInfo( ).FieldType == typeof( LocalizedText ) )
 			{
-				lls = (LocalizedText)o;
-				if( lls != null )
+				text = (LocalizedText)o;
+				if( text != null )
 				{
-					if( foField.GetKey() == null && lls.GetTextMap() != null )
+					if( fieldKey.GetKey() == null && text.GetTextMap() != null )
 					{
-						foreach( string s in lls.GetTextMap( ).Values )
-							ValidateFieldValue( fi, s, foField );
+						foreach( string s in text.GetTextMap( ).Values )
+							ValidateFieldValue( fi, s, fieldKey );
 					}
 					else
 					{
-						ValidateFieldValue( fi, lls.GetText( foField.GetCulture( ) ), foField );
+						ValidateFieldValue( fi, text.GetText( fieldKey.GetCulture( ) ), fieldKey );
 						return;
 					}
 				}
 			}
 			else if( fi.GetFieldInfo( ).FieldType == typeof( string ) )
-				ValidateFieldValue( fi, (string)o, foField );
+				ValidateFieldValue( fi, (string)o, fieldKey );
 		}
 
 		/// <summary>
 		/// Validates the given fields of this object, or all fields if none are given.
 		/// </summary>
-		public void ValidateFields( bool throwIfAllFail , LocalizedText2[] fields )
+		public void ValidateFields( bool throwIfAllFail , LocalizedFieldKey[] fields )
 		{
 			foreach( Type tp in GetTypesBaseFirst( ) )
 			{
 				var d1 = GetDescriptor( tp );
 
 				if( fields!=null )
-					foreach( LocalizedText2 f in fields )
+					foreach( LocalizedFieldKey f in fields )
 					{
 						DescriptorField m;
-						if( d1.GetBindings().TryGetValue( f.GetKey(), out m ) && m.abv( ) == MemberKind.Field )
-							ValidateField( (Field)m.abx( ), f );
+						if( d1.GetBindings().TryGetValue( f.GetKey(), out m ) && m.GetKind( ) == MemberKind.Field )
+							ValidateField( (Field)m.GetSource( ), f );
 					}
 				else
 				{
 					foreach( DescriptorField d in d1.GetBindings().Values )
-						if( d.abv( )==MemberKind.Field )
-							ValidateField( (Field)d.abx( ), new LocalizedText2( null, null, null ) );
+						if( d.GetKind( )==MemberKind.Field )
+							ValidateField( (Field)d.GetSource( ), new LocalizedFieldKey( null, null, null ) );
 				}
 			}
 		}
@@ -981,7 +981,7 @@ namespace Dorvara.Utilities.Database
 		/// </summary>
 		/// <param name="a">AccessLevel for permissions check.</param>
 		/// <param name="processAll">If set, unknown fields cause an exception.</param>
-		public void MapColumnNames( AccessLevel a, bool processAll, string prefix, Dictionary<LocalizedText2,string> pl, LocalizedText2[] field )
+		public void MapColumnNames( AccessLevel a, bool processAll, string prefix, Dictionary<LocalizedFieldKey,string> pl, LocalizedFieldKey[] field )
 		{
 			string fname = (prefix != null ? prefix + StringTable.GetString( -426038815 ) : string.Empty);
 
@@ -1000,24 +1000,24 @@ namespace Dorvara.Utilities.Database
 						if( GetDescriptor( tp ).GetBindings().TryGetValue( f.GetKey(), out m  ) )
 							break;
 
-					if( m == null || m.abv() != MemberKind.Field) 
+					if( m == null || m.GetKind() != MemberKind.Field) 
 						if( processAll ) 
 							throw new System.ApplicationException( StringTable.GetString( -426040296 ) + f.GetKey() + StringTable.GetString( -426040314 ) );
 
-					if( m!=null && m.abv()==MemberKind.Field )
+					if( m!=null && m.GetKind()==MemberKind.Field )
 					{
-						Field ki = (Field)m.abx();
-						if( ki.GetReadAccess() > a )
+						Field boundField = (Field)m.GetSource();
+						if( boundField.GetReadAccess() > a )
 							throw new PersistenceException( StringTable.GetString( -426040332 ) + f.GetKey() + StringTable.GetString( -426040358 ) );
 
-						if( f.GetKey()!=ki.GetName())
+						if( f.GetKey()!=boundField.GetName())
 						{
-							f.SetKey( ki.GetName() );
-							field[i].SetKey( ki.GetName() );
+							f.SetKey( boundField.GetName() );
+							field[i].SetKey( boundField.GetName() );
 						}
 
-						if( f.GetValue()!=null || ki.GetFieldInfo().FieldType == typeof( LocalizedText ) )
-							pl.Add( f, fname + DataAccessHelpers.BuildLocalizedKeyWithSuffix( f, ki.GetLength() ) );
+						if( f.GetValue()!=null || boundField.GetFieldInfo().FieldType == typeof( LocalizedText ) )
+							pl.Add( f, fname + DataAccessHelpers.BuildLocalizedKeyWithSuffix( f, boundField.GetLength() ) );
 						else
 						{ if( !pl.ContainsKey( f ) ) pl.Add( f, fname + f.GetKey() + StringTable.GetString( -426040385 ) + DataAccessHelpers.GetLocalizedKey( f ) ); }
 					}
@@ -1030,7 +1030,7 @@ namespace Dorvara.Utilities.Database
 		/// Maps the given fields to their column names, rejecting unknown fields.
 		/// </summary>
 		/// <param name="a">AccessLevel for permissions check.</param>
-		internal void MapColumns( AccessLevel a, Dictionary<LocalizedText2,string> pl, LocalizedText2[] field)
+		internal void MapColumns( AccessLevel a, Dictionary<LocalizedFieldKey,string> pl, LocalizedFieldKey[] field)
 		{
 			MapColumnNames( a, true, null, pl, field );
 		}
@@ -1075,26 +1075,26 @@ namespace Dorvara.Utilities.Database
 		public void AssignValue( string fe, string value, CultureInfo culture, bool throwIfNotFound )
 		{
 			Field f;
-			LocalizedText2 fL = DataAccessHelpers.ParseLocalized(fe, culture);
+			LocalizedFieldKey fieldKey = DataAccessHelpers.ParseLocalized(fe, culture);
 
 			foreach( Type tp in GetTypesBaseFirst( ) )
 			{
 				DescriptorField m;
-				if( !GetDescriptor( tp ).GetBindings().TryGetValue( fL.GetKey(), out m  ) )
+				if( !GetDescriptor( tp ).GetBindings().TryGetValue( fieldKey.GetKey(), out m  ) )
 					continue;
 
-				if( m.abv() == MemberKind.Field )
+				if( m.GetKind() == MemberKind.Field )
 				{
-					f = (Field)m.abx();
-					if( fL.GetValue() != null && f.GetFieldInfo().FieldType == typeof( ReferenceValue ) )
+					f = (Field)m.GetSource();
+					if( fieldKey.GetValue() != null && f.GetFieldInfo().FieldType == typeof( ReferenceValue ) )
 					{
-						ReferenceValue ml = GetOrCreate<ReferenceValue>( f.GetFieldInfo() );
-						ml.SetValue( fL, value );
+						ReferenceValue reference = GetOrCreate<ReferenceValue>( f.GetFieldInfo() );
+						reference.SetValue( fieldKey, value );
 					}
 					else if( f.GetFieldInfo().FieldType == typeof( LocalizedText ) )
 					{
-						LocalizedText lls = GetOrCreate<LocalizedText>( f.GetFieldInfo() );
-						lls.SetText( fL.GetCulture( ), value );
+						LocalizedText text = GetOrCreate<LocalizedText>( f.GetFieldInfo() );
+						text.SetText( fieldKey.GetCulture( ), value );
 					}
 					else if( f.GetFieldInfo( ).FieldType.IsSubclassOf( typeof( PersistentInformation ) ) )
 					{
@@ -1106,10 +1106,10 @@ namespace Dorvara.Utilities.Database
 
 						PersistentInformation iobj = (PersistentInformation)Activator.CreateInstance( f.GetFieldInfo( ).FieldType );
 						if( !int.TryParse( value, out _ ) )
-							throw new System.FormatException( StringTable.GetString( -426040429 ) + value + StringTable.GetString( -426040450 ) + fL.GetKey( ) + StringTable.GetString( -426038710 ) );
+							throw new System.FormatException( StringTable.GetString( -426040429 ) + value + StringTable.GetString( -426040450 ) + fieldKey.GetKey( ) + StringTable.GetString( -426038710 ) );
 
 						iobj.SetId( Convert.ToInt32( value ) );
-						PersistentInformation ka = iobj; ka.accessLevel = AccessLevel.Reconstruct;
+						iobj.accessLevel = AccessLevel.Reconstruct;
 						f.GetFieldInfo( ).SetValue( this, iobj );
 					}
 					else if( f.GetFieldInfo().FieldType == typeof( string ))
@@ -1138,17 +1138,17 @@ namespace Dorvara.Utilities.Database
 					else
 						throw new System.ApplicationException( StringTable.GetString( -426040490 ) + fe + StringTable.GetString( -426040513 ) );
 				}
-				else if( m.abv()==MemberKind.FieldInfo && ((FieldInfo)m.abx()).FieldType == typeof(string) )
+				else if( m.GetKind()==MemberKind.FieldInfo && ((FieldInfo)m.GetSource()).FieldType == typeof(string) )
 				{
 					if(System.Web.HttpContext.Current!=null)
 						value = System.Web.HttpContext.Current.Server.HtmlEncode( value );
-					((FieldInfo)m.abx()).SetValue(this, value);
+					((FieldInfo)m.GetSource()).SetValue(this, value);
 				}
-				else if( m.abv()==MemberKind.PropertyInfo && ((PropertyInfo)m.abx()).PropertyType==typeof(string) && ((PropertyInfo)m.abx()).CanWrite)
+				else if( m.GetKind()==MemberKind.PropertyInfo && ((PropertyInfo)m.GetSource()).PropertyType==typeof(string) && ((PropertyInfo)m.GetSource()).CanWrite)
 				{
 					if(System.Web.HttpContext.Current!=null)
 						value = System.Web.HttpContext.Current.Server.HtmlEncode( value );
-					((PropertyInfo)m.abx()).SetValue(this, value, null);
+					((PropertyInfo)m.GetSource()).SetValue(this, value, null);
 				}
 				return;
 			}
@@ -1179,32 +1179,32 @@ namespace Dorvara.Utilities.Database
 				return GetAccessLevel().ToString();
 
 			Field f;
-			LocalizedText2 dmA = DataAccessHelpers.ParseLocalized(fe, culture);
+			LocalizedFieldKey fieldKey = DataAccessHelpers.ParseLocalized(fe, culture);
 			DescriptorField m;
 			string val;
-			ReferenceValue ml;
-			LocalizedText lls;
+			ReferenceValue reference;
+			LocalizedText text;
 			PropertyInfo pi;
 			object o;
 			foreach( Type tp in GetTypesBaseFirst( ) )
 			{
-				m = GetDescriptor( tp ).GetBindings()[dmA.GetKey()];
+				m = GetDescriptor( tp ).GetBindings()[fieldKey.GetKey()];
 				if( m == null ) continue;
 				try
 				{
-					switch( m.abv() )
+					switch( m.GetKind() )
 					{
 						case MemberKind.Field:
-							f=(Field)m.abx();
-							if( dmA.GetValue() != null && f.GetFieldInfo().FieldType == typeof( ReferenceValue ) )
+							f=(Field)m.GetSource();
+							if( fieldKey.GetValue() != null && f.GetFieldInfo().FieldType == typeof( ReferenceValue ) )
 							{
-								ml = (ReferenceValue)f.GetFieldInfo().GetValue( this );
-								val = ml == null ? null : ml.GetValue(dmA);
+								reference = (ReferenceValue)f.GetFieldInfo().GetValue( this );
+								val = reference == null ? null : reference.GetValue(fieldKey);
 							}
 							else if( f.GetFieldInfo().FieldType == typeof( LocalizedText ) )
 							{
-								lls = (LocalizedText)f.GetFieldInfo().GetValue( this );
-								val = lls == null ? null : lls.GetText(dmA.GetCulture());
+								text = (LocalizedText)f.GetFieldInfo().GetValue( this );
+								val = text == null ? null : text.GetText(fieldKey.GetCulture());
 							}
 							else
 							{
@@ -1212,18 +1212,18 @@ namespace Dorvara.Utilities.Database
 							}
 							return val;
 						case MemberKind.PropertyInfo:
-							pi = (PropertyInfo)m.abx( );
+							pi = (PropertyInfo)m.GetSource( );
 							val = DataAccessHelpers.FormatValue( pi.GetValue( this, null ), pi.PropertyType );
 							return val;						
 						case MemberKind.FieldInfo:
-							o = ((FieldInfo)m.abx()).GetValue(this);
+							o = ((FieldInfo)m.GetSource()).GetValue(this);
 							val = o!=null ? o.ToString() : null;
 							return val;
 					}
 				}
 				catch(System.Reflection.TargetInvocationException exc)
 				{
-					throw new ApplicationException( StringTable.GetString( -426040555 ) + dmA.GetKey() + StringTable.GetString( -426040588 ) + exc.InnerException.Message );
+					throw new ApplicationException( StringTable.GetString( -426040555 ) + fieldKey.GetKey() + StringTable.GetString( -426040588 ) + exc.InnerException.Message );
 				}
 			}
 			return null;
@@ -1259,28 +1259,28 @@ namespace Dorvara.Utilities.Database
 		/// <summary>
 		/// Gets update sql command for object.
 		/// </summary>
-		private SqlCommand BuildUpdateCommand( PersistentInformationDescriptor dt, IEnumerable<Field> field, IEnumerable<FieldBinding> nrp )
+		private SqlCommand BuildUpdateCommand( PersistentInformationDescriptor dt, IEnumerable<Field> field, IEnumerable<FieldBinding> localizedBindings )
 		{
 			StringBuilder update = new StringBuilder( StringTable.GetString( -426040191 ) );
 			update.Append( dt.GetCategoryName() ).Append( StringTable.GetString( -426040205 ) );
 			SqlCommand command;
 
-			bool sth = false;
-			foreach( Field ly in field )
+			bool hasUpdates = false;
+			foreach( Field f in field )
 			{
-				if( ly.GetConverter() == FieldKind.Transient ) continue;
-				if( (int)GetAccessLevel() >= (int)ly.GetWriteAccess() )
+				if( f.GetConverter() == FieldKind.Transient ) continue;
+				if( GetAccessLevel() >= f.GetWriteAccess() )
 				{
-					if( ly.GetConverter() != FieldKind.Optional || ly.GetFieldInfo().GetValue( this ) != null )
+					if( f.GetConverter() != FieldKind.Optional || f.GetFieldInfo().GetValue( this ) != null )
 					{
-						update.Append( ly.GetName() ).Append( StringTable.GetString( -426039866 ) ).Append( ly.GetName() ).Append( StringTable.GetString( -426037775 ) );
-						sth = true;
+						update.Append( f.GetName() ).Append( StringTable.GetString( -426039866 ) ).Append( f.GetName() ).Append( StringTable.GetString( -426037775 ) );
+						hasUpdates = true;
 					}
 				}
 			}
 
 			command = new SqlCommand( );
-			if( !sth )
+			if( !hasUpdates )
 				update.Clear( );
 			else
 			{
@@ -1289,10 +1289,10 @@ namespace Dorvara.Utilities.Database
 				update.Append( StringTable.GetString( -426038613 ) ).Append( BuildWhereClause( dt, command ) );
 			}
 
-			foreach( FieldBinding p in nrp )
+			foreach( FieldBinding p in localizedBindings )
 			{
 				if( p.GetMember().GetConverter() == FieldKind.Transient ) continue;
-				if( (int)GetAccessLevel() >= (int)p.GetMember().GetWriteAccess() )
+				if( GetAccessLevel() >= p.GetMember().GetWriteAccess() )
 				{
 					if( p.GetMember().GetConverter()!=FieldKind.Optional || p.GetMember().GetFieldInfo().GetValue(this)!=null)
 					{
@@ -1339,12 +1339,12 @@ namespace Dorvara.Utilities.Database
 								.Append( StringTable.GetString( -426040867 ) )
 								.Append( p.GetFilter().GetKey() ).Append( StringTable.GetString( -426038213 ) ).Append( p.GetFilter().GetCulture() )
 								.Append( StringTable.GetString( -426040908 ) );
-						sth = true;
+						hasUpdates = true;
 					}
 				}
 			}
 
-			if( !sth )
+			if( !hasUpdates )
 				return null;
 			command.CommandText = update.ToString();
 
@@ -1353,14 +1353,14 @@ namespace Dorvara.Utilities.Database
 				command.Parameters.Add(new SqlParameter( StringTable.GetString( -426039856 ), GetId()));
 
 			// fill in the values for the parameters in the command-string
-			FillParameters( command, false, field, nrp );
+			FillParameters( command, false, field, localizedBindings );
 
 			return command;
 		}
 		/// <summary>
 		/// Assigns all fields in the datarow and returned fields list to the object.
 		/// </summary>
-		private void ApplyRow( DataRow dr, IEnumerable<Field> field, IEnumerable<FieldBinding> nrp )
+		private void ApplyRow( DataRow dr, IEnumerable<Field> field, IEnumerable<FieldBinding> localizedBindings )
 		{
 			Field f = null;
 			object o = null;
@@ -1368,7 +1368,7 @@ namespace Dorvara.Utilities.Database
 			foreach( Field f1 in field )
 			{
 				f = f1;
-				if( (int)GetAccessLevel() >= (int)f.GetReadAccess() )
+				if( GetAccessLevel() >= f.GetReadAccess() )
 				{
 					o = dr[f.GetName()];
 					if( o != null && o != DBNull.Value )
@@ -1377,9 +1377,7 @@ namespace Dorvara.Utilities.Database
 						{
 							PersistentInformation iobj = (PersistentInformation)Activator.CreateInstance(f.GetFieldInfo().FieldType );
 							iobj.SetId( Convert.ToInt32( o ) );
-							PersistentInformation ka1 = iobj;
-							int ka = f.IsIgnored() ? (int)accessLevel : (int)AccessLevel.Reconstruct;
-							ka1.accessLevel = (AccessLevel)ka;
+							iobj.accessLevel = f.IsIgnored() ? accessLevel : AccessLevel.Reconstruct;
 
 							f.GetFieldInfo().SetValue( this, iobj );
 							continue;
@@ -1398,22 +1396,22 @@ namespace Dorvara.Utilities.Database
 				}
 			}
 
-			foreach( FieldBinding p in nrp )
+			foreach( FieldBinding p in localizedBindings )
 			{
-				if( (int)GetAccessLevel() >= (int)p.GetMember().GetReadAccess() )
+				if( GetAccessLevel() >= p.GetMember().GetReadAccess() )
 				{
 					if( p.GetFilter().GetValue() != null )
 					{
-						var sASdf = p.GetFilter().GetKey() + StringTable.GetString( -426038213 ) + p.GetFilter().GetValue() + StringTable.GetString( -426038213 ) + p.GetFilter().GetCulture();
-						var d23r32 = dr[sASdf];
-						if( d23r32 != null && d23r32 != DBNull.Value )
-							p.GetReference().SetValue( p.GetFilter(), d23r32.ToString() );
+						var column = p.GetFilter().GetKey() + StringTable.GetString( -426038213 ) + p.GetFilter().GetValue() + StringTable.GetString( -426038213 ) + p.GetFilter().GetCulture();
+						var value = dr[column];
+						if( value != null && value != DBNull.Value )
+							p.GetReference().SetValue( p.GetFilter(), value.ToString() );
 					}
 					else
 					{
-						object d23r = dr[p.GetFilter().GetKey() + StringTable.GetString( -426038213 ) + p.GetFilter().GetCulture()];
-						if( d23r != null && d23r != DBNull.Value )
-							p.GetText().SetText( p.GetFilter().GetCulture(), d23r.ToString() );
+						object value = dr[p.GetFilter().GetKey() + StringTable.GetString( -426038213 ) + p.GetFilter().GetCulture()];
+						if( value != null && value != DBNull.Value )
+							p.GetText().SetText( p.GetFilter().GetCulture(), value.ToString() );
 					}
 				}
 			}
@@ -1423,7 +1421,7 @@ namespace Dorvara.Utilities.Database
 		/// Fills in command parameters with its data.
 		/// </summary>
 		/// <param name="command">The command to add the parameters to.</param>
-		private void FillParameters( SqlCommand command, bool forceAll, IEnumerable<Field> field, IEnumerable<FieldBinding> nrp )
+		private void FillParameters( SqlCommand command, bool forceAll, IEnumerable<Field> field, IEnumerable<FieldBinding> localizedBindings )
 		{
 			Field f = null;
 			object o = null;
@@ -1435,7 +1433,7 @@ namespace Dorvara.Utilities.Database
 				if( f.GetConverter() == FieldKind.Transient )
 					continue;
 
-				if( forceAll || (int)GetAccessLevel() >= (int)f.GetWriteAccess() && ( f.GetConverter() != FieldKind.Optional || o != null ) )
+				if( forceAll || GetAccessLevel() >= f.GetWriteAccess() && ( f.GetConverter() != FieldKind.Optional || o != null ) )
 				{
 					if( f.GetName().StartsWith( StringTable.GetString( -426040985 ) ) )
 					{
@@ -1453,8 +1451,7 @@ namespace Dorvara.Utilities.Database
 					}
 					else if( f.GetFieldInfo( ).FieldType == typeof( decimal ) )
 					{
-						decimal m;
-						m = (decimal)o;
+						decimal m = (decimal)o;
 						command.Parameters.Add( new SqlParameter( StringTable.GetString( -426039624 ) + f.GetName( ),
 							m == -1m ? (object)DBNull.Value : o ) );
 					}
@@ -1463,7 +1460,7 @@ namespace Dorvara.Utilities.Database
 				}
 			}
 			
-			foreach( FieldBinding p in nrp )
+			foreach( FieldBinding p in localizedBindings )
 			{
 				string s;
 				s = null;
@@ -1478,7 +1475,7 @@ namespace Dorvara.Utilities.Database
 		#endregion
 
 		#region Object Retrieval and Lookup
-		public bool TryGetDateProperty( LocalizedText2 fi, ref DateTime output)
+		public bool TryGetDateProperty( LocalizedFieldKey fi, ref DateTime output)
 		{
 			foreach( Type tp in GetTypesBaseFirst( ) )
 			{
@@ -1509,11 +1506,11 @@ namespace Dorvara.Utilities.Database
 							+ GetDescriptor( tp ).GetCategoryName()
 							+ StringTable.GetString( -426040169 ) );
 					command.Parameters.Add( new SqlParameter( StringTable.GetString( -426039856 ), GetId() ) );
-					var pm = CreateConnection();
-					pm.Open();
-					var t1 = pm.BeginTransaction(IsolationLevel.ReadUncommitted);
-					command.Connection = pm;
-					command.Transaction = t1;
+					var connection = CreateConnection();
+					connection.Open();
+					var transaction = connection.BeginTransaction(IsolationLevel.ReadUncommitted);
+					command.Connection = connection;
+					command.Transaction = transaction;
 
 					try
 					{
@@ -1521,11 +1518,11 @@ namespace Dorvara.Utilities.Database
 						while( reader.Read() )
 							d = Convert.ToDateTime(reader[StringTable.GetString( -426038777 )]);
 						reader.Close();
-						t1.Commit();
+						transaction.Commit();
 					}
 					finally
 					{
-						pm.Close();
+						connection.Close();
 					}
 					break;
 				}
@@ -1552,7 +1549,7 @@ namespace Dorvara.Utilities.Database
 					accessLevel = AccessLevel.System;
 					try
 					{
-						UpdateFields( GetDescriptor( tp ), pm, new LocalizedText2[] { new LocalizedText2( StringTable.GetString( -426040998 ), null, null) } );
+						UpdateFields( GetDescriptor( tp ), pm, new LocalizedFieldKey[] { new LocalizedFieldKey( StringTable.GetString( -426040998 ), null, null) } );
 						return;
 					}
 					catch( Exception )
@@ -1582,7 +1579,7 @@ namespace Dorvara.Utilities.Database
 			private Field member;
 			private LocalizedText text;
 			private ReferenceValue reference;
-			private LocalizedText2 filter;
+			private LocalizedFieldKey filter;
 
 			public Field GetMember( )
 			{
@@ -1614,12 +1611,12 @@ namespace Dorvara.Utilities.Database
 				this.reference = reference;
 			}
 
-			public LocalizedText2 GetFilter( )
+			public LocalizedFieldKey GetFilter( )
 			{
 				return this.filter;
 			}
 
-			public void SetFilter( LocalizedText2 filter )
+			public void SetFilter( LocalizedFieldKey filter )
 			{
 				this.filter = filter;
 			}
