@@ -29,7 +29,7 @@ internal sealed class ArchiveEntry: ICloneable {
     /// <param name="headerBuffer">Header block.</param>
     public ArchiveEntry(byte[] headerBuffer) {
         this.header = new EntryHeader();
-        this.header.cju(headerBuffer);
+        this.header.ParseBuffer(headerBuffer);
     }
 
     /// <summary>
@@ -133,70 +133,70 @@ internal sealed class ArchiveEntry: ICloneable {
     /// Gets and sets the name of this entry.
     /// </summary>
     public string GetName() {
-        return this.header.cip();
+        return this.header.Name;
     }
 
     /// <summary>
     /// Gets and sets the name of this entry.
     /// </summary>
     public void SetName( string name) {
-        this.header.ciq( name);
+        this.header.Name = name;
     }
 
     /// <summary>
     /// Gets and sets the user id of this entry.
     /// </summary>
     public int GetUid() {
-        return this.header.ciu();
+        return this.header.UserId;
     }
 
     /// <summary>
     /// Gets and sets the user id of this entry.
     /// </summary>
     public void SetUid( int uid) {
-        this.header.civ( uid);
+        this.header.UserId = uid;
     }
 
     /// <summary>
     /// Gets and sets the group id of this entry.
     /// </summary>
     public int GetGid() {
-        return this.header.ciw();
+        return this.header.GroupId;
     }
 
     /// <summary>
     /// Gets and sets the group id of this entry.
     /// </summary>
     public void SetGid( int gid) {
-        this.header.cix( gid);
+        this.header.GroupId = gid;
     }
 
     /// <summary>
     /// Gets and sets the user name of this entry.
     /// </summary>
     public string GetUserName() {
-        return this.header.cjm();
+        return this.header.UserName;
     }
 
     /// <summary>
     /// Gets and sets the user name of this entry.
     /// </summary>
     public void SetUserName( string userName) {
-        this.header.cjn( userName);
+        this.header.UserName = userName;
     }
 
     /// <summary>
     /// Gets and sets the group name of this entry.
     /// </summary>
     public string GetGroupName() {
-        return this.header.cjo();
+        return this.header.GroupName;
     }
 
     /// <summary>
     /// Gets and sets the group name of this entry.
     /// </summary>
     public void SetGroupName( string groupName) {
-        this.header.cjp( groupName);
+        this.header.GroupName = groupName;
     }
 
     /// <summary>
@@ -221,14 +221,14 @@ internal sealed class ArchiveEntry: ICloneable {
     /// Gets and sets the modification time for the entry.
     /// </summary>
     public DateTime GetModified() {
-        return this.header.cja();
+        return this.header.ModTime;
     }
 
     /// <summary>
     /// Gets and sets the modification time for the entry.
     /// </summary>
     public void SetModified( DateTime modified) {
-        this.header.cjb( modified);
+        this.header.ModTime = modified;
     }
 
     /// <summary>
@@ -242,14 +242,14 @@ internal sealed class ArchiveEntry: ICloneable {
     /// Gets and sets the size of this entry.
     /// </summary>
     public long GetSize() {
-        return this.header.ciy();
+        return this.header.Size;
     }
 
     /// <summary>
     /// Gets and sets the size of this entry.
     /// </summary>
     public void SetSize( long size) {
-        this.header.ciz( size);
+        this.header.Size = size;
     }
 
     /// <summary>
@@ -262,7 +262,7 @@ internal sealed class ArchiveEntry: ICloneable {
         if (this.sourcePath == null) {
             // Without a source path the header decides: the directory type flag, or a name ending
             // in '/'.
-            return this.header != null && ( this.header.cje() == TypeFlagDirectory || GetName().EndsWith( "/") );
+            return this.header != null && ( this.header.TypeFlag == TypeFlagDirectory || GetName().EndsWith( "/") );
         } else {
             // With a source path the disk is asked on every call, so the answer follows the
             // current state of that path, not the header.
@@ -303,33 +303,33 @@ internal sealed class ArchiveEntry: ICloneable {
         while (name.StartsWith( "/")) {
             name = name.Substring( 1);
         }
-        header.cjh( string.Empty);
-        header.ciq( name);
+        header.LinkName = string.Empty;
+        header.Name = name;
 
         if (System.IO.Directory.Exists( entryName)) {
-            header.cit( 1003);
-            header.cjf( TypeFlagDirectory);
+            header.Mode = 1003;
+            header.TypeFlag = TypeFlagDirectory;
 
             // Guards the empty name, which arises when the path is the current directory itself;
             // that name becomes "/".
-            if (header.cip().Length == 0 || header.cip()[header.cip().Length - 1] != '/') {
-                header.ciq( header.cip() + "/");
+            if (header.Name.Length == 0 || header.Name[header.Name.Length - 1] != '/') {
+                header.Name = header.Name + "/";
             }
 
             // Directories always get size 0; only files take their length from disk.
-            header.ciz( 0);
+            header.Size = 0;
         } else {
-            header.cit( 33216);
-            header.cjf( TypeFlagFile);
+            header.Mode = 33216;
+            header.TypeFlag = TypeFlagFile;
             // Uses the original path, not the shortened name, with forward slashes turned back
             // into the platform separator before touching the disk.
-            header.ciz( new System.IO.FileInfo( entryName.Replace( '/', System.IO.Path.DirectorySeparatorChar)).Length);
+            header.Size = new System.IO.FileInfo( entryName.Replace( '/', System.IO.Path.DirectorySeparatorChar)).Length;
         }
 
         // Stored in UTC, as InitializeArchiveEntry also does.
-        header.cjb( System.IO.File.GetLastWriteTime( entryName.Replace( '/', System.IO.Path.DirectorySeparatorChar)).ToUniversalTime());
-        header.cjr( 0);
-        header.cjt( 0);
+        header.ModTime = System.IO.File.GetLastWriteTime( entryName.Replace( '/', System.IO.Path.DirectorySeparatorChar)).ToUniversalTime();
+        header.DevMajor = 0;
+        header.DevMinor = 0;
     }
 
     /// <summary>
@@ -364,7 +364,7 @@ internal sealed class ArchiveEntry: ICloneable {
     /// The buffer holding the data.
     /// </param>
     public void SetExtraData( byte[] data) {
-        this.header.cjv(data);
+        this.header.WriteHeader(data);
     }
 
     #region Header conversion functions
@@ -381,7 +381,7 @@ internal sealed class ArchiveEntry: ICloneable {
     /// The name to write.
     /// </param>
     public static void WriteNameBlock( byte[] buffer, string name) {
-        EntryHeader.ckd( name, buffer, 0, 100);
+        EntryHeader.GetNameBytes( name, buffer, 0, 100);
     }
     #endregion
 
@@ -404,20 +404,20 @@ internal sealed class ArchiveEntry: ICloneable {
         // A trailing '/' alone makes the entry a directory; nothing on disk is consulted here.
         bool isDir = entryName.EndsWith( "/");
 
-        header.ciq(entryName);
-        header.cit(isDir ? 1003 : 33216);
+        header.Name = entryName;
+        header.Mode = isDir ? 1003 : 33216;
         // Uid, gid and size start at zero, user and group names start empty, and the time is the
         // current UTC time. These are set through the same calls the setters above use.
-        header.civ( 0);
-        header.cix( 0);
-        header.ciz( 0);
-        header.cjb( DateTime.UtcNow);
-        header.cjf(isDir ? TypeFlagDirectory : TypeFlagFile);
-        header.cjh( string.Empty);
-        header.cjn( string.Empty);
-        header.cjp( string.Empty);
-        header.cjr(0);
-        header.cjt(0);
+        header.UserId = 0;
+        header.GroupId = 0;
+        header.Size = 0;
+        header.ModTime = DateTime.UtcNow;
+        header.TypeFlag = isDir ? TypeFlagDirectory : TypeFlagFile;
+        header.LinkName = string.Empty;
+        header.UserName = string.Empty;
+        header.GroupName = string.Empty;
+        header.DevMajor = 0;
+        header.DevMinor = 0;
     }
     #endregion
 }
