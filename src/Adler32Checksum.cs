@@ -8,9 +8,9 @@ internal sealed class Adler32Checksum
 {
 	private readonly Adler32 adler = new Adler32();
 
-	public void __nbc6b065c01af1e08d778b32c(byte[] buffer, int offset, int count) => this.adler.Update(new ArraySegment<byte>(buffer, offset, count));
+	public void Update(byte[] buffer, int offset, int count) => this.adler.Update(new ArraySegment<byte>(buffer, offset, count));
 
-	public void __nd808b9f8c8c96c39cb304cf7() => this.adler.Reset();
+	public void Reset() => this.adler.Reset();
 
-	public long __n706d832653db9d72ac1471a3() => this.adler.Value;
+	public long Value => this.adler.Value;
 }

@@ -17,7 +17,7 @@ internal sealed class Checksum
 	/// <summary>
 	/// One CRC-32 step without the pre and post inversion: table[(crc ^ b) &amp; 0xff] ^ (crc &gt;&gt; 8).
 	/// </summary>
-	public static uint clz(uint crc, byte b)
+	public static uint ComputeCrc32(uint crc, byte b)
 	{
 		uint entry = (crc ^ b) & 0xff;
 		for (int bit = 0; bit < 8; bit++)

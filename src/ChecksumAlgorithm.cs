@@ -1,5 +1,6 @@
 using System;
 using System.Security.Cryptography;
+using ICSharpCode.SharpZipLib.Zip.Compression;
 
 abstract class ChecksumAlgorithm
 	: SymmetricAlgorithm
@@ -21,10 +22,10 @@ abstract class ChecksumAlgorithm
 		{
 			// Order matters: key 1 reads the updated key 0, and key 2 reads the updated key 1.
 			// Arithmetic wraps modulo 2^32.
-			keys[ 0 ] = Checksum.clz( keys[ 0 ], key[ i ] );
+			keys[ 0 ] = Checksum.ComputeCrc32( keys[ 0 ], key[ i ] );
 			keys[ 1 ] = keys[ 1 ] + (byte)keys[ 0 ];
 			keys[ 1 ] = keys[ 1 ] * 0x8088405 + 1;
-			keys[ 2 ] = Checksum.clz( keys[ 2 ], (byte)( keys[ 1 ] >> 24 ) );
+			keys[ 2 ] = Checksum.ComputeCrc32( keys[ 2 ], (byte)( keys[ 1 ] >> 24 ) );
 		}
 
 		var result = new byte[ 4 * 3 ];
@@ -138,7 +139,7 @@ sealed class LzCompressor
 				throw new InvalidOperationException( StringTable.GetString( -426029496 ) );
 			}
 			result = compress;
-		} while( source.chn() && result != false );
+		} while( source.IsFlushed && result != false );
 		return result;
 	}
 
@@ -181,7 +182,7 @@ sealed class LzCompressor
 	/// </summary>
 	public void EmitStoredBlock( byte[] input, int offset, int length )
 	{
-		adler.__nbc6b065c01af1e08d778b32c( input, offset, length );
+		adler.Update( input, offset, length );
 		if( length < MinMatch )
 			return;
 		// Keeps only the last 32506 bytes, so every inserted position stays reachable.
@@ -206,8 +207,8 @@ sealed class LzCompressor
 	}
 	public void Reset()
 	{
-		blockWriter.bev();
-		adler.__nd808b9f8c8c96c39cb304cf7();
+		blockWriter.Reset();
+		adler.Reset();
 		blockStart = strStart = 1;
 		lookahead = 0;
 		totalIn = 0;
@@ -222,11 +223,11 @@ sealed class LzCompressor
 	}
 	public void ResetChecksum()
 	{
-		adler.__nd808b9f8c8c96c39cb304cf7();
+		adler.Reset();
 	}
 	public int GetChecksumValue()
 	{
-		return ( int )adler.__n706d832653db9d72ac1471a3();
+		return ( int )adler.Value;
 	}
 	public long GetTotalIn()
 	{
@@ -246,20 +247,20 @@ sealed class LzCompressor
 		{
 			throw new ArgumentOutOfRangeException( StringTable.GetString( -426029617 ) );
 		}
-		goodLength = CompressorBase.aor[ kind ];
-		maxLazy = CompressorBase.aos[ kind ];
-		niceLength = CompressorBase.aot[ kind ];
-		maxChain = CompressorBase.aou[ kind ];
+		goodLength = DeflaterConstants.GOOD_LENGTH[ kind ];
+		maxLazy = DeflaterConstants.MAX_LAZY[ kind ];
+		niceLength = DeflaterConstants.NICE_LENGTH[ kind ];
+		maxChain = DeflaterConstants.MAX_CHAIN[ kind ];
 		// Pending bytes are written with the old function first, so the new one starts at a block
 		// boundary.
-		if( CompressorBase.aov[ kind ] != compressionFunction )
+		if( DeflaterConstants.COMPR_FUNC[ kind ] != compressionFunction )
 		{
 			switch( compressionFunction )
 			{
 			case 0x0:
 				if( strStart > blockStart )
 				{
-					blockWriter.bey( window, blockStart, strStart - blockStart, false );
+					blockWriter.FlushStoredBlock( window, blockStart, strStart - blockStart, false );
 					blockStart = strStart;
 				}
 				// Stored mode does not keep the hash up to date, so it is seeded again.
@@ -268,7 +269,7 @@ sealed class LzCompressor
 			case 0x1:
 				if( strStart > blockStart )
 				{
-					blockWriter.bez( window, blockStart, strStart - blockStart, false );
+					blockWriter.FlushBlock( window, blockStart, strStart - blockStart, false );
 					blockStart = strStart;
 				}
 				break;
@@ -276,18 +277,18 @@ sealed class LzCompressor
 				if( prevAvailable )
 				{
 					// The byte DeflateSlow held back must be written before switching.
-					blockWriter.bfb( window[ strStart - 1 ] & 0xff );
+					blockWriter.TallyLit( window[ strStart - 1 ] & 0xff );
 				}
 				if( strStart > blockStart )
 				{
-					blockWriter.bez( window, blockStart, strStart - blockStart, false );
+					blockWriter.FlushBlock( window, blockStart, strStart - blockStart, false );
 					blockStart = strStart;
 				}
 				prevAvailable = false;
 				matchLength = MinMatch - 1;
 				break;
 			}
-			compressionFunction = CompressorBase.aov[ kind ];
+			compressionFunction = DeflaterConstants.COMPR_FUNC[ kind ];
 		}
 	}
 
@@ -306,7 +307,7 @@ sealed class LzCompressor
 				more = inputEnd - inputOffset;
 			}
 			Array.Copy( inputBuffer, inputOffset, window, strStart + lookahead, more );
-			adler.__nbc6b065c01af1e08d778b32c( inputBuffer, inputOffset, more );
+			adler.Update( inputBuffer, inputOffset, more );
 			inputOffset += more;
 			totalIn += more;
 			lookahead += more;
@@ -435,19 +436,19 @@ sealed class LzCompressor
 
 		// A block is cut at the size limit, on flush, or when it would stop a slide (it starts in
 		// the lower half and reaches MaxDistance).
-		if( flen >= CompressorBase.aoq || ( blockStart < WindowSize && flen >= MaxDistance ) || flush == true )
+		if( flen >= DeflaterConstants.MAX_BLOCK_SIZE || ( blockStart < WindowSize && flen >= MaxDistance ) || flush == true )
 		{
 			bool lastFlush = finish;
 
 			// An oversized block is cut to the limit and cannot be final. The rest follows on
 			// later calls.
-			if( flen > CompressorBase.aoq )
+			if( flen > DeflaterConstants.MAX_BLOCK_SIZE )
 			{
-				flen = CompressorBase.aoq;
+				flen = DeflaterConstants.MAX_BLOCK_SIZE;
 				lastFlush = false;
 			}
 
-			blockWriter.bey( window, blockStart, flen, lastFlush );
+			blockWriter.FlushStoredBlock( window, blockStart, flen, lastFlush );
 			blockStart += flen;
 			return !lastFlush;
 		}
@@ -465,7 +466,7 @@ sealed class LzCompressor
 		{
 			if( lookahead == 0 )
 			{
-				blockWriter.bez( window, blockStart, strStart - blockStart, finish );
+				blockWriter.FlushBlock( window, blockStart, strStart - blockStart, finish );
 				blockStart = strStart;
 				return false;
 			}
@@ -482,7 +483,7 @@ sealed class LzCompressor
 				strStart - hashHead <= MaxDistance &&
 				FindLongestMatch( hashHead ) )
 			{
-				bool full = blockWriter.bfc( strStart - matchStart, matchLength );
+				bool full = blockWriter.TallyDist( strStart - matchStart, matchLength );
 				lookahead -= matchLength;
 				// Inserting Strings in the hash table
 				if( matchLength <= maxLazy && lookahead >= MinMatch )
@@ -506,17 +507,17 @@ sealed class LzCompressor
 			}
 			else
 			{
-				blockWriter.bfb( window[ strStart ] & 0xff );
+				blockWriter.TallyLit( window[ strStart ] & 0xff );
 				strStart++;
 				lookahead--;
 			}
 
 			// The writer is full, so the block ends here. It is final only when finishing with no
 			// lookahead left.
-			if( blockWriter.bfa() )
+			if( blockWriter.IsFull() )
 			{
 				bool dooutput = finish == true && lookahead == 0;
-				blockWriter.bez( window, blockStart, strStart - blockStart, dooutput );
+				blockWriter.FlushBlock( window, blockStart, strStart - blockStart, dooutput );
 				blockStart = strStart;
 				return !dooutput;
 			}
@@ -545,10 +546,10 @@ sealed class LzCompressor
 			{
 				if( prevAvailable )
 				{
-					blockWriter.bfb( window[ strStart - 1 ] & 0xff );
+					blockWriter.TallyLit( window[ strStart - 1 ] & 0xff );
 				}
 				prevAvailable = false;
-				blockWriter.bez( window, blockStart, strStart - blockStart, finish );
+				blockWriter.FlushBlock( window, blockStart, strStart - blockStart, finish );
 				blockStart = strStart;
 				return false;
 			}
@@ -586,7 +587,7 @@ sealed class LzCompressor
 			if( prevMatchLen >= MinMatch && matchLength <= prevMatchLen )
 			{
 				// strStart is one past the start of the previous match, hence the - 1.
-				blockWriter.bfc( strStart - 1 - prevMatch, prevMatchLen );
+				blockWriter.TallyDist( strStart - 1 - prevMatch, prevMatchLen );
 				// Advances prevMatchLen - 1 in total. For length 5 the loop runs 3 times, plus one
 				// final step.
 				prevMatchLen -= 2;
@@ -611,14 +612,14 @@ sealed class LzCompressor
 			{
 				if( prevAvailable == true )
 				{
-					blockWriter.bfb( window[ strStart - 1 ] & 0xff );
+					blockWriter.TallyLit( window[ strStart - 1 ] & 0xff );
 				}
 
 				prevAvailable = true;
 				strStart++;
 				lookahead--;
 			}
-			if( blockWriter.bfa() )
+			if( blockWriter.IsFull() )
 			{
 				// A pending literal belongs to the next block, so it is left out of this one.
 				int last = strStart - blockStart;
@@ -628,7 +629,7 @@ sealed class LzCompressor
 				}
 
 				bool dooutput = finish == true && lookahead == 0 && !prevAvailable;
-				blockWriter.bez( window, blockStart, last, dooutput );
+				blockWriter.FlushBlock( window, blockStart, last, dooutput );
 				blockStart += last;
 				return !dooutput;
 			}

@@ -5,5 +5,4 @@ using ICSharpCode.SharpZipLib.Zip.Compression;
 /// </summary>
 internal sealed class InputSource : DeflaterPending
 {
-	public bool chn() => this.IsFlushed;
 }
