@@ -5,7 +5,4 @@ using ICSharpCode.SharpZipLib.Zip.Compression.Streams;
 /// </summary>
 internal sealed class ByteSource : StreamManipulator
 {
-	public int bgh() => this.AvailableBytes;
-
-	public int bgk(byte[] output, int offset, int length) => this.CopyBytes(output, offset, length);
 }

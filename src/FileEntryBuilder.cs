@@ -104,7 +104,7 @@ sealed partial class FileEntryBuilder : EntryBase {
     // The entry takes the encoded name, while the disk lookup uses the name as given.
     FileRecord entry = new FileRecord(this.resolver.Encode(fileName));
     
-    entry.ars(this.isLocked);
+    entry.IsUnicodeText = this.isLocked;
     
     int attributes = 0;
 
@@ -120,25 +120,25 @@ sealed partial class FileEntryBuilder : EntryBase {
     if (info != null && info.Exists) {
       switch (this.timeSource) { 
         case FileEntryBuilder.TimeSource.CreationTime: 
-          entry.asr(info.CreationTime);
+          entry.DateTime = info.CreationTime;
           break;
         case FileEntryBuilder.TimeSource.CreationTimeUtc: 
-          entry.asr(info.CreationTimeUtc);
+          entry.DateTime = info.CreationTimeUtc;
           break;
         case FileEntryBuilder.TimeSource.LastAccessTime: 
-          entry.asr(info.LastAccessTime);
+          entry.DateTime = info.LastAccessTime;
           break;
         case FileEntryBuilder.TimeSource.LastAccessTimeUtc: 
-          entry.asr(info.LastAccessTimeUtc);
+          entry.DateTime = info.LastAccessTimeUtc;
           break;
         case FileEntryBuilder.TimeSource.LastWriteTime: 
-          entry.asr(info.LastWriteTime);
+          entry.DateTime = info.LastWriteTime;
           break;
         case FileEntryBuilder.TimeSource.LastWriteTimeUtc: 
-          entry.asr(info.LastWriteTimeUtc);
+          entry.DateTime = info.LastWriteTimeUtc;
           break;
         case FileEntryBuilder.TimeSource.Fixed: 
-          entry.asr(this.defaultTime);
+          entry.DateTime = this.defaultTime;
           break;
         // Only an undefined TimeSource value reaches this. For a missing file it leaves the time
         // unset instead of throwing.
@@ -152,13 +152,13 @@ sealed partial class FileEntryBuilder : EntryBase {
       
       attributes = (int)info.Attributes & this.attributeMask;
     } else if (this.timeSource == FileEntryBuilder.TimeSource.Fixed) {
-      entry.asr(this.defaultTime);
+      entry.DateTime = this.defaultTime;
     }
     
     if (setAttributes) {
       attributes = attributes | this.extraAttributes;
       
-      entry.asc(attributes);
+      entry.ExternalFileAttributes = attributes;
     }
     
     return entry;
@@ -171,7 +171,7 @@ sealed partial class FileEntryBuilder : EntryBase {
   public FileRecord CreateFolderEntry(string directoryName, bool useFileSystem) { 
     FileRecord entry = new FileRecord(this.resolver.Decode(directoryName));
     
-    entry.ars(this.isLocked);
+    entry.IsUnicodeText = this.isLocked;
     
     // Folders always have size 0.
     entry.SetSize(0L);
@@ -187,25 +187,25 @@ sealed partial class FileEntryBuilder : EntryBase {
     if (info != null && info.Exists) {
       switch (this.timeSource) { 
         case FileEntryBuilder.TimeSource.CreationTime: 
-          entry.asr(info.CreationTime);
+          entry.DateTime = info.CreationTime;
           break;
         case FileEntryBuilder.TimeSource.CreationTimeUtc: 
-          entry.asr(info.CreationTimeUtc);
+          entry.DateTime = info.CreationTimeUtc;
           break;
         case FileEntryBuilder.TimeSource.LastAccessTime: 
-          entry.asr(info.LastAccessTime);
+          entry.DateTime = info.LastAccessTime;
           break;
         case FileEntryBuilder.TimeSource.LastAccessTimeUtc: 
-          entry.asr(info.LastAccessTimeUtc);
+          entry.DateTime = info.LastAccessTimeUtc;
           break;
         case FileEntryBuilder.TimeSource.LastWriteTime: 
-          entry.asr(info.LastWriteTime);
+          entry.DateTime = info.LastWriteTime;
           break;
         case FileEntryBuilder.TimeSource.LastWriteTimeUtc: 
-          entry.asr(info.LastWriteTimeUtc);
+          entry.DateTime = info.LastWriteTimeUtc;
           break;
         case FileEntryBuilder.TimeSource.Fixed: 
-          entry.asr(this.defaultTime);
+          entry.DateTime = this.defaultTime;
           break;
         default: 
           throw new ArchiveException(StringTable.GetString(-426031938));
@@ -213,13 +213,13 @@ sealed partial class FileEntryBuilder : EntryBase {
       
       attributes = (int)info.Attributes & this.attributeMask;
     } else if (this.timeSource == FileEntryBuilder.TimeSource.Fixed) {
-      entry.asr(this.defaultTime);
+      entry.DateTime = this.defaultTime;
     }
     
     // 16 is the FileAttributes.Directory bit, so folders are always marked as directories.
     attributes = attributes | this.extraAttributes | 16;
     
-    entry.asc(attributes);
+    entry.ExternalFileAttributes = attributes;
     
     return entry;
   } 

@@ -1,4 +1,3 @@
-using System;
 using System.Reflection;
 using ICSharpCode.SharpZipLib.Zip;
 
@@ -70,10 +69,4 @@ internal sealed class FileRecord : ZipEntry
 	public int GetVersion() => this.Version;
 
 	public new bool IsCrypted() => base.IsCrypted;
-
-	public void ars(bool unicodeText) => this.IsUnicodeText = unicodeText;
-
-	public void asr(DateTime value) => this.DateTime = value;
-
-	public void asc(int attributes) => this.ExternalFileAttributes = attributes;
 }

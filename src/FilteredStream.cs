@@ -9,6 +9,4 @@ internal sealed class FilteredStream : BZip2OutputStream
 	public FilteredStream(Stream stream, int level) : base(stream, level)
 	{
 	}
-
-	public void daf(bool owner) => this.IsStreamOwner = owner;
 }

@@ -71,8 +71,8 @@ sealed class SlidingWindow {
   } 
  
   public int FillFromInput(ByteSource input, int length) { 
-    // The request is capped by the free space and by what input.bgh() reports.
-    length = Math.Min(Math.Min(length, 32768 - filled), input.bgh());
+    // The request is capped by the free space and by what input.AvailableBytes reports.
+    length = Math.Min(Math.Min(length, 32768 - filled), input.AvailableBytes);
     
     int tailLength = 32768 - end;
     
@@ -82,13 +82,13 @@ sealed class SlidingWindow {
     // to the tail, then 232 bytes at 0. The second part is read only if the tail was filled
     // completely.
     if (length > tailLength) {
-      copied = input.bgk(buffer, end, tailLength);
+      copied = input.CopyBytes(buffer, end, tailLength);
       
       if (copied == tailLength) {
-        copied += input.bgk(buffer, 0, length - tailLength);
+        copied += input.CopyBytes(buffer, 0, length - tailLength);
       }
     } else {
-      copied = input.bgk(buffer, end, length);
+      copied = input.CopyBytes(buffer, end, length);
     }
     
     end = (end + copied) & 32767;

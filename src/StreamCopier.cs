@@ -1,6 +1,7 @@
 using System;
 using Dorvara.Utilities.Database;
 using System.IO;
+using ICSharpCode.SharpZipLib.Core;
 
 internal static class StreamCopier {
     /// <summary>
@@ -13,9 +14,9 @@ internal static class StreamCopier {
 
         try {
             using (StreamWrapper wrapper = new StreamWrapper(source)) {
-                wrapper.ya(closeStream);
+                wrapper.IsStreamOwner = closeStream;
                 // The 4096-byte buffer is the copy chunk size.
-                StreamUtil.zl(wrapper, destination, new byte[4096]);
+                StreamUtils.Copy(wrapper, destination, new byte[4096]);
             }
         }
         finally {
@@ -36,8 +37,8 @@ internal static class StreamCopier {
 
         try {
             using (FilteredStream filtered = new FilteredStream(destination, level)) {
-                filtered.daf(closeStream);
-                StreamUtil.zl(source, filtered, new byte[4096]);
+                filtered.IsStreamOwner = closeStream;
+                StreamUtils.Copy(source, filtered, new byte[4096]);
             }
         }
         finally {

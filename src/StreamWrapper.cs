@@ -9,6 +9,4 @@ internal sealed class StreamWrapper : BZip2InputStream
 	public StreamWrapper(Stream stream) : base(stream)
 	{
 	}
-
-	public void ya(bool owner) => this.IsStreamOwner = owner;
 }

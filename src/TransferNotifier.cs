@@ -26,7 +26,7 @@ internal sealed class TransferNotifier {
         if (handler != null) {
             ErrorEventArgs args = new ErrorEventArgs(message, exception);
             handler(this, args);
-            // Whatever the handler left on the args decides the result; zg is read after the call,
+            // Whatever the handler left on the args decides the result; ShouldContinue is read after the call,
             // not before.
             handled = args.ShouldContinue();
         }
