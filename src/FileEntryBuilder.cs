@@ -11,7 +11,7 @@ sealed partial class FileEntryBuilder : EntryBase {
  
   private FileEntryBuilder.TimeSource timeSource;
  
-  private bool isLocked;
+  private bool isUnicodeText;
  
   /// <summary>
   /// -1 keeps every file attribute bit.
@@ -88,12 +88,12 @@ sealed partial class FileEntryBuilder : EntryBase {
     this.extraAttributes = value;
   } 
  
-  public bool GetIsLocked() { 
-    return this.isLocked;
+  public bool GetIsUnicodeText() { 
+    return this.isUnicodeText;
   } 
  
-  public void SetIsLocked(bool value) { 
-    this.isLocked = value;
+  public void SetIsUnicodeText(bool value) { 
+    this.isUnicodeText = value;
   } 
  
   public FileRecord CreateFile(string fileName) { 
@@ -104,7 +104,7 @@ sealed partial class FileEntryBuilder : EntryBase {
     // The entry takes the encoded name, while the disk lookup uses the name as given.
     FileRecord entry = new FileRecord(this.resolver.Encode(fileName));
     
-    entry.IsUnicodeText = this.isLocked;
+    entry.IsUnicodeText = this.isUnicodeText;
     
     int attributes = 0;
 
@@ -171,7 +171,7 @@ sealed partial class FileEntryBuilder : EntryBase {
   public FileRecord CreateFolderEntry(string directoryName, bool useFileSystem) { 
     FileRecord entry = new FileRecord(this.resolver.Decode(directoryName));
     
-    entry.IsUnicodeText = this.isLocked;
+    entry.IsUnicodeText = this.isUnicodeText;
     
     // Folders always have size 0.
     entry.SetSize(0L);
