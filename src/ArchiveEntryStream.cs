@@ -309,7 +309,7 @@ internal sealed class ArchiveEntryStream : CompressionStream
             AesDecryptor decryptor = new AesDecryptor();
             // The key comes from a checksum of the OEM-encoded password. A wrong password usually
             // fails at the check byte below, before any data is read.
-            byte[] key = ChecksumAlgorithm.ComputeChecksum(EncodingHelper.EncodeOemString(this.password));
+            byte[] key = ChecksumAlgorithm.GenerateKeys(EncodingHelper.EncodeOemString(this.password));
             this.inputBuffer.SetTransform(decryptor.CreateDecryptor(key, null));
             byte[] cryptHeader = new byte[12];
             this.inputBuffer.ReadOutput(cryptHeader, 0, 12);

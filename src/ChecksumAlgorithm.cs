@@ -9,7 +9,7 @@ abstract class ChecksumAlgorithm
 	/// Derives three 32-bit keys from the key bytes and returns them as 12 little-endian bytes, key
 	/// 0 first. Null or empty input throws.
 	/// </summary>
-	public static byte[] ComputeChecksum( byte[] key )
+	public static byte[] GenerateKeys( byte[] key )
 	{
 		if( key == null )
 			throw new ArgumentNullException( StringTable.GetString( -426017477 ) );
@@ -173,14 +173,14 @@ sealed class LzCompressor
 		inputEnd = end;
 	}
 
-	public bool HasPendingInput()
+	public bool NeedsInput()
 	{
 		return inputEnd == inputOffset;
 	}
 	/// <summary>
 	/// Adds the data as match history without emitting it. It still counts toward the checksum.
 	/// </summary>
-	public void EmitStoredBlock( byte[] input, int offset, int length )
+	public void SetDictionary( byte[] input, int offset, int length )
 	{
 		adler.Update( input, offset, length );
 		if( length < MinMatch )
@@ -361,11 +361,11 @@ sealed class LzCompressor
 
 	private bool FindLongestMatch( int curMatch )
 	{
-		int chain_length = maxChain;
+		int chainLength = maxChain;
 		int nice = niceLength;
 
 		short[] prevChain = prev;
-		int ptr0 = strStart;
+		int scan = strStart;
 
 		int bestEnd = strStart + matchLength;
 		int bestLength = Math.Max( matchLength, MinMatch - 1 );
@@ -378,7 +378,7 @@ sealed class LzCompressor
 
 		// A good match already exists, so only a quarter of the chain is searched.
 		if( bestLength >= goodLength )
-			chain_length >>= 2;
+			chainLength >>= 2;
 
 		if( nice > lookahead )
 			nice = lookahead;
@@ -389,24 +389,24 @@ sealed class LzCompressor
 			// there cannot be longer.
 			if( window[ curMatch + bestLength ] == scanEnd2 &&
 					window[ curMatch + bestLength - 1 ] == scanEnd1 &&
-					window[ curMatch ] == window[ ptr0 ] &&
-					window[ curMatch + 1 ] == window[ ptr0 + 1 ] )
+					window[ curMatch ] == window[ scan ] &&
+					window[ curMatch + 1 ] == window[ scan + 1 ] )
 			{
-				int pptr = curMatch + 2;
-				ptr0 += 2;
-				while( window[ ++ptr0 ] == window[ ++pptr ] && window[ ++ptr0 ] == window[ ++pptr ] &&
-					window[ ++ptr0 ] == window[ ++pptr ] && window[ ++ptr0 ] == window[ ++pptr ] &&
-					window[ ++ptr0 ] == window[ ++pptr ] && window[ ++ptr0 ] == window[ ++pptr ] &&
-					window[ ++ptr0 ] == window[ ++pptr ] && window[ ++ptr0 ] == window[ ++pptr ] &&
-					ptr0 < strEnd )
+				int match = curMatch + 2;
+				scan += 2;
+				while( window[ ++scan ] == window[ ++match ] && window[ ++scan ] == window[ ++match ] &&
+					window[ ++scan ] == window[ ++match ] && window[ ++scan ] == window[ ++match ] &&
+					window[ ++scan ] == window[ ++match ] && window[ ++scan ] == window[ ++match ] &&
+					window[ ++scan ] == window[ ++match ] && window[ ++scan ] == window[ ++match ] &&
+					scan < strEnd )
 				{
 				}
 
-				if( ptr0 > bestEnd )
+				if( scan > bestEnd )
 				{
 					matchStart = curMatch;
-					bestEnd = ptr0;
-					bestLength = ptr0 - strStart;
+					bestEnd = scan;
+					bestLength = scan - strStart;
 					if( bestLength >= nice )
 					{
 						break;
@@ -414,9 +414,9 @@ sealed class LzCompressor
 					scanEnd1 = window[ bestEnd - 1 ];
 					scanEnd2 = window[ bestEnd ];
 				}
-				ptr0 = strStart;
+				scan = strStart;
 			}
-		} while( ( curMatch = prevChain[ curMatch & WindowMask ] & 0xFFFF ) > limit && --chain_length != 0 );
+		} while( ( curMatch = prevChain[ curMatch & WindowMask ] & 0xFFFF ) > limit && --chainLength != 0 );
 
 		// Bytes past lookahead are not input yet, so the length is capped to it.
 		matchLength = Math.Min( bestLength, lookahead );

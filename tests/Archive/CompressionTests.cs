@@ -31,7 +31,7 @@ public class CompressionTests
             }
         }
         // As the package's Deflater drives its engine: input first, then flush and finish.
-        while (!engine.HasPendingInput())
+        while (!engine.NeedsInput())
         {
             engine.Deflate(false, false);
             Drain();

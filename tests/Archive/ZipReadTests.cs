@@ -129,7 +129,7 @@ public class ZipReadTests
         Array.Copy(zip, headerStart, header, 0, 12);
         Func<string, byte> lastHeaderByte = password =>
         {
-            byte[] key = ChecksumAlgorithm.ComputeChecksum(Encoding.ASCII.GetBytes(password));
+            byte[] key = ChecksumAlgorithm.GenerateKeys(Encoding.ASCII.GetBytes(password));
             byte[] plain = new byte[12];
             new AesDecryptor().CreateDecryptor(key, null).TransformBlock(header, 0, 12, plain, 0);
             return plain[11];
