@@ -11,7 +11,7 @@ internal sealed class TransformStreamReader
 	private byte[] buffer;
 	private int bufferPosition;
 	private byte[] bufferTransform;
-	private byte[] bufferTransform2;
+	private byte[] transformedBuffer;
 	private int bufferRemaining;
 	private ICryptoTransform cryptoTransform;
 	private Stream stream;
@@ -101,18 +101,18 @@ internal sealed class TransformStreamReader
 	public void Fill()
 	{
 		this.count = 0;
-		int index = this.buffer.Length;
+		int toRead = this.buffer.Length;
 		// Short reads are accumulated until the buffer is full or the stream returns nothing;
 		// count can be less than the buffer length only at the end of the stream.
-		while (index > 0)
+		while (toRead > 0)
 		{
-			int bytes = this.stream.Read(this.buffer, this.count, index);
+			int bytes = this.stream.Read(this.buffer, this.count, toRead);
 			if (bytes <= 0)
 			{
 				break;
 			}
 			this.count += bytes;
-			index -= bytes;
+			toRead -= bytes;
 		}
 
 		if (this.cryptoTransform != null)
@@ -150,9 +150,9 @@ internal sealed class TransformStreamReader
 		{
 			throw new ArgumentOutOfRangeException(StringTable.GetString(-426030728));
 		}
-		int num = offset;
-		int num2 = count;
-		while (num2 > 0)
+		int outOffset = offset;
+		int remaining = count;
+		while (remaining > 0)
 		{
 			if (this.bufferRemaining <= 0)
 			{
@@ -164,11 +164,11 @@ internal sealed class TransformStreamReader
 					return 0;
 				}
 			}
-			int num3 = Math.Min(num2, this.bufferRemaining);
-			Array.Copy(this.buffer, this.count - this.bufferRemaining, buffer, num, num3);
-			num += num3;
-			num2 -= num3;
-			this.bufferRemaining -= num3;
+			int toCopy = Math.Min(remaining, this.bufferRemaining);
+			Array.Copy(this.buffer, this.count - this.bufferRemaining, buffer, outOffset, toCopy);
+			outOffset += toCopy;
+			remaining -= toCopy;
+			this.bufferRemaining -= toCopy;
 		}
 		return count;
 	}
@@ -185,9 +185,9 @@ internal sealed class TransformStreamReader
 		{
 			throw new ArgumentOutOfRangeException(StringTable.GetString(-426030737));
 		}
-		int num = offset;
-		int num2 = count;
-		while (num2 > 0)
+		int outOffset = offset;
+		int remaining = count;
+		while (remaining > 0)
 		{
 			if (this.bufferRemaining <= 0)
 			{
@@ -197,11 +197,11 @@ internal sealed class TransformStreamReader
 					return 0;
 				}
 			}
-			int num3 = Math.Min(num2, this.bufferRemaining);
-			Array.Copy(this.bufferTransform, this.bufferPosition - this.bufferRemaining, buffer, num, num3);
-			num += num3;
-			num2 -= num3;
-			this.bufferRemaining -= num3;
+			int toCopy = Math.Min(remaining, this.bufferRemaining);
+			Array.Copy(this.bufferTransform, this.bufferPosition - this.bufferRemaining, buffer, outOffset, toCopy);
+			outOffset += toCopy;
+			remaining -= toCopy;
+			this.bufferRemaining -= toCopy;
 		}
 		return count;
 	}
@@ -222,9 +222,9 @@ internal sealed class TransformStreamReader
 				throw new ArchiveException(StringTable.GetString(-426030750));
 			}
 		}
-		int number = this.buffer[this.count - this.bufferRemaining];
+		int value = this.buffer[this.count - this.bufferRemaining];
 		this.bufferRemaining--;
-		return number;
+		return value;
 	}
 
 	/// <summary>
@@ -268,11 +268,11 @@ internal sealed class TransformStreamReader
 			{
 				// The output buffer is allocated once and reused, so the raw bytes in buffer are
 				// never overwritten by transformed output.
-				if (this.bufferTransform2 == null)
+				if (this.transformedBuffer == null)
 				{
-					this.bufferTransform2 = new byte[this.buffer.Length];
+					this.transformedBuffer = new byte[this.buffer.Length];
 				}
-				this.bufferTransform = this.bufferTransform2;
+				this.bufferTransform = this.transformedBuffer;
 			}
 			this.bufferPosition = this.count;
 			if (bufferRemaining > 0)
