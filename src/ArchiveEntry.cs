@@ -51,12 +51,12 @@ internal sealed class ArchiveEntry: ICloneable {
     /// </summary>
     /// <returns>A clone of this instance.</returns>
     public object Clone() {
-        var obj = new ArchiveEntry();
-        obj.sourcePath = this.sourcePath;
-        obj.header = (EntryHeader)this.header.Clone();
-        obj.SetName( this.GetName());
+        var entry = new ArchiveEntry();
+        entry.sourcePath = this.sourcePath;
+        entry.header = (EntryHeader)this.header.Clone();
+        entry.SetName( this.GetName());
 
-        return obj;
+        return entry;
     }
 
 
@@ -69,9 +69,9 @@ internal sealed class ArchiveEntry: ICloneable {
     /// <returns>A new entry with a header filled in from the name.</returns>
     public static ArchiveEntry FromArchiveName( string entryName) {
         // The source path stays null, so this entry is described by its header alone.
-        var obj = new ArchiveEntry();
-        InitializeArchiveEntry( obj.header, entryName);
-        return obj;
+        var entry = new ArchiveEntry();
+        InitializeArchiveEntry( entry.header, entryName);
+        return entry;
     }
 
     /// <summary>
@@ -80,9 +80,9 @@ internal sealed class ArchiveEntry: ICloneable {
     /// <param name="path">Path of the file or directory to take the fields from.</param>
     /// <returns>A new entry with a header filled in from the file system.</returns>
     public static ArchiveEntry FromFileSystemPath( string path) {
-        var obj = new ArchiveEntry();
-        obj.InitializeFromFileSystem( obj.header, path);
-        return obj;
+        var entry = new ArchiveEntry();
+        entry.InitializeFromFileSystem( entry.header, path);
+        return entry;
     }
 
     #endregion
@@ -91,11 +91,11 @@ internal sealed class ArchiveEntry: ICloneable {
     /// Determines whether the specified object is an entry with the same name.
     /// </summary>
     public override bool Equals( object other) {
-        var obj = other as ArchiveEntry;
-        if (obj != null) {
+        var entry = other as ArchiveEntry;
+        if (entry != null) {
             // Equality and the hash code use only the name, compared ordinally and
             // case-sensitively. Entries that differ in size, owner or time still count as equal.
-            return this.GetName().Equals( obj.GetName());
+            return this.GetName().Equals( entry.GetName());
         }
 
         return false;

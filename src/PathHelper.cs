@@ -10,7 +10,7 @@ internal static class PathHelper
 	/// <param name="path">The path.</param>
 	public static string StripRootPrefix(string path)
 	{
-		string k = path;
+		string result = path;
 		if (path != null && path.Length > 0)
 		{
 			if (path[0] == '\\' || path[0] == '/')
@@ -33,25 +33,25 @@ internal static class PathHelper
 
 					if (index < path.Length)
 					{
-						k = path.Substring(index);
+						result = path.Substring(index);
 					}
 					else
 					{
-						k = string.Empty;
+						result = string.Empty;
 					}
 				}
 			}
 			else if (path.Length > 1 && path[1] == ':')
 			{
-				int num = 2;
+				int rootLength = 2;
 				if ((path.Length > 2) && ((path[2] == '\\') || (path[2] == '/')))
 				{
-					num = 3;
+					rootLength = 3;
 				}
 
-				k = k.Remove(0, num);
+				result = result.Remove(0, rootLength);
 			}
 		}
-		return k;
+		return result;
 	}
 }
