@@ -52,14 +52,12 @@ internal sealed class BlockStream
 
     public static BlockStream OpenReader(Stream stream)
     {
-        Stream source = stream;
-        if ((source == null))
+        if ((stream == null))
         {
             throw new ArgumentNullException(StringTable.GetString(-426019342));
         }
 
-        Stream input = stream;
-        return (OpenReader(input, 20));
+        return (OpenReader(stream, 20));
     }
 
     public static BlockStream OpenReader(Stream stream, int factor)
@@ -84,14 +82,12 @@ internal sealed class BlockStream
 
     public static BlockStream OpenWriter(Stream stream)
     {
-        Stream target = stream;
-        if ((target == null))
+        if ((stream == null))
         {
             throw new ArgumentNullException(StringTable.GetString(-426019405));
         }
 
-        Stream output = stream;
-        return (OpenWriter(output, 20));
+        return (OpenWriter(stream, 20));
     }
 
     public static BlockStream OpenWriter(Stream stream, int factor)
@@ -160,7 +156,7 @@ internal sealed class BlockStream
         return true;
     }
 
-    public static bool IsEmptyBlock2(byte[] block)
+    public static bool IsEndOfArchiveBlock(byte[] block)
     {
         if ((block == null))
         {
@@ -220,8 +216,7 @@ internal sealed class BlockStream
             }
         }
 
-        byte[] block;
-        block = (new byte[512]);
+        byte[] block = (new byte[512]);
         Array.Copy(buffer, (currentBlockIndex * 512), block, 0, 512);
         this.currentBlockIndex++;
         return block;
@@ -241,7 +236,7 @@ internal sealed class BlockStream
         // the buffer partly refilled; a stream that gives no byte at all fails the read.
         while ((remaining > 0))
         {
-            long read = inputStream.Read(buffer, offset, remaining);
+            int read = inputStream.Read(buffer, offset, remaining);
             if ((read <= 0))
             {
                 if ((offset == 0))
@@ -253,8 +248,8 @@ internal sealed class BlockStream
                 break;
             }
 
-            offset += ((int)(read));
-            remaining -= ((int)(read));
+            offset += read;
+            remaining -= read;
         }
 
         // The unread tail is zeroed, so blocks past the end never repeat the previous buffer.
