@@ -89,7 +89,7 @@ internal sealed class DirectoryWalker
 		{
 			NotificationEventArgs args = new NotificationEventArgs(path);
 			handler(this, args);
-			this.continueRunning = args.IsEnabled();
+			this.continueRunning = args.ShouldContinue();
 		}
 	}
 
@@ -100,7 +100,7 @@ internal sealed class DirectoryWalker
 		{
 			FlaggedName args = new FlaggedName(path, hasMatchingFiles);
 			handler(this, args);
-			this.continueRunning = args.IsEnabled();
+			this.continueRunning = args.ShouldContinue();
 		}
 	}
 

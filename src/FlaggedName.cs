@@ -1,17 +1,17 @@
 /// <summary>
-/// Log or notification text plus one flag that GetFlag returns unchanged.
+/// A folder path plus whether any of its files matched; HasMatchingFiles returns the flag unchanged.
 /// </summary>
 internal sealed class FlaggedName : NotificationEventArgs
 {
-	private bool isLogMessage;
+	private bool hasMatchingFiles;
 
-	public FlaggedName(string message, bool isLogMessage) : base(message)
+	public FlaggedName(string message, bool hasMatchingFiles) : base(message)
 	{
-		this.isLogMessage = isLogMessage;
+		this.hasMatchingFiles = hasMatchingFiles;
 	}
 
-	public bool GetFlag()
+	public bool HasMatchingFiles()
 	{
-		return this.isLogMessage;
+		return this.hasMatchingFiles;
 	}
 }

@@ -18,12 +18,12 @@ internal class NotificationEventArgs : EventArgs
         return _message;
     }
 
-    public bool IsEnabled()
+    public bool ShouldContinue()
     {
         return _continue;
     }
 
-    public void SetEnabled(bool value)
+    public void SetShouldContinue(bool value)
     {
         _continue = value;
     }

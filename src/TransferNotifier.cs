@@ -55,7 +55,7 @@ internal sealed class TransferNotifier {
         if (handler != null) {
             NotificationEventArgs args = new NotificationEventArgs(message);
             handler(this, args);
-            result = args.IsEnabled();
+            result = args.ShouldContinue();
         }
 
         return result;
@@ -70,7 +70,7 @@ internal sealed class TransferNotifier {
         if (handler != null) {
             NotificationEventArgs args = new NotificationEventArgs(message);
             handler(this, args);
-            result = args.IsEnabled();
+            result = args.ShouldContinue();
         }
 
         return result;
@@ -86,7 +86,7 @@ internal sealed class TransferNotifier {
         if (handler != null) {
             FlaggedName args = new FlaggedName(name, flag);
             handler(this, args);
-            result = args.IsEnabled();
+            result = args.ShouldContinue();
         }
 
         return result;

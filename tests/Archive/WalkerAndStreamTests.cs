@@ -30,7 +30,7 @@ public class WalkerAndStreamTests : IDisposable
         var found = new List<string>();
         var visited = new List<string>();
         walker.FileFound = (sender, e) => found.Add(Path.GetFileName(e.GetMessage()));
-        walker.DirectoryVisiting = (sender, e) => visited.Add(Path.GetFileName(e.GetMessage()) + ":" + e.GetFlag());
+        walker.DirectoryVisiting = (sender, e) => visited.Add(Path.GetFileName(e.GetMessage()) + ":" + e.HasMatchingFiles());
 
         walker.Walk(root, true);
 
@@ -43,7 +43,7 @@ public class WalkerAndStreamTests : IDisposable
     {
         var walker = new DirectoryWalker(@"\.txt$");
         int found = 0;
-        walker.FileFound = (sender, e) => { found++; e.SetEnabled(false); };
+        walker.FileFound = (sender, e) => { found++; e.SetShouldContinue(false); };
 
         walker.Walk(root, true);
 
@@ -91,7 +91,7 @@ public class WalkerAndStreamTests : IDisposable
         Assert.True(notifier.RaiseError("x", new IOException()));
         notifier.ErrorHandled = (sender, e) => e.SetShouldContinue(false);
         Assert.False(notifier.RaiseErrorHandled("x", new IOException()));
-        notifier.FlagRequested = (sender, e) => e.SetEnabled(!e.GetFlag());
+        notifier.FlagRequested = (sender, e) => e.SetShouldContinue(!e.HasMatchingFiles());
         Assert.False(notifier.RaiseFlag("dir", true));
     }
 
