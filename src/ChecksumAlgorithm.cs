@@ -241,19 +241,19 @@ sealed class LzCompressor
 	{
 		strategy = v;
 	}
-	public void SetLevel( int kind )
+	public void SetLevel( int level )
 	{
-		if( ( kind < 0 ) || ( kind > 9 ) )
+		if( ( level < 0 ) || ( level > 9 ) )
 		{
 			throw new ArgumentOutOfRangeException( StringTable.GetString( -426029617 ) );
 		}
-		goodLength = DeflaterConstants.GOOD_LENGTH[ kind ];
-		maxLazy = DeflaterConstants.MAX_LAZY[ kind ];
-		niceLength = DeflaterConstants.NICE_LENGTH[ kind ];
-		maxChain = DeflaterConstants.MAX_CHAIN[ kind ];
+		goodLength = DeflaterConstants.GOOD_LENGTH[ level ];
+		maxLazy = DeflaterConstants.MAX_LAZY[ level ];
+		niceLength = DeflaterConstants.NICE_LENGTH[ level ];
+		maxChain = DeflaterConstants.MAX_CHAIN[ level ];
 		// Pending bytes are written with the old function first, so the new one starts at a block
 		// boundary.
-		if( DeflaterConstants.COMPR_FUNC[ kind ] != compressionFunction )
+		if( DeflaterConstants.COMPR_FUNC[ level ] != compressionFunction )
 		{
 			switch( compressionFunction )
 			{
@@ -288,7 +288,7 @@ sealed class LzCompressor
 				matchLength = MinMatch - 1;
 				break;
 			}
-			compressionFunction = DeflaterConstants.COMPR_FUNC[ kind ];
+			compressionFunction = DeflaterConstants.COMPR_FUNC[ level ];
 		}
 	}
 
