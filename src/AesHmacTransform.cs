@@ -52,12 +52,11 @@ internal sealed class AesHmacTransform : IDisposable, ICryptoTransform
             var rijndael = new RijndaelManaged();
             rijndael.Mode = CipherMode.ECB;
             counter = new byte[blockSize];
-            byte[] hmacKey;
             // The order of GetBytes calls matters. The encryption key, then the HMAC key, then the
             // 2-byte verifier come from one PBKDF2 stream of 1000 iterations. Reordering them
             // changes every value.
             byte[] encryptionKey = keyGenerator.GetBytes(blockSize);
-            hmacKey = keyGenerator.GetBytes(blockSize);
+            byte[] hmacKey = keyGenerator.GetBytes(blockSize);
             encryptor = rijndael.CreateEncryptor(encryptionKey, hmacKey);
             passwordVerifier = keyGenerator.GetBytes(2);
             hmac = new HMACSHA1(hmacKey);
@@ -116,9 +115,7 @@ internal sealed class AesHmacTransform : IDisposable, ICryptoTransform
     {
         if (!hashFinalized)
         {
-            byte[] empty;
-            empty = new byte[0];
-            hmac.TransformFinalBlock(empty, 0, 0);
+            hmac.TransformFinalBlock(new byte[0], 0, 0);
             hashFinalized = true;
         }
 

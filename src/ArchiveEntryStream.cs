@@ -91,14 +91,14 @@ internal sealed class ArchiveEntryStream : CompressionStream
             byte[] nameBytes = new byte[nameLength];
             inputBuffer.Read(nameBytes);
             string name = EncodingHelper.DecodeWithFlagsFull(this.flags, nameBytes);
-            this.entry = new FileRecord(name, (int)version);
+            this.entry = new FileRecord(name, version);
             this.entry.SetFlags(this.flags);
             this.entry.SetCompressionMethod((CompressionMethod)this.method);
             if ((this.flags & 8) == 0)
             {
                 // Masks keep 32-bit values unsigned. A negative int read back becomes at most
                 // 4294967295.
-                this.entry.SetCrc((long)crc & 4294967295L);
+                this.entry.SetCrc(crc & 4294967295L);
                 this.entry.SetSize(this.size & 4294967295L);
                 this.entry.SetCompressedSize(this.compressedSize & 4294967295L);
                 // The password check byte is the high byte of the CRC, for example 0x12 for
@@ -110,7 +110,7 @@ internal sealed class ArchiveEntryStream : CompressionStream
             {
                 if (crc != 0)
                 {
-                    this.entry.SetCrc((long)crc & 4294967295L);
+                    this.entry.SetCrc(crc & 4294967295L);
                 }
                 if (this.size != 0L)
                 {
@@ -288,7 +288,7 @@ internal sealed class ArchiveEntryStream : CompressionStream
         {
             return -1;
         }
-        return (int)(buffer[0] & 255);
+        return buffer[0] & 255;
     }
     private int ReadingNotAvailable(byte[] _, int __, int ___)
     {
@@ -394,8 +394,8 @@ internal sealed class ArchiveEntryStream : CompressionStream
                     count = this.inputBuffer.ReadOutput(buffer, offset, count);
                     if (count > 0)
                     {
-                        this.compressedSize -= (long)count;
-                        this.size -= (long)count;
+                        this.compressedSize -= count;
+                        this.size -= count;
                     }
                 }
                 if (this.compressedSize == 0L)
@@ -421,7 +421,7 @@ internal sealed class ArchiveEntryStream : CompressionStream
                     this.inputBuffer.SetPending(this.inflater.GetRemainingInput());
                     // Without a descriptor, input and output totals must match the header. A
                     // compressed size of 4294967295 or -1 counts as unknown.
-                    if ((this.flags & 8) == 0 && ((this.inflater.GetTotalIn() != this.compressedSize && this.compressedSize != 4294967295L && this.compressedSize != (long)(-1)) || this.inflater.GetTotalOut() != this.size))
+                    if ((this.flags & 8) == 0 && ((this.inflater.GetTotalIn() != this.compressedSize && this.compressedSize != 4294967295L && this.compressedSize != -1L) || this.inflater.GetTotalOut() != this.size))
                     {
                         throw new ArchiveException(StringTable.GetString(-426028001) + this.compressedSize.ToString() + StringTable.GetString(-426038658) + this.size.ToString() + StringTable.GetString(-426028023) + this.inflater.GetTotalIn().ToString() + StringTable.GetString(-426038658) + this.inflater.GetTotalOut().ToString());
                     }
