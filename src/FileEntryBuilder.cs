@@ -102,7 +102,7 @@ sealed partial class FileEntryBuilder : EntryBase {
  
   public FileRecord CreateFileEntry(string fileName, bool useFileSystem) { 
     // The entry takes the encoded name, while the disk lookup uses the name as given.
-    FileRecord entry = new FileRecord(this.resolver.Encode(fileName));
+    FileRecord entry = new FileRecord(this.resolver.TransformFile(fileName));
     
     entry.IsUnicodeText = this.isUnicodeText;
     
@@ -169,7 +169,7 @@ sealed partial class FileEntryBuilder : EntryBase {
   } 
  
   public FileRecord CreateFolderEntry(string directoryName, bool useFileSystem) { 
-    FileRecord entry = new FileRecord(this.resolver.Decode(directoryName));
+    FileRecord entry = new FileRecord(this.resolver.TransformDirectory(directoryName));
     
     entry.IsUnicodeText = this.isUnicodeText;
     

@@ -3,7 +3,7 @@
 /// </summary>
 internal interface ITextCodec
 {
-	string Encode(string name);
+	string TransformFile(string name);
 
-	string Decode(string name);
+	string TransformDirectory(string name);
 }
