@@ -516,10 +516,10 @@ sealed class LzCompressor
 			// lookahead left.
 			if( blockWriter.IsFull() )
 			{
-				bool dooutput = finish == true && lookahead == 0;
-				blockWriter.FlushBlock( window, blockStart, strStart - blockStart, dooutput );
+				bool lastBlock = finish == true && lookahead == 0;
+				blockWriter.FlushBlock( window, blockStart, strStart - blockStart, lastBlock );
 				blockStart = strStart;
-				return !dooutput;
+				return !lastBlock;
 			}
 		}
 		return true;
@@ -628,10 +628,10 @@ sealed class LzCompressor
 					--last;
 				}
 
-				bool dooutput = finish == true && lookahead == 0 && !prevAvailable;
-				blockWriter.FlushBlock( window, blockStart, last, dooutput );
+				bool lastBlock = finish == true && lookahead == 0 && !prevAvailable;
+				blockWriter.FlushBlock( window, blockStart, last, lastBlock );
 				blockStart += last;
-				return !dooutput;
+				return !lastBlock;
 			}
 		}
 		return true;
