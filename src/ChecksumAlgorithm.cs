@@ -1,5 +1,6 @@
 using System;
 using System.Security.Cryptography;
+using ICSharpCode.SharpZipLib.Zip.Compression;
 
 abstract class ChecksumAlgorithm
 	: SymmetricAlgorithm
@@ -8,7 +9,7 @@ abstract class ChecksumAlgorithm
 	/// Derives three 32-bit keys from the key bytes and returns them as 12 little-endian bytes, key
 	/// 0 first. Null or empty input throws.
 	/// </summary>
-	public static byte[] ComputeChecksum( byte[] key )
+	public static byte[] GenerateKeys( byte[] key )
 	{
 		if( key == null )
 			throw new ArgumentNullException( StringTable.GetString( -426017477 ) );
@@ -21,10 +22,10 @@ abstract class ChecksumAlgorithm
 		{
 			// Order matters: key 1 reads the updated key 0, and key 2 reads the updated key 1.
 			// Arithmetic wraps modulo 2^32.
-			keys[ 0 ] = Checksum.clz( keys[ 0 ], key[ i ] );
+			keys[ 0 ] = Checksum.ComputeCrc32( keys[ 0 ], key[ i ] );
 			keys[ 1 ] = keys[ 1 ] + (byte)keys[ 0 ];
 			keys[ 1 ] = keys[ 1 ] * 0x8088405 + 1;
-			keys[ 2 ] = Checksum.clz( keys[ 2 ], (byte)( keys[ 1 ] >> 24 ) );
+			keys[ 2 ] = Checksum.ComputeCrc32( keys[ 2 ], (byte)( keys[ 1 ] >> 24 ) );
 		}
 
 		var result = new byte[ 4 * 3 ];
@@ -138,7 +139,7 @@ sealed class LzCompressor
 				throw new InvalidOperationException( StringTable.GetString( -426029496 ) );
 			}
 			result = compress;
-		} while( source.chn() && result != false );
+		} while( source.IsFlushed && result != false );
 		return result;
 	}
 
@@ -172,16 +173,16 @@ sealed class LzCompressor
 		inputEnd = end;
 	}
 
-	public bool HasPendingInput()
+	public bool NeedsInput()
 	{
 		return inputEnd == inputOffset;
 	}
 	/// <summary>
 	/// Adds the data as match history without emitting it. It still counts toward the checksum.
 	/// </summary>
-	public void EmitStoredBlock( byte[] input, int offset, int length )
+	public void SetDictionary( byte[] input, int offset, int length )
 	{
-		adler.__nbc6b065c01af1e08d778b32c( input, offset, length );
+		adler.Update( input, offset, length );
 		if( length < MinMatch )
 			return;
 		// Keeps only the last 32506 bytes, so every inserted position stays reachable.
@@ -206,8 +207,8 @@ sealed class LzCompressor
 	}
 	public void Reset()
 	{
-		blockWriter.bev();
-		adler.__nd808b9f8c8c96c39cb304cf7();
+		blockWriter.Reset();
+		adler.Reset();
 		blockStart = strStart = 1;
 		lookahead = 0;
 		totalIn = 0;
@@ -222,11 +223,11 @@ sealed class LzCompressor
 	}
 	public void ResetChecksum()
 	{
-		adler.__nd808b9f8c8c96c39cb304cf7();
+		adler.Reset();
 	}
 	public int GetChecksumValue()
 	{
-		return ( int )adler.__n706d832653db9d72ac1471a3();
+		return ( int )adler.Value;
 	}
 	public long GetTotalIn()
 	{
@@ -240,26 +241,26 @@ sealed class LzCompressor
 	{
 		strategy = v;
 	}
-	public void SetLevel( int kind )
+	public void SetLevel( int level )
 	{
-		if( ( kind < 0 ) || ( kind > 9 ) )
+		if( ( level < 0 ) || ( level > 9 ) )
 		{
 			throw new ArgumentOutOfRangeException( StringTable.GetString( -426029617 ) );
 		}
-		goodLength = CompressorBase.aor[ kind ];
-		maxLazy = CompressorBase.aos[ kind ];
-		niceLength = CompressorBase.aot[ kind ];
-		maxChain = CompressorBase.aou[ kind ];
+		goodLength = DeflaterConstants.GOOD_LENGTH[ level ];
+		maxLazy = DeflaterConstants.MAX_LAZY[ level ];
+		niceLength = DeflaterConstants.NICE_LENGTH[ level ];
+		maxChain = DeflaterConstants.MAX_CHAIN[ level ];
 		// Pending bytes are written with the old function first, so the new one starts at a block
 		// boundary.
-		if( CompressorBase.aov[ kind ] != compressionFunction )
+		if( DeflaterConstants.COMPR_FUNC[ level ] != compressionFunction )
 		{
 			switch( compressionFunction )
 			{
 			case 0x0:
 				if( strStart > blockStart )
 				{
-					blockWriter.bey( window, blockStart, strStart - blockStart, false );
+					blockWriter.FlushStoredBlock( window, blockStart, strStart - blockStart, false );
 					blockStart = strStart;
 				}
 				// Stored mode does not keep the hash up to date, so it is seeded again.
@@ -268,7 +269,7 @@ sealed class LzCompressor
 			case 0x1:
 				if( strStart > blockStart )
 				{
-					blockWriter.bez( window, blockStart, strStart - blockStart, false );
+					blockWriter.FlushBlock( window, blockStart, strStart - blockStart, false );
 					blockStart = strStart;
 				}
 				break;
@@ -276,18 +277,18 @@ sealed class LzCompressor
 				if( prevAvailable )
 				{
 					// The byte DeflateSlow held back must be written before switching.
-					blockWriter.bfb( window[ strStart - 1 ] & 0xff );
+					blockWriter.TallyLit( window[ strStart - 1 ] & 0xff );
 				}
 				if( strStart > blockStart )
 				{
-					blockWriter.bez( window, blockStart, strStart - blockStart, false );
+					blockWriter.FlushBlock( window, blockStart, strStart - blockStart, false );
 					blockStart = strStart;
 				}
 				prevAvailable = false;
 				matchLength = MinMatch - 1;
 				break;
 			}
-			compressionFunction = CompressorBase.aov[ kind ];
+			compressionFunction = DeflaterConstants.COMPR_FUNC[ level ];
 		}
 	}
 
@@ -306,7 +307,7 @@ sealed class LzCompressor
 				more = inputEnd - inputOffset;
 			}
 			Array.Copy( inputBuffer, inputOffset, window, strStart + lookahead, more );
-			adler.__nbc6b065c01af1e08d778b32c( inputBuffer, inputOffset, more );
+			adler.Update( inputBuffer, inputOffset, more );
 			inputOffset += more;
 			totalIn += more;
 			lookahead += more;
@@ -360,11 +361,11 @@ sealed class LzCompressor
 
 	private bool FindLongestMatch( int curMatch )
 	{
-		int chain_length = maxChain;
+		int chainLength = maxChain;
 		int nice = niceLength;
 
 		short[] prevChain = prev;
-		int ptr0 = strStart;
+		int scan = strStart;
 
 		int bestEnd = strStart + matchLength;
 		int bestLength = Math.Max( matchLength, MinMatch - 1 );
@@ -377,7 +378,7 @@ sealed class LzCompressor
 
 		// A good match already exists, so only a quarter of the chain is searched.
 		if( bestLength >= goodLength )
-			chain_length >>= 2;
+			chainLength >>= 2;
 
 		if( nice > lookahead )
 			nice = lookahead;
@@ -388,24 +389,24 @@ sealed class LzCompressor
 			// there cannot be longer.
 			if( window[ curMatch + bestLength ] == scanEnd2 &&
 					window[ curMatch + bestLength - 1 ] == scanEnd1 &&
-					window[ curMatch ] == window[ ptr0 ] &&
-					window[ curMatch + 1 ] == window[ ptr0 + 1 ] )
+					window[ curMatch ] == window[ scan ] &&
+					window[ curMatch + 1 ] == window[ scan + 1 ] )
 			{
-				int pptr = curMatch + 2;
-				ptr0 += 2;
-				while( window[ ++ptr0 ] == window[ ++pptr ] && window[ ++ptr0 ] == window[ ++pptr ] &&
-					window[ ++ptr0 ] == window[ ++pptr ] && window[ ++ptr0 ] == window[ ++pptr ] &&
-					window[ ++ptr0 ] == window[ ++pptr ] && window[ ++ptr0 ] == window[ ++pptr ] &&
-					window[ ++ptr0 ] == window[ ++pptr ] && window[ ++ptr0 ] == window[ ++pptr ] &&
-					ptr0 < strEnd )
+				int match = curMatch + 2;
+				scan += 2;
+				while( window[ ++scan ] == window[ ++match ] && window[ ++scan ] == window[ ++match ] &&
+					window[ ++scan ] == window[ ++match ] && window[ ++scan ] == window[ ++match ] &&
+					window[ ++scan ] == window[ ++match ] && window[ ++scan ] == window[ ++match ] &&
+					window[ ++scan ] == window[ ++match ] && window[ ++scan ] == window[ ++match ] &&
+					scan < strEnd )
 				{
 				}
 
-				if( ptr0 > bestEnd )
+				if( scan > bestEnd )
 				{
 					matchStart = curMatch;
-					bestEnd = ptr0;
-					bestLength = ptr0 - strStart;
+					bestEnd = scan;
+					bestLength = scan - strStart;
 					if( bestLength >= nice )
 					{
 						break;
@@ -413,9 +414,9 @@ sealed class LzCompressor
 					scanEnd1 = window[ bestEnd - 1 ];
 					scanEnd2 = window[ bestEnd ];
 				}
-				ptr0 = strStart;
+				scan = strStart;
 			}
-		} while( ( curMatch = prevChain[ curMatch & WindowMask ] & 0xFFFF ) > limit && --chain_length != 0 );
+		} while( ( curMatch = prevChain[ curMatch & WindowMask ] & 0xFFFF ) > limit && --chainLength != 0 );
 
 		// Bytes past lookahead are not input yet, so the length is capped to it.
 		matchLength = Math.Min( bestLength, lookahead );
@@ -435,19 +436,19 @@ sealed class LzCompressor
 
 		// A block is cut at the size limit, on flush, or when it would stop a slide (it starts in
 		// the lower half and reaches MaxDistance).
-		if( flen >= CompressorBase.aoq || ( blockStart < WindowSize && flen >= MaxDistance ) || flush == true )
+		if( flen >= DeflaterConstants.MAX_BLOCK_SIZE || ( blockStart < WindowSize && flen >= MaxDistance ) || flush == true )
 		{
 			bool lastFlush = finish;
 
 			// An oversized block is cut to the limit and cannot be final. The rest follows on
 			// later calls.
-			if( flen > CompressorBase.aoq )
+			if( flen > DeflaterConstants.MAX_BLOCK_SIZE )
 			{
-				flen = CompressorBase.aoq;
+				flen = DeflaterConstants.MAX_BLOCK_SIZE;
 				lastFlush = false;
 			}
 
-			blockWriter.bey( window, blockStart, flen, lastFlush );
+			blockWriter.FlushStoredBlock( window, blockStart, flen, lastFlush );
 			blockStart += flen;
 			return !lastFlush;
 		}
@@ -465,7 +466,7 @@ sealed class LzCompressor
 		{
 			if( lookahead == 0 )
 			{
-				blockWriter.bez( window, blockStart, strStart - blockStart, finish );
+				blockWriter.FlushBlock( window, blockStart, strStart - blockStart, finish );
 				blockStart = strStart;
 				return false;
 			}
@@ -482,7 +483,7 @@ sealed class LzCompressor
 				strStart - hashHead <= MaxDistance &&
 				FindLongestMatch( hashHead ) )
 			{
-				bool full = blockWriter.bfc( strStart - matchStart, matchLength );
+				bool full = blockWriter.TallyDist( strStart - matchStart, matchLength );
 				lookahead -= matchLength;
 				// Inserting Strings in the hash table
 				if( matchLength <= maxLazy && lookahead >= MinMatch )
@@ -506,19 +507,19 @@ sealed class LzCompressor
 			}
 			else
 			{
-				blockWriter.bfb( window[ strStart ] & 0xff );
+				blockWriter.TallyLit( window[ strStart ] & 0xff );
 				strStart++;
 				lookahead--;
 			}
 
 			// The writer is full, so the block ends here. It is final only when finishing with no
 			// lookahead left.
-			if( blockWriter.bfa() )
+			if( blockWriter.IsFull() )
 			{
-				bool dooutput = finish == true && lookahead == 0;
-				blockWriter.bez( window, blockStart, strStart - blockStart, dooutput );
+				bool lastBlock = finish == true && lookahead == 0;
+				blockWriter.FlushBlock( window, blockStart, strStart - blockStart, lastBlock );
 				blockStart = strStart;
-				return !dooutput;
+				return !lastBlock;
 			}
 		}
 		return true;
@@ -545,10 +546,10 @@ sealed class LzCompressor
 			{
 				if( prevAvailable )
 				{
-					blockWriter.bfb( window[ strStart - 1 ] & 0xff );
+					blockWriter.TallyLit( window[ strStart - 1 ] & 0xff );
 				}
 				prevAvailable = false;
-				blockWriter.bez( window, blockStart, strStart - blockStart, finish );
+				blockWriter.FlushBlock( window, blockStart, strStart - blockStart, finish );
 				blockStart = strStart;
 				return false;
 			}
@@ -586,7 +587,7 @@ sealed class LzCompressor
 			if( prevMatchLen >= MinMatch && matchLength <= prevMatchLen )
 			{
 				// strStart is one past the start of the previous match, hence the - 1.
-				blockWriter.bfc( strStart - 1 - prevMatch, prevMatchLen );
+				blockWriter.TallyDist( strStart - 1 - prevMatch, prevMatchLen );
 				// Advances prevMatchLen - 1 in total. For length 5 the loop runs 3 times, plus one
 				// final step.
 				prevMatchLen -= 2;
@@ -611,14 +612,14 @@ sealed class LzCompressor
 			{
 				if( prevAvailable == true )
 				{
-					blockWriter.bfb( window[ strStart - 1 ] & 0xff );
+					blockWriter.TallyLit( window[ strStart - 1 ] & 0xff );
 				}
 
 				prevAvailable = true;
 				strStart++;
 				lookahead--;
 			}
-			if( blockWriter.bfa() )
+			if( blockWriter.IsFull() )
 			{
 				// A pending literal belongs to the next block, so it is left out of this one.
 				int last = strStart - blockStart;
@@ -627,10 +628,10 @@ sealed class LzCompressor
 					--last;
 				}
 
-				bool dooutput = finish == true && lookahead == 0 && !prevAvailable;
-				blockWriter.bez( window, blockStart, last, dooutput );
+				bool lastBlock = finish == true && lookahead == 0 && !prevAvailable;
+				blockWriter.FlushBlock( window, blockStart, last, lastBlock );
 				blockStart += last;
-				return !dooutput;
+				return !lastBlock;
 			}
 		}
 		return true;

@@ -11,7 +11,7 @@ sealed partial class FileEntryBuilder : EntryBase {
  
   private FileEntryBuilder.TimeSource timeSource;
  
-  private bool isLocked;
+  private bool isUnicodeText;
  
   /// <summary>
   /// -1 keeps every file attribute bit.
@@ -88,12 +88,12 @@ sealed partial class FileEntryBuilder : EntryBase {
     this.extraAttributes = value;
   } 
  
-  public bool GetIsLocked() { 
-    return this.isLocked;
+  public bool GetIsUnicodeText() { 
+    return this.isUnicodeText;
   } 
  
-  public void SetIsLocked(bool value) { 
-    this.isLocked = value;
+  public void SetIsUnicodeText(bool value) { 
+    this.isUnicodeText = value;
   } 
  
   public FileRecord CreateFile(string fileName) { 
@@ -102,9 +102,9 @@ sealed partial class FileEntryBuilder : EntryBase {
  
   public FileRecord CreateFileEntry(string fileName, bool useFileSystem) { 
     // The entry takes the encoded name, while the disk lookup uses the name as given.
-    FileRecord entry = new FileRecord(this.resolver.Encode(fileName));
+    FileRecord entry = new FileRecord(this.resolver.TransformFile(fileName));
     
-    entry.ars(this.isLocked);
+    entry.IsUnicodeText = this.isUnicodeText;
     
     int attributes = 0;
 
@@ -120,25 +120,25 @@ sealed partial class FileEntryBuilder : EntryBase {
     if (info != null && info.Exists) {
       switch (this.timeSource) { 
         case FileEntryBuilder.TimeSource.CreationTime: 
-          entry.asr(info.CreationTime);
+          entry.DateTime = info.CreationTime;
           break;
         case FileEntryBuilder.TimeSource.CreationTimeUtc: 
-          entry.asr(info.CreationTimeUtc);
+          entry.DateTime = info.CreationTimeUtc;
           break;
         case FileEntryBuilder.TimeSource.LastAccessTime: 
-          entry.asr(info.LastAccessTime);
+          entry.DateTime = info.LastAccessTime;
           break;
         case FileEntryBuilder.TimeSource.LastAccessTimeUtc: 
-          entry.asr(info.LastAccessTimeUtc);
+          entry.DateTime = info.LastAccessTimeUtc;
           break;
         case FileEntryBuilder.TimeSource.LastWriteTime: 
-          entry.asr(info.LastWriteTime);
+          entry.DateTime = info.LastWriteTime;
           break;
         case FileEntryBuilder.TimeSource.LastWriteTimeUtc: 
-          entry.asr(info.LastWriteTimeUtc);
+          entry.DateTime = info.LastWriteTimeUtc;
           break;
         case FileEntryBuilder.TimeSource.Fixed: 
-          entry.asr(this.defaultTime);
+          entry.DateTime = this.defaultTime;
           break;
         // Only an undefined TimeSource value reaches this. For a missing file it leaves the time
         // unset instead of throwing.
@@ -152,13 +152,13 @@ sealed partial class FileEntryBuilder : EntryBase {
       
       attributes = (int)info.Attributes & this.attributeMask;
     } else if (this.timeSource == FileEntryBuilder.TimeSource.Fixed) {
-      entry.asr(this.defaultTime);
+      entry.DateTime = this.defaultTime;
     }
     
     if (setAttributes) {
       attributes = attributes | this.extraAttributes;
       
-      entry.asc(attributes);
+      entry.ExternalFileAttributes = attributes;
     }
     
     return entry;
@@ -169,9 +169,9 @@ sealed partial class FileEntryBuilder : EntryBase {
   } 
  
   public FileRecord CreateFolderEntry(string directoryName, bool useFileSystem) { 
-    FileRecord entry = new FileRecord(this.resolver.Decode(directoryName));
+    FileRecord entry = new FileRecord(this.resolver.TransformDirectory(directoryName));
     
-    entry.ars(this.isLocked);
+    entry.IsUnicodeText = this.isUnicodeText;
     
     // Folders always have size 0.
     entry.SetSize(0L);
@@ -187,25 +187,25 @@ sealed partial class FileEntryBuilder : EntryBase {
     if (info != null && info.Exists) {
       switch (this.timeSource) { 
         case FileEntryBuilder.TimeSource.CreationTime: 
-          entry.asr(info.CreationTime);
+          entry.DateTime = info.CreationTime;
           break;
         case FileEntryBuilder.TimeSource.CreationTimeUtc: 
-          entry.asr(info.CreationTimeUtc);
+          entry.DateTime = info.CreationTimeUtc;
           break;
         case FileEntryBuilder.TimeSource.LastAccessTime: 
-          entry.asr(info.LastAccessTime);
+          entry.DateTime = info.LastAccessTime;
           break;
         case FileEntryBuilder.TimeSource.LastAccessTimeUtc: 
-          entry.asr(info.LastAccessTimeUtc);
+          entry.DateTime = info.LastAccessTimeUtc;
           break;
         case FileEntryBuilder.TimeSource.LastWriteTime: 
-          entry.asr(info.LastWriteTime);
+          entry.DateTime = info.LastWriteTime;
           break;
         case FileEntryBuilder.TimeSource.LastWriteTimeUtc: 
-          entry.asr(info.LastWriteTimeUtc);
+          entry.DateTime = info.LastWriteTimeUtc;
           break;
         case FileEntryBuilder.TimeSource.Fixed: 
-          entry.asr(this.defaultTime);
+          entry.DateTime = this.defaultTime;
           break;
         default: 
           throw new ArchiveException(StringTable.GetString(-426031938));
@@ -213,13 +213,13 @@ sealed partial class FileEntryBuilder : EntryBase {
       
       attributes = (int)info.Attributes & this.attributeMask;
     } else if (this.timeSource == FileEntryBuilder.TimeSource.Fixed) {
-      entry.asr(this.defaultTime);
+      entry.DateTime = this.defaultTime;
     }
     
     // 16 is the FileAttributes.Directory bit, so folders are always marked as directories.
     attributes = attributes | this.extraAttributes | 16;
     
-    entry.asc(attributes);
+    entry.ExternalFileAttributes = attributes;
     
     return entry;
   } 
