@@ -1,6 +1,0 @@
-/// <summary>
-/// Stream helpers (the package's StreamUtils).
-/// </summary>
-internal static class StreamUtil
-{
-}
