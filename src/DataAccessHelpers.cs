@@ -347,9 +347,7 @@ internal static class DataAccessHelpers
             return list.ToArray();
         }
 
-        string[] obj = new string[1];
-        obj[0] = "##";
-        return obj;
+        return new string[] { "##" };
     }
 
     public static string[] QueryColumnValues(SqlCommand command, bool transactional, int fieldCount)
@@ -622,9 +620,7 @@ internal static class DataAccessHelpers
 
     public static T[] WrapInArray<T>(T itemObj)
     {
-        T[] array = new T[1];
-        array[0] = itemObj;
-        return array;
+        return new T[] { itemObj };
     }
 
     /// <summary>
