@@ -352,63 +352,63 @@ internal static class DataAccessHelpers
 
     public static string[] QueryColumnValues(SqlCommand command, bool transactional, int fieldCount)
     {
-        string[] array = new string[0];
-        int num = 0;
+        string[] result = new string[0];
+        int index = 0;
         DataRowCollection dataRowCollection = ExecuteQueryRows(command, transactional);
         if (dataRowCollection != null)
         {
             // The results are laid out row by row: 2 rows and fieldCount 3 give 6 entries, with
             // row 0 at indexes 0 to 2. fieldCount must not exceed the column count.
-            array = new string[dataRowCollection.Count * fieldCount];
-            num = 0;
+            result = new string[dataRowCollection.Count * fieldCount];
+            index = 0;
             for (int i = 0; i < dataRowCollection.Count; i++)
             {
                 DataRow dataRow = dataRowCollection[i];
                 for (int j = 0; j < fieldCount; j++)
                 {
-                    array[num] = FormatValue(dataRow[j], dataRow[j].GetType());
-                    num++;
+                    result[index] = FormatValue(dataRow[j], dataRow[j].GetType());
+                    index++;
                 }
             }
         }
 
-        return array;
+        return result;
     }
 
     public static string[] QueryLocalizedValues(SqlCommand command, bool xactional, LocalizedFieldKey[] fields)
     {
-        string[] array = new string[0];
-        int num = 0;
+        string[] result = new string[0];
+        int index = 0;
         DataRowCollection dataRowCollection = ExecuteQueryRows(command, xactional);
         if (dataRowCollection != null)
         {
-            array = new string[dataRowCollection.Count * fields.Length];
-            num = 0;
+            result = new string[dataRowCollection.Count * fields.Length];
+            index = 0;
             for (int i = 0; i < dataRowCollection.Count; i++)
             {
                 DataRow dataRow = dataRowCollection[i];
                 foreach (LocalizedFieldKey field in fields)
                 {
                     object value = dataRow[GetLocalizedKey(field)];
-                    array[num] = FormatValue(value, value.GetType());
-                    num++;
+                    result[index] = FormatValue(value, value.GetType());
+                    index++;
                 }
             }
         }
 
-        return array;
+        return result;
     }
 
     internal static string[] QueryLocalizedWithTotal(SqlCommand command, bool xactional, LocalizedFieldKey[] fields, ref int recordCount)
     {
         recordCount = 0;
-        string[] array = new string[0];
-        int num = 0;
+        string[] result = new string[0];
+        int index = 0;
         DataRowCollection dataRowCollection = ExecuteQueryRows(command, xactional);
         if (dataRowCollection != null)
         {
-            array = new string[dataRowCollection.Count * fields.Length];
-            num = 0;
+            result = new string[dataRowCollection.Count * fields.Length];
+            index = 0;
             for (int i = 0; i < dataRowCollection.Count; i++)
             {
                 DataRow dataRow = dataRowCollection[i];
@@ -426,13 +426,13 @@ internal static class DataAccessHelpers
                 foreach (LocalizedFieldKey field in fields)
                 {
                     object value = dataRow[GetLocalizedKey(field)];
-                    array[num] = FormatValue(value, value.GetType());
-                    num++;
+                    result[index] = FormatValue(value, value.GetType());
+                    index++;
                 }
             }
         }
 
-        return array;
+        return result;
     }
 
     /// <summary>
@@ -526,13 +526,13 @@ internal static class DataAccessHelpers
             // The width is taken from the first row. DBNull becomes "" here through ToString,
             // unlike FormatValue.
             result = new string[dataRowCollection.Count * dataRowCollection[0].ItemArray.Length];
-            int num = 0;
+            int index = 0;
             for (int i = 0; i < dataRowCollection.Count; i++)
             {
                 DataRow dataRow = dataRowCollection[i];
                 for (int j = 0; j < dataRow.ItemArray.Length; j++)
                 {
-                    result[num++] = dataRow[j].ToString();
+                    result[index++] = dataRow[j].ToString();
                 }
             }
         }
@@ -626,31 +626,31 @@ internal static class DataAccessHelpers
     /// <summary>
     /// When one input is null, the other array itself is returned, not a copy.
     /// </summary>
-    public static T[] ConcatArrays<T>(T[] o1, T[] o2)
+    public static T[] ConcatArrays<T>(T[] first, T[] second)
     {
-        if (o1 == null)
+        if (first == null)
         {
-            return o2;
+            return second;
         }
 
-        if (o2 == null)
+        if (second == null)
         {
-            return o1;
+            return first;
         }
 
-        int num = 0;
-        T[] array = new T[o1.Length + o2.Length];
-        foreach (T val in o1)
+        int index = 0;
+        T[] result = new T[first.Length + second.Length];
+        foreach (T item in first)
         {
-            array[num++] = val;
+            result[index++] = item;
         }
 
-        foreach (T val2 in o2)
+        foreach (T item in second)
         {
-            array[num++] = val2;
+            result[index++] = item;
         }
 
-        return array;
+        return result;
     }
 
     /// <summary>
