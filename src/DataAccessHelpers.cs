@@ -870,37 +870,37 @@ internal static class DataAccessHelpers
             throw new ArgumentNullException("valueString");
         }
 
-        LocalizedFieldKey text = new LocalizedFieldKey();
+        LocalizedFieldKey result = new LocalizedFieldKey();
         if (valueString.Contains("##!"))
         {
             // The split keeps the text before the first marker as element 0, so the input needs at
             // least three markers. "##!k##!v##!fr" gives key k, value v and culture fr, and an
             // empty culture part falls back to the default. "##!" is tested before "#!#".
-            string[] array = Regex.Split(valueString, "##!");
-            if (!Regex.IsMatch(array[2], @"^\w*$"))
+            string[] parts = Regex.Split(valueString, "##!");
+            if (!Regex.IsMatch(parts[2], @"^\w*$"))
             {
                 // The value part becomes part of SQL column and parameter names, so it must be a plain name.
                 throw new ArgumentException("The value part must be a plain name.", "valueString");
             }
 
-            text.SetKey(array[1]);
-            text.SetValue(array[2]);
-            text.SetCulture((array[3].Length <= 0) ? defaultCultureInfo : new CultureInfo(array[3]));
+            result.SetKey(parts[1]);
+            result.SetValue(parts[2]);
+            result.SetCulture((parts[3].Length <= 0) ? defaultCultureInfo : new CultureInfo(parts[3]));
         }
         else if (valueString.Contains("#!#"))
         {
             // "#!#k#!#de" gives key k and culture de. The value is left unset.
-            string[] array2 = Regex.Split(valueString, "#!#");
-            text.SetKey(array2[1]);
-            text.SetCulture((array2[2].Length <= 0) ? defaultCultureInfo : new CultureInfo(array2[2]));
+            string[] parts = Regex.Split(valueString, "#!#");
+            result.SetKey(parts[1]);
+            result.SetCulture((parts[2].Length <= 0) ? defaultCultureInfo : new CultureInfo(parts[2]));
         }
         else
         {
-            text.SetKey(valueString);
-            text.SetCulture(defaultCultureInfo);
+            result.SetKey(valueString);
+            result.SetCulture(defaultCultureInfo);
         }
 
-        return text;
+        return result;
     }
 
     public static LocalizedFieldKey[] ParseLocalizedArray(string[] s, CultureInfo defaultCultureInfo)
