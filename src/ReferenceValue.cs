@@ -9,9 +9,9 @@ internal sealed class ReferenceValue {
     private IDictionary<string, LocalizedText> entries;
     public string GetValue( LocalizedFieldKey key) {
         if( GetEntries() != null) {
-            LocalizedText obj;
-            if( GetEntries().TryGetValue( key.GetValue(), out obj)) {
-                return obj.GetText( key.GetCulture());
+            LocalizedText entry;
+            if( GetEntries().TryGetValue( key.GetValue(), out entry)) {
+                return entry.GetText( key.GetCulture());
             }
         }
 
@@ -19,22 +19,22 @@ internal sealed class ReferenceValue {
     }
 
     public void SetValue( LocalizedFieldKey key, string value) {
-        LocalizedText obj = null;
+        LocalizedText entry = null;
 
         if( GetEntries() == null) {
             this.SetEntries( new Dictionary<string, LocalizedText>());
         } else {
             // An existing key keeps its LocalizedText, so only this culture's text is replaced and
             // other cultures stay.
-            GetEntries().TryGetValue( key.GetValue(), out obj);
+            GetEntries().TryGetValue( key.GetValue(), out entry);
         }
 
-        if( obj == null) {
-            obj = new LocalizedText();
-            GetEntries().Add( key.GetValue(), obj);
+        if( entry == null) {
+            entry = new LocalizedText();
+            GetEntries().Add( key.GetValue(), entry);
         }
 
-        obj.SetText( key.GetCulture(), value);
+        entry.SetText( key.GetCulture(), value);
     }
 
     public string Serialize() {
@@ -42,9 +42,9 @@ internal sealed class ReferenceValue {
 
         if( GetEntries() != null) {
             foreach (var key in GetEntries().Keys) {
-                LocalizedText obj = GetEntries()[ key];
+                LocalizedText entry = GetEntries()[ key];
 
-                builder.Append( '<').Append( key).Append( '>').Append( obj.ToMarkup()).Append( "</").Append( key).Append( '>');
+                builder.Append( '<').Append( key).Append( '>').Append( entry.ToMarkup()).Append( "</").Append( key).Append( '>');
             }
 
         } else {
