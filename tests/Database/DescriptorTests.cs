@@ -31,9 +31,9 @@ public class DescriptorTests
         var code = (Field)bindings["Code"].GetSource();
         Assert.True(code.IsRequired() && code.GetPattern().IsMatch("ABC") && !code.GetPattern().IsMatch("a1"));
         Assert.Equal(20, code.GetLength());
-        Assert.Equal(FieldKind.Optional, code.GetConverter());
+        Assert.Equal(FieldKind.Optional, code.GetKind());
         Assert.Equal(AccessLevel.Private, code.GetWriteAccess());
-        Assert.Equal(FieldKind.Normal, ((Field)bindings["Color"].GetSource()).GetConverter());
+        Assert.Equal(FieldKind.Normal, ((Field)bindings["Color"].GetSource()).GetKind());
         Assert.Same(bindings["Color"].GetSource(), descriptor.GetPrimaryFields()["Color"]);
         Assert.Same(bindings["Title"].GetSource(), descriptor.GetSecondaryFields()["Title"]);
         Assert.Equal(new[] { "Code", "Parent" }, descriptor.GetFields().Keys);

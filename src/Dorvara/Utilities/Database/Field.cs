@@ -17,7 +17,7 @@ namespace Dorvara.Utilities.Database {
         private string format;
         private AccessLevel readAccess;
         private AccessLevel writeAccess;
-        private FieldKind converter;
+        private FieldKind kind;
         /// <summary>
         /// Stored as given; nothing here checks it against the value or the pattern.
         /// </summary>
@@ -89,12 +89,12 @@ namespace Dorvara.Utilities.Database {
             this.writeAccess = value;
         }
 
-        public FieldKind GetConverter() {
-            return this.converter;
+        public FieldKind GetKind() {
+            return this.kind;
         }
 
-        public void SetConverter(FieldKind value) {
-            this.converter = value;
+        public void SetKind(FieldKind value) {
+            this.kind = value;
         }
 
         public int GetLength() {

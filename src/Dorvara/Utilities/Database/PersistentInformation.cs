@@ -315,19 +315,19 @@ namespace Dorvara.Utilities.Database
 					statement.Append( StringTable.GetString( -426039596 ) );
 
 				foreach( Field f in dt.GetFields( ).Values )
-					if( f.GetConverter( ) != FieldKind.Transient )
+					if( f.GetKind( ) != FieldKind.Transient )
 					{
 						statement.Append( f.GetName( ) );
 						statement.Append( StringTable.GetString( -426037775 ) );
 					}
 				foreach( Field f in dt.GetPrimaryFields( ).Values )
-					if( f.GetConverter( ) != FieldKind.Transient )
+					if( f.GetKind( ) != FieldKind.Transient )
 					{
 						statement.Append( f.GetName( ) );
 						statement.Append( StringTable.GetString( -426037775 ) );
 					}
 				foreach( Field f in dt.GetSecondaryFields( ).Values )
-					if( f.GetConverter( ) != FieldKind.Transient )
+					if( f.GetKind( ) != FieldKind.Transient )
 					{
 						statement.Append( f.GetName( ) );
 						statement.Append( StringTable.GetString( -426037775 ) );
@@ -341,7 +341,7 @@ namespace Dorvara.Utilities.Database
 					statement.Append( StringTable.GetString( -426037775 ) );
 				}
 				foreach( Field f in dt.GetFields( ).Values )
-					if( f.GetConverter( ) != FieldKind.Transient )
+					if( f.GetKind( ) != FieldKind.Transient )
 					{
 						statement.Append( '@' );
 						statement.Append( f.GetName( ) );
@@ -349,7 +349,7 @@ namespace Dorvara.Utilities.Database
 					}
 				foreach( Field f in dt.GetPrimaryFields( ).Values )
 				{
-					if( f.GetConverter( ) != FieldKind.Transient )
+					if( f.GetKind( ) != FieldKind.Transient )
 					{
 						statement.Append( '@' );
 						statement.Append( f.GetName( ) );
@@ -362,7 +362,7 @@ namespace Dorvara.Utilities.Database
 				}
 				foreach( Field f in dt.GetSecondaryFields( ).Values )
 				{
-					if( f.GetConverter( ) != FieldKind.Transient )
+					if( f.GetKind( ) != FieldKind.Transient )
 					{
 						statement.Append( '@' );
 						statement.Append( f.GetName( ) );
@@ -1268,10 +1268,10 @@ namespace Dorvara.Utilities.Database
 			bool hasUpdates = false;
 			foreach( Field f in field )
 			{
-				if( f.GetConverter() == FieldKind.Transient ) continue;
+				if( f.GetKind() == FieldKind.Transient ) continue;
 				if( GetAccessLevel() >= f.GetWriteAccess() )
 				{
-					if( f.GetConverter() != FieldKind.Optional || f.GetFieldInfo().GetValue( this ) != null )
+					if( f.GetKind() != FieldKind.Optional || f.GetFieldInfo().GetValue( this ) != null )
 					{
 						update.Append( f.GetName() ).Append( StringTable.GetString( -426039866 ) ).Append( f.GetName() ).Append( StringTable.GetString( -426037775 ) );
 						hasUpdates = true;
@@ -1291,10 +1291,10 @@ namespace Dorvara.Utilities.Database
 
 			foreach( FieldBinding p in localizedBindings )
 			{
-				if( p.GetMember().GetConverter() == FieldKind.Transient ) continue;
+				if( p.GetMember().GetKind() == FieldKind.Transient ) continue;
 				if( GetAccessLevel() >= p.GetMember().GetWriteAccess() )
 				{
-					if( p.GetMember().GetConverter()!=FieldKind.Optional || p.GetMember().GetFieldInfo().GetValue(this)!=null)
+					if( p.GetMember().GetKind()!=FieldKind.Optional || p.GetMember().GetFieldInfo().GetValue(this)!=null)
 					{
 						if( p.GetReference() != null )
 							update.Append( StringTable.GetString( -426040191 ) )
@@ -1430,10 +1430,10 @@ namespace Dorvara.Utilities.Database
 			{
 				f = f1;
 				o = f.GetFieldInfo().GetValue(this);
-				if( f.GetConverter() == FieldKind.Transient )
+				if( f.GetKind() == FieldKind.Transient )
 					continue;
 
-				if( forceAll || GetAccessLevel() >= f.GetWriteAccess() && ( f.GetConverter() != FieldKind.Optional || o != null ) )
+				if( forceAll || GetAccessLevel() >= f.GetWriteAccess() && ( f.GetKind() != FieldKind.Optional || o != null ) )
 				{
 					if( f.GetName().StartsWith( StringTable.GetString( -426040985 ) ) )
 					{
@@ -1571,7 +1571,7 @@ namespace Dorvara.Utilities.Database
 		/// </summary>
 		/// <param name="fi">The field to examine.</param>
 		private static bool IsSettable( Field fi )
-		{ return fi.GetConverter() != FieldKind.Transient; }
+		{ return fi.GetKind() != FieldKind.Transient; }
 		#endregion
 		#region Private Helper Classes
 		private sealed class FieldBinding

@@ -71,7 +71,7 @@ namespace Dorvara.Utilities.Database
 						field.SetPattern(new Regex(fieldAttribute.Pattern, RegexOptions.Compiled | RegexOptions.IgnoreCase));
 					field.SetFormat(fieldAttribute.Format);
 					field.SetRequired(fieldAttribute.Required);
-					field.SetConverter(fieldAttribute.ValueType);
+					field.SetKind(fieldAttribute.ValueType);
 					field.SetLength(fieldAttribute.MaxLength);
 					field.SetIgnored(fieldAttribute.Ignored);
 					field.SetReadOnly(fieldAttribute.ReadOnly);
