@@ -731,11 +731,11 @@ namespace Dorvara.Utilities.Database
 		/// <summary>
 		/// Saves the given fields, parsed with the given culture.
 		/// </summary>
-		public void LoadWithContext( ConnectionContext p, CultureInfo culture, string[] fe )
+		public void SaveWithCulture( ConnectionContext p, CultureInfo culture, string[] fe )
 		{
-			LoadFiltered( p, DataAccessHelpers.ParseLocalizedArray( fe, culture ) );
+			SaveSelected( p, DataAccessHelpers.ParseLocalizedArray( fe, culture ) );
 		}
-		public void LoadFiltered( ConnectionContext pm, LocalizedFieldKey[] field )
+		public void SaveSelected( ConnectionContext pm, LocalizedFieldKey[] field )
 		{
 			ValidateFields( false, field );
 
