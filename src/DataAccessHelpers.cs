@@ -726,7 +726,7 @@ internal static class DataAccessHelpers
     /// Null is stored as an empty string. The connection must be closed on entry, and it is always
     /// closed on exit.
     /// </summary>
-    public static void ExecuteAlterStatement(SqlConnection conn, string tableName, string stringToSend)
+    public static void InsertValue(SqlConnection conn, string tableName, string stringToSend)
     {
         try
         {
@@ -744,7 +744,7 @@ internal static class DataAccessHelpers
     /// <summary>
     /// There is no WHERE clause, so every row of the table receives the value.
     /// </summary>
-    public static void ExecuteDropStatement(SqlConnection conn, string tableName, string stringToSend)
+    public static void UpdateValue(SqlConnection conn, string tableName, string stringToSend)
     {
         try
         {
