@@ -358,12 +358,12 @@ internal sealed class ArchiveEntry: ICloneable {
 
 
     /// <summary>
-    /// Passes additional header data to the header.
+    /// Writes this entry's header into a header block.
     /// </summary>
     /// <param name="data">
-    /// The buffer holding the data.
+    /// The buffer the header is written to.
     /// </param>
-    public void SetExtraData( byte[] data) {
+    public void WriteEntryHeader( byte[] data) {
         this.header.WriteHeader(data);
     }
 
@@ -381,7 +381,7 @@ internal sealed class ArchiveEntry: ICloneable {
     /// The name to write.
     /// </param>
     public static void WriteNameBlock( byte[] buffer, string name) {
-        EntryHeader.GetNameBytes( name, buffer, 0, 100);
+        EntryHeader.GetNameBytes( name, buffer, 0, EntryHeader.NAMELEN);
     }
     #endregion
 

@@ -16,7 +16,7 @@ public class TarTests
         var modified = new DateTime(2020, 5, 6, 7, 8, 9, DateTimeKind.Utc);
         entry.SetModified(modified);
         byte[] header = new byte[512], data = new byte[512];
-        entry.SetExtraData(header);
+        entry.WriteEntryHeader(header);
         Encoding.ASCII.GetBytes("hello").CopyTo(data, 0);
 
         var target = new MemoryStream();
@@ -83,7 +83,7 @@ public class TarTests
             Assert.Equal(3, file.GetSize());
             Assert.EndsWith("f.txt", file.GetName());
             byte[] block = new byte[512];
-            file.SetExtraData(block);
+            file.WriteEntryHeader(block);
             Assert.Equal((byte)'0', block[156]);
         }
         finally
