@@ -7,7 +7,7 @@ internal static class StreamCopier {
     /// <summary>
     /// Null source or destination throws before anything is opened or closed.
     /// </summary>
-    public static void CopyStream(Stream source, Stream destination, bool closeStream) {
+    public static void DecompressBzip2(Stream source, Stream destination, bool closeStream) {
         if (source == null || destination == null) {
             throw new Exception(StringTable.GetString(-426024213));
         }
@@ -27,10 +27,10 @@ internal static class StreamCopier {
     }
 
     /// <summary>
-    /// The mirror of CopyStream: here the destination is wrapped and the source is the stream
+    /// The mirror of DecompressBzip2: here the destination is wrapped and the source is the stream
     /// closed in the finally.
     /// </summary>
-    public static void CopyStreamWrapped(Stream source, Stream destination, bool closeStream, int level) {
+    public static void CompressBzip2(Stream source, Stream destination, bool closeStream, int level) {
         if (source == null || destination == null) {
             throw new Exception(StringTable.GetString(-426024213));
         }

@@ -121,12 +121,12 @@ public class CompressionTests
     {
         byte[] data = ZipReadTests.Text("bzip2", 2000);
         var compressed = new MemoryStream();
-        StreamCopier.CopyStreamWrapped(new MemoryStream(data), compressed, false, 9);
+        StreamCopier.CompressBzip2(new MemoryStream(data), compressed, false, 9);
         byte[] bz = compressed.ToArray();
         Assert.Equal(new byte[] { (byte)'B', (byte)'Z', (byte)'h', (byte)'9' }, new[] { bz[0], bz[1], bz[2], bz[3] });
 
         var restored = new MemoryStream();
-        StreamCopier.CopyStream(new MemoryStream(bz), restored, true);
+        StreamCopier.DecompressBzip2(new MemoryStream(bz), restored, true);
         Assert.Equal(data, restored.ToArray());
         Assert.False(restored.CanWrite);
     }
