@@ -2,7 +2,7 @@ using System;
 using ICSharpCode.SharpZipLib.Checksum;
 
 /// <summary>
-/// Adler-32 (the package's Adler32) under the names the deflater calls.
+/// Adler-32 (the package's Adler32), updated from a slice of an array.
 /// </summary>
 internal sealed class Adler32Checksum
 {
