@@ -121,24 +121,22 @@ sealed class LzCompressor
 		{
 			FillWindow();
 			// A flush counts only once every byte given to SetInput is in the window.
-			var finished = flush && ( inputOffset == inputEnd );
+			var canFlush = flush && ( inputOffset == inputEnd );
 
-			bool compress;
 			switch( compressionFunction )
 			{
-			case 0x0:
-				compress = DeflateStored( finished, finish );
+			case DeflaterConstants.DEFLATE_STORED:
+				result = DeflateStored( canFlush, finish );
 				break;
-			case 0x1:
-				compress = DeflateFast( finished, finish );
+			case DeflaterConstants.DEFLATE_FAST:
+				result = DeflateFast( canFlush, finish );
 				break;
-			case 0x2:
-				compress = DeflateSlow( finished, finish );
+			case DeflaterConstants.DEFLATE_SLOW:
+				result = DeflateSlow( canFlush, finish );
 				break;
 			default:
 				throw new InvalidOperationException( StringTable.GetString( -426029496 ) );
 			}
-			result = compress;
 		} while( source.IsFlushed && result != false );
 		return result;
 	}
@@ -186,10 +184,10 @@ sealed class LzCompressor
 		if( length < MinMatch )
 			return;
 		// Keeps only the last 32506 bytes, so every inserted position stays reachable.
-		if( length > 32506 )
+		if( length > MaxDistance )
 		{
-			offset += length - 32506;
-			length = 32506;
+			offset += length - MaxDistance;
+			length = MaxDistance;
 		}
 		Array.Copy( input, offset, window, strStart, length );
 		UpdateHash();
@@ -257,7 +255,7 @@ sealed class LzCompressor
 		{
 			switch( compressionFunction )
 			{
-			case 0x0:
+			case DeflaterConstants.DEFLATE_STORED:
 				if( strStart > blockStart )
 				{
 					blockWriter.FlushStoredBlock( window, blockStart, strStart - blockStart, false );
@@ -266,14 +264,14 @@ sealed class LzCompressor
 				// Stored mode does not keep the hash up to date, so it is seeded again.
 				UpdateHash();
 				break;
-			case 0x1:
+			case DeflaterConstants.DEFLATE_FAST:
 				if( strStart > blockStart )
 				{
 					blockWriter.FlushBlock( window, blockStart, strStart - blockStart, false );
 					blockStart = strStart;
 				}
 				break;
-			case 0x2:
+			case DeflaterConstants.DEFLATE_SLOW:
 				if( prevAvailable )
 				{
 					// The byte DeflateSlow held back must be written before switching.
