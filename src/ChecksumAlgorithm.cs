@@ -214,10 +214,10 @@ sealed class LzCompressor
 		// MinMatch - 1 means no pending match.
 		matchLength = MinMatch - 1;
 		for( int i = 0;i < HashSize;i++ )
-			head[ i ] = ( short )0;
+			head[ i ] = 0;
 
 		for( int j = 0;j < WindowSize;j++ )
-			prev[ j ] = ( short )0;
+			prev[ j ] = 0;
 	}
 	public void ResetChecksum()
 	{
@@ -235,9 +235,9 @@ sealed class LzCompressor
 	{
 		return strategy;
 	}
-	public void SetStrategy( CompressionStrategy v )
+	public void SetStrategy( CompressionStrategy strategy )
 	{
-		strategy = v;
+		this.strategy = strategy;
 	}
 	public void SetLevel( int level )
 	{
