@@ -7,9 +7,9 @@ using System.Security.Cryptography;
 /// </summary>
 internal sealed class TransformStreamReader
 {
-	private int count;
+	private int bytesRead;
 	private byte[] buffer;
-	private int bufferPosition;
+	private int transformedCount;
 	private byte[] bufferTransform;
 	private byte[] transformedBuffer;
 	private int bufferRemaining;
@@ -38,7 +38,7 @@ internal sealed class TransformStreamReader
 	/// </summary>
 	public int GetBytesRead()
 	{
-		return this.count;
+		return this.bytesRead;
 	}
 
 	/// <summary>
@@ -54,7 +54,7 @@ internal sealed class TransformStreamReader
 	/// </summary>
 	public int GetTransformedCount()
 	{
-		return this.bufferPosition;
+		return this.transformedCount;
 	}
 
 	/// <summary>
@@ -90,7 +90,7 @@ internal sealed class TransformStreamReader
 	{
 		if (this.bufferRemaining > 0)
 		{
-			sink.Write(this.bufferTransform, this.bufferPosition - this.bufferRemaining, this.bufferRemaining);
+			sink.Write(this.bufferTransform, this.transformedCount - this.bufferRemaining, this.bufferRemaining);
 			this.bufferRemaining = 0;
 		}
 	}
@@ -100,33 +100,33 @@ internal sealed class TransformStreamReader
 	/// </summary>
 	public void Fill()
 	{
-		this.count = 0;
+		this.bytesRead = 0;
 		int toRead = this.buffer.Length;
 		// Short reads are accumulated until the buffer is full or the stream returns nothing;
-		// count can be less than the buffer length only at the end of the stream.
+		// bytesRead can be less than the buffer length only at the end of the stream.
 		while (toRead > 0)
 		{
-			int bytes = this.stream.Read(this.buffer, this.count, toRead);
+			int bytes = this.stream.Read(this.buffer, this.bytesRead, toRead);
 			if (bytes <= 0)
 			{
 				break;
 			}
-			this.count += bytes;
+			this.bytesRead += bytes;
 			toRead -= bytes;
 		}
 
 		if (this.cryptoTransform != null)
 		{
 			// A transform may return fewer bytes than it was given, so the pending window counts
-			// output bytes up to bufferPosition, not raw bytes up to count.
-			this.bufferPosition = this.cryptoTransform.TransformBlock(this.buffer, 0, this.count, this.bufferTransform, 0);
+			// output bytes up to transformedCount, not raw bytes up to bytesRead.
+			this.transformedCount = this.cryptoTransform.TransformBlock(this.buffer, 0, this.bytesRead, this.bufferTransform, 0);
 		}
 		else
 		{
-			this.bufferPosition = this.count;
+			this.transformedCount = this.bytesRead;
 		}
 
-		this.bufferRemaining = this.bufferPosition;
+		this.bufferRemaining = this.transformedCount;
 	}
 
 	/// <summary>
@@ -165,7 +165,7 @@ internal sealed class TransformStreamReader
 				}
 			}
 			int toCopy = Math.Min(remaining, this.bufferRemaining);
-			Array.Copy(this.buffer, this.count - this.bufferRemaining, buffer, outOffset, toCopy);
+			Array.Copy(this.buffer, this.bytesRead - this.bufferRemaining, buffer, outOffset, toCopy);
 			outOffset += toCopy;
 			remaining -= toCopy;
 			this.bufferRemaining -= toCopy;
@@ -198,7 +198,7 @@ internal sealed class TransformStreamReader
 				}
 			}
 			int toCopy = Math.Min(remaining, this.bufferRemaining);
-			Array.Copy(this.bufferTransform, this.bufferPosition - this.bufferRemaining, buffer, outOffset, toCopy);
+			Array.Copy(this.bufferTransform, this.transformedCount - this.bufferRemaining, buffer, outOffset, toCopy);
 			outOffset += toCopy;
 			remaining -= toCopy;
 			this.bufferRemaining -= toCopy;
@@ -222,7 +222,7 @@ internal sealed class TransformStreamReader
 				throw new ArchiveException(StringTable.GetString(-426030750));
 			}
 		}
-		int value = this.buffer[this.count - this.bufferRemaining];
+		int value = this.buffer[this.bytesRead - this.bufferRemaining];
 		this.bufferRemaining--;
 		return value;
 	}
@@ -274,18 +274,18 @@ internal sealed class TransformStreamReader
 				}
 				this.bufferTransform = this.transformedBuffer;
 			}
-			this.bufferPosition = this.count;
+			this.transformedCount = this.bytesRead;
 			if (bufferRemaining > 0)
 			{
 				// Pending bytes are transformed into the same offsets in the output buffer, so the
-				// pending window still ends at bufferPosition, which is set to count just above.
-				cryptoTransform.TransformBlock(this.buffer, this.count - this.bufferRemaining, this.bufferRemaining, this.bufferTransform, this.count - this.bufferRemaining);
+				// pending window still ends at transformedCount, which is set to bytesRead just above.
+				cryptoTransform.TransformBlock(this.buffer, this.bytesRead - this.bufferRemaining, this.bufferRemaining, this.bufferTransform, this.bytesRead - this.bufferRemaining);
 			}
 		}
 		else
 		{
 			this.bufferTransform = this.buffer;
-			this.bufferPosition = this.count;
+			this.transformedCount = this.bytesRead;
 		}
 	}
 }
