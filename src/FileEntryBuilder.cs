@@ -101,7 +101,7 @@ sealed partial class FileEntryBuilder : EntryBase {
   } 
  
   public FileRecord CreateFileEntry(string fileName, bool useFileSystem) { 
-    // The entry takes the encoded name, while the disk lookup uses the name as given.
+    // The entry takes the transformed name, while the disk lookup uses the name as given.
     FileRecord entry = new FileRecord(this.resolver.TransformFile(fileName));
     
     entry.IsUnicodeText = this.isUnicodeText;

@@ -13,7 +13,7 @@ internal sealed class ShortPayload : IBinaryStream
 		this.value = value;
 	}
 
-	public short ReadInt16() => this.value;
+	public short GetShortValue() => this.value;
 
 	public void SetShortValue(short value)
 	{
