@@ -305,9 +305,7 @@ internal sealed class BlockStream
 
         if ((block.Length != 512))
         {
-            var format = StringTable.GetString(-426019706);
-            string message = String.Format(format, block.Length, 512);
-            throw new BlockException(message);
+            throw new BlockException(String.Format(StringTable.GetString(-426019706), block.Length, 512));
         }
 
         // A full buffer is written only when another block arrives. The last buffer therefore
@@ -342,9 +340,7 @@ internal sealed class BlockStream
 
         if (((offset + 512) > data.Length))
         {
-            var format = StringTable.GetString(-426019885);
-            string message = String.Format(format, data.Length, offset, bufferSize);
-            throw new BlockException(message);
+            throw new BlockException(String.Format(StringTable.GetString(-426019885), data.Length, offset, bufferSize));
         }
 
         if ((currentBlockIndex >= GetBlocksPerBuffer()))
