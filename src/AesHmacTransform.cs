@@ -33,15 +33,9 @@ internal sealed class AesHmacTransform : IDisposable, ICryptoTransform
         {
         case 16:
         case 32:
-            object[] message;
             if ((salt.Length != (keySize / 2)))
             {
-                message = new object[4];
-                message[0] = StringTable.GetString(-426017905);
-                message[1] = (keySize / 2);
-                message[2] = StringTable.GetString(-426017940);
-                message[3] = keySize;
-                throw new Exception(string.Concat(message));
+                throw new Exception(string.Concat(new object[] { StringTable.GetString(-426017905), keySize / 2, StringTable.GetString(-426017940), keySize }));
             }
 
             blockSize = keySize;
