@@ -452,18 +452,18 @@ internal sealed class LzwDecompressStream : Stream {
         this.headerParsed = true;
 
         Byte[] header = new Byte[3];
-        Int32 result = this.baseStream.Read(header, 0, header.Length);
-        Int32 count = result;
+        Int32 totalRead = this.baseStream.Read(header, 0, header.Length);
+        Int32 read = totalRead;
 
         // A stream may return the header in pieces, so reading goes on until all three bytes are
         // in or the stream ends.
-        while((count > 0) && (result < header.Length)) {
+        while((read > 0) && (totalRead < header.Length)) {
 
-            count = this.baseStream.Read(header, result, header.Length - result);
-            result += count;
+            read = this.baseStream.Read(header, totalRead, header.Length - totalRead);
+            totalRead += read;
         }
 
-        if(result < header.Length) {
+        if(totalRead < header.Length) {
 
             throw new DecompressionException(StringTable.GetString(-426018538));
         }
