@@ -21,7 +21,7 @@ struct BufferCursor : System.IDisposable
 	}
 	#endregion
 	/// <summary>
-	/// The view starts at this cursor's offset within the buffer at GetHandle.
+	/// The view covers the buffer at GetHandle up to this cursor: its offset is the element count.
 	/// </summary>
 	public NativeArrayView<T> AsView<T>() where T : struct
 	{

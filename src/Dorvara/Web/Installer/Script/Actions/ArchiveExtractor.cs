@@ -3,7 +3,7 @@ using ICSharpCode.SharpZipLib.Zip;
 namespace Dorvara.Web.Installer.Script.Actions
 {
 	/// <summary>
-	/// Extracts a downloaded zip archive, through SharpZipLib's FastZip.
+	/// SharpZipLib's FastZip, which extracts a downloaded zip archive.
 	/// </summary>
 	internal sealed class ArchiveExtractor : FastZip
 	{
