@@ -350,28 +350,28 @@ internal static class CollectionExtensions
     /// <summary>
     /// Counting is deferred; each enumeration starts a fresh count map.
     /// </summary>
-    public static IEnumerable<T> SelectOccurrences<T>([NotNull]this IEnumerable<T> enumerable, [NotNull] Func<T, int, T> withoutOperator)
+    public static IEnumerable<T> SelectOccurrences<T>([NotNull]this IEnumerable<T> enumerable, [NotNull] Func<T, int, T> replaceRepeat)
     {
         if (enumerable == null)
             throw new ArgumentNullException("enumerable");
 
-        return new OccurrenceEnumerable<T>(enumerable, withoutOperator);
+        return new OccurrenceEnumerable<T>(enumerable, replaceRepeat);
     }
 
     private sealed class OccurrenceEnumerable<T> : IEnumerable<T>
     {
         private readonly IEnumerable<T> _enumerable;
-        private readonly Func<T, int, T> _withoutOperator;
+        private readonly Func<T, int, T> _replaceRepeat;
 
-        public OccurrenceEnumerable(IEnumerable<T> enumerable, Func<T, int, T> withoutOperator)
+        public OccurrenceEnumerable(IEnumerable<T> enumerable, Func<T, int, T> replaceRepeat)
         {
             _enumerable = enumerable;
-            _withoutOperator = withoutOperator;
+            _replaceRepeat = replaceRepeat;
         }
 
         public IEnumerator<T> GetEnumerator()
         {
-            return new OccurrenceEnumerator(_withoutOperator, _enumerable.GetEnumerator());
+            return new OccurrenceEnumerator(_replaceRepeat, _enumerable.GetEnumerator());
         }
 
         IEnumerator IEnumerable.GetEnumerator()
@@ -381,21 +381,21 @@ internal static class CollectionExtensions
 
         internal sealed class OccurrenceEnumerator : IEnumerator<T>
         {
-            private readonly Func<T, int, T> _withoutOperator;
+            private readonly Func<T, int, T> _replaceRepeat;
             private readonly IEnumerator<T> _it;
             private T _itCurrent;
             private Dictionary<T, int> _countMap = new Dictionary<T, int>();
             private int _nullCount = -1;
 
-            public OccurrenceEnumerator(Func<T, int, T> withoutOperator, IEnumerator<T> it)
+            public OccurrenceEnumerator(Func<T, int, T> replaceRepeat, IEnumerator<T> it)
             {
-                _withoutOperator = withoutOperator;
+                _replaceRepeat = replaceRepeat;
                 _it = it;
             }
 
             public T Current => _itCurrent;
 
-            private void _itSetCurrent(T value)
+            private void SetCurrent(T value)
             {
                 _itCurrent = value;
             }
@@ -416,13 +416,13 @@ internal static class CollectionExtensions
                 if (!_it.MoveNext())
                     return false;
 
-                _itSetCurrent(_it.Current);
+                SetCurrent(_it.Current);
 
                 // A null element cannot be a dictionary key, so nulls are counted on their own.
                 if (Current == null)
                 {
                     if (++_nullCount > 0)
-                        _itSetCurrent(_withoutOperator(Current, _nullCount));
+                        SetCurrent(_replaceRepeat(Current, _nullCount));
                     return true;
                 }
 
@@ -435,7 +435,7 @@ internal static class CollectionExtensions
                     // Counts are keyed on the original value, so the replaced value from the
                     // operator does not affect counting.
                     _countMap[Current] = newCount;
-                    _itSetCurrent(_withoutOperator(Current, newCount));
+                    SetCurrent(_replaceRepeat(Current, newCount));
                 }
                 else
                     _countMap.Add(Current, 0);
