@@ -111,11 +111,11 @@ internal static class CollectionExtensions
     /// <summary>
     /// Throws InvalidCastException on the first element not of TType, leaving no partial result.
     /// </summary>
-    public static TType[] CastAll<T, TType>(this T[] arraT) where TType : T
+    public static TType[] CastAll<T, TType>(this T[] array) where TType : T
     {
-        var newArray = new TType[arraT.Length];
-        for (int i = 0; i < arraT.Length; i++)
-            newArray[i] = (TType)arraT[i];
+        var newArray = new TType[array.Length];
+        for (int i = 0; i < array.Length; i++)
+            newArray[i] = (TType)array[i];
         return newArray;
     }
     #endregion
@@ -126,7 +126,7 @@ internal static class CollectionExtensions
     /// Runs action in enumeration order; a null enumerable throws NullReferenceException after the
     /// action check.
     /// </summary>
-    public static void ForEachPrevious<T>(this IEnumerable<T> enumerable, Action<T> action)
+    public static void ForEach<T>(this IEnumerable<T> enumerable, Action<T> action)
     {
         if (action == null) throw new ArgumentNullException("action");
         foreach (var a in enumerable)
