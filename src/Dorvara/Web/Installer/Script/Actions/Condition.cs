@@ -193,7 +193,7 @@ namespace Dorvara.Web.Installer.Script.Actions
         /// offline files are being collected, they return OfflineValue instead of probing this
         /// machine.
         /// </summary>
-        internal bool Evaluate(bool offline)
+        internal bool Evaluate(bool undoing)
         {
             string test = GetExpandedTest();
 
@@ -295,7 +295,7 @@ namespace Dorvara.Web.Installer.Script.Actions
                     // Children inherit the group so their variables and Root resolve.
                     condition.owningGroup = owningGroup;
 
-                    bool conditionResult = condition.Evaluate(offline);
+                    bool conditionResult = condition.Evaluate(undoing);
                     if (condition.Not)
                         conditionResult = !conditionResult;
 
