@@ -365,7 +365,7 @@ namespace Dorvara.Web.Installer.Script.Actions
         /// <param name="config">
         /// The configuration whose files are registered.
         /// </param>
-        void ExtractDownload(string config)
+        void DownloadForOfflinePackage(string config)
         {
             if (!string.IsNullOrWhiteSpace(ResolvedPotentialFiles()))
             {
@@ -396,12 +396,12 @@ namespace Dorvara.Web.Installer.Script.Actions
                     var configs = ResolvedPotentialConfigurations().Split(new []{','});
                     foreach (string config in configs)
                     {
-                        ExtractDownload(config);
+                        DownloadForOfflinePackage(config);
                     }
                 }
                 else
                 {
-                    ExtractDownload(ResolvedConfiguration());
+                    DownloadForOfflinePackage(ResolvedConfiguration());
                 }
                 return;
 		    }
