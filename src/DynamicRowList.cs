@@ -211,12 +211,12 @@ internal sealed class DynamicRowList<T> : IList<T>
 		if (this.count > 0)
 		{
 			ChunkPlan plan = new ChunkPlan();
-			// The chunk size is capped at 16 and at the item count, so the divisions below never
+			// The chunk count is capped at 16 and at the item count, so the divisions below never
 			// divide by zero once count is positive.
-			plan.chunkSize = Math.Min(this.count, 16);
-			plan.fullChunks = this.count / plan.chunkSize;
-			plan.remainder = this.count % plan.chunkSize;
-			int taskCount = plan.chunkSize + (plan.remainder == 0 ? 0 : 1);
+			plan.chunkCount = Math.Min(this.count, 16);
+			plan.chunkLength = this.count / plan.chunkCount;
+			plan.remainder = this.count % plan.chunkCount;
+			int taskCount = plan.chunkCount + (plan.remainder == 0 ? 0 : 1);
 			Task[] tasks = new Task[taskCount];
 			for (int i = 0; i < taskCount; i++)
 			{
@@ -287,11 +287,11 @@ internal sealed class DynamicRowList<T> : IList<T>
 
 		public void Run()
 		{
-			int start = this.index * this.plan.fullChunks;
-			// Example: 40 items give chunkSize 16, fullChunks 2 and remainder 8, so 17 tasks run;
+			int start = this.index * this.plan.chunkLength;
+			// Example: 40 items give chunkCount 16, chunkLength 2 and remainder 8, so 17 tasks run;
 			// tasks 0 to 15 copy two items each (0 to 31) and task 16 starts at 16 * 2 = 32 and
 			// copies the last 8. With fewer than 16 items each task copies exactly one.
-			int end = start + (this.index < this.plan.chunkSize ? this.plan.fullChunks : this.plan.remainder);
+			int end = start + (this.index < this.plan.chunkCount ? this.plan.chunkLength : this.plan.remainder);
 			for (int i = start; i < end; i++)
 			{
 				this.context.target[this.context.offset + i] = this.context.source[i];
@@ -308,8 +308,8 @@ internal sealed class DynamicRowList<T> : IList<T>
 
 	private sealed class ChunkPlan
 	{
-		public int chunkSize;
-		public int fullChunks;
+		public int chunkCount;
+		public int chunkLength;
 		public int remainder;
 	}
 }
