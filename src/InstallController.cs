@@ -394,7 +394,7 @@ public sealed class InstallController
 
 		// We undid, but are at the end remove registry
 		this.Log(LogLevel.Info, Strings.Done, itemId);
-		itemId = Log(LogLevel.Info, Messages.RestoringPreviousFromAdd(), null);
+		itemId = Log(LogLevel.Info, Messages.RestoringAddRemovePrograms(), null);
 
 		RemoveApplicationFromUninstaller(this.GetInstall().Project);
 
@@ -420,7 +420,7 @@ public sealed class InstallController
 		}
 		catch (Exception exception)
 		{
-			this.Log(LogLevel.Error, string.Format(Messages.BroadAdd(), exception.Message), null);
+			this.Log(LogLevel.Error, string.Format(Messages.AddRemoveProgramsFailed(), exception.Message), null);
 		}
 	}
 
@@ -436,7 +436,7 @@ public sealed class InstallController
 		}
 		catch (Exception exception)
 		{
-			this.Log(LogLevel.Error, string.Format(Messages.BroadAdd(), exception.Message), null);
+			this.Log(LogLevel.Error, string.Format(Messages.AddRemoveProgramsFailed(), exception.Message), null);
 		}
 	}
 

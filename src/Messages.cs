@@ -115,12 +115,12 @@ internal sealed class Messages {
         return "Removing {0}...";
     }
 
-    internal static string RestoringPreviousFromAdd() {
+    internal static string RestoringAddRemovePrograms() {
 
         return "Restoring Add/Remove Programs to its previous state...";
     }
 
-    internal static string BroadAdd() {
+    internal static string AddRemoveProgramsFailed() {
 
         return "Could not update Add/Remove Programs: {0}";
     }
