@@ -295,7 +295,7 @@ public sealed class InstallController
 				if (this.UpdateProgress != null) this.UpdateProgress(progress);
 			};
 		this.GetInstall().UserVariableDialog += this.UpdateUserVariables;
-		this.GetInstall().Log += this.AddInstallEvent;
+		this.GetInstall().Log += this.LogInstallMessage;
 		this.GetInstall().InstallingOffline = this.GetHost().OfflineInstall();
 		this.GetInstall().NetworkInstall = this.GetHost().NetworkInstall();
 
@@ -375,7 +375,7 @@ public sealed class InstallController
 
 		// Setup the main install parameters
 		this.GetInstall().Undoing = true;
-		this.GetInstall().Log += this.RemoveInstallEvent;
+		this.GetInstall().Log += this.LogUninstallMessage;
 		this.GetInstall().UserVariableDialog += this.UpdateUserVariables;
 		this.GetInstall().ExecutablePath = System.Windows.Forms.Application.ExecutablePath;
 		this.GetInstall().Root = this.GetInstall();
@@ -443,12 +443,12 @@ public sealed class InstallController
 	/// <summary>
 	/// Script log messages are always logged at Info level, during install and uninstall alike.
 	/// </summary>
-	private object AddInstallEvent(string message, object data)
+	private object LogInstallMessage(string message, object data)
 	{
 		return Log(LogLevel.Info, message, data);
 	}
 
-	private object RemoveInstallEvent(string message, object data)
+	private object LogUninstallMessage(string message, object data)
 	{
 		return Log(LogLevel.Info, message, data);
 	}
