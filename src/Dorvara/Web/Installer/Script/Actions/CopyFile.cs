@@ -95,22 +95,22 @@ namespace Dorvara.Web.Installer.Script.Actions
                 throw ex;
         }
 
-        private static void DeleteFileSafe(string sourceFilePath, bool isDestinationDirectoryNew, int tryCount)
+        private static void DeleteFileSafe(string filePath, bool deleteEmptyDirectory, int tryCount)
         {
             int tries = 0;
             Exception ex = new Exception("no exception to handle");
-            // Source is gone, we also need to remove the directory it was in.
+            // The file is gone, we also need to remove the directory it was in.
             // Unless the directory existed before hand.
-            string directoryPath = Path.GetDirectoryName(sourceFilePath);
+            string directoryPath = Path.GetDirectoryName(filePath);
 
             while (ex != null && tries++ < tryCount)
             {
                 try
                 {
-                    File.Delete(sourceFilePath);
+                    File.Delete(filePath);
                     ex = null;
 
-                    if (isDestinationDirectoryNew && Directory.GetFiles(directoryPath).Length == 0)
+                    if (deleteEmptyDirectory && Directory.GetFiles(directoryPath).Length == 0)
                         Directory.Delete(directoryPath, true);
                 }
                 catch (IOException ioe)
