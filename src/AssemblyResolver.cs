@@ -89,13 +89,13 @@ static class AssemblyResolver
 
 	private sealed class AssemblyEntry
 	{
-		private readonly string ResourceName;
+		private readonly string assemblyName;
 
 		private volatile Assembly assembly;
 
-		internal AssemblyEntry(string resourceName)
+		internal AssemblyEntry(string assemblyName)
 		{
-			this.ResourceName = resourceName;
+			this.assemblyName = assemblyName;
 		}
 
 		internal Assembly LoadAssembly()
@@ -108,7 +108,7 @@ static class AssemblyResolver
 				{
 					if ((object)this.assembly == null)
 					{
-						this.assembly = Assembly.Load(this.ResourceName);
+						this.assembly = Assembly.Load(this.assemblyName);
 					}
 				}
 			}
