@@ -10,7 +10,7 @@ internal class NativeBuffer : NativeHandleBase
 {
     private IntPtr _nativeHandle;
     private Action<IntPtr> _nativeDisposer;
-    private Dictionary<string, object> _ptrMappingField = null;
+    private Dictionary<string, object> _properties = null;
 
     protected NativeBuffer(int initialSize)
     {
@@ -88,15 +88,15 @@ internal class NativeBuffer : NativeHandleBase
 
     protected Dictionary<string, object> GetProperties()
     {
-        if (_ptrMappingField == null)
-            _ptrMappingField = new Dictionary<string, object>();
+        if (_properties == null)
+            _properties = new Dictionary<string, object>();
 
-        return _ptrMappingField;
+        return _properties;
     }
 
     protected bool HasProperties()
     {
-        return _ptrMappingField != null;
+        return _properties != null;
     }
 
     #endregion
