@@ -120,7 +120,7 @@ namespace Dorvara.Web.Installer.Script.Actions {
 			set { m_ChangeDirectory = value; }
 		}
 
-		void FixCurrentDirectory() {
+		void EnsureTrailingBackslash() {
 			if (m_Value == null || m_Value == string.Empty)
 				return;
 			if (!m_Value.EndsWith(@"\"))
@@ -131,7 +131,7 @@ namespace Dorvara.Web.Installer.Script.Actions {
 			if (ChangeDirectory == null || m_Value == null || m_Value == string.Empty)
 				return;
 
-			FixCurrentDirectory();
+			EnsureTrailingBackslash();
 
 			// Resolves ChangeDirectory relative to the value by briefly switching the process
 			// working directory; the old directory is restored afterwards.
@@ -140,7 +140,7 @@ namespace Dorvara.Web.Installer.Script.Actions {
 			m_Value = Path.GetFullPath(ChangeDirectory);
 
 			// Ensures that we navigate back correctly and consistently in the document structure, a bit in the dark why we need to do this, though
-			FixCurrentDirectory();
+			EnsureTrailingBackslash();
 
 			Directory.SetCurrentDirectory(currentDirectory);
 		}
