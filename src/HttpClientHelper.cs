@@ -111,7 +111,7 @@ internal sealed partial class HttpClientHelper
         }
         else
         {
-            var uri = new Uri((GetUrl() + (StringTable.GetString(-426034730) + data)));
+            var uri = new Uri(GetUrl() + StringTable.GetString(-426034730) + data);
             request = (HttpWebRequest)WebRequest.Create(uri);
             request.Method = StringTable.GetString(-426034738);
         }
