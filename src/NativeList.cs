@@ -87,8 +87,7 @@ internal struct NativeList<T> : IList<T>, IDisposable where T : struct
 	/// <param name="value">Value.</param>
 	private void WriteSegment(int index, T value)
 	{
-		object tmp = value;
-		Marshal.StructureToPtr(tmp, this.bufferInstance.GetAddress() + (Marshal.SizeOf(typeof(T)) * index), false);
+		Marshal.StructureToPtr(value, this.bufferInstance.GetAddress() + (Marshal.SizeOf(typeof(T)) * index), false);
 	}
 
 	/// <summary>
@@ -156,10 +155,9 @@ internal struct NativeList<T> : IList<T>, IDisposable where T : struct
 		}
 		set
 		{
-			object tmp = value;
 			// Passing true releases whatever the previous value in the slot held before it is
 			// overwritten.
-			Marshal.StructureToPtr(tmp, this.bufferInstance.GetAddress() + (Marshal.SizeOf(typeof(T)) * i), true);
+			Marshal.StructureToPtr(value, this.bufferInstance.GetAddress() + (Marshal.SizeOf(typeof(T)) * i), true);
 		}
 	}
 
