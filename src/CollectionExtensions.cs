@@ -506,9 +506,9 @@ internal static class CollectionExtensions
 
         // Any other target needs a public constructor taking IEnumerable<T>; otherwise
         // ArgumentException.
-        var conTor = enumerableType.GetConstructor(new[] {typeof (IEnumerable<T>)});
-        if (conTor != null)
-            return (IEnumerable<T>) conTor.Invoke(new object[] {enumerable});
+        var constructor = enumerableType.GetConstructor(new[] {typeof (IEnumerable<T>)});
+        if (constructor != null)
+            return (IEnumerable<T>) constructor.Invoke(new object[] {enumerable});
         throw new ArgumentException(
             "'Enumerable' type does not contain a valid constructor for the provided enumerable type: " +
             enumerableType + ", was: " + enumerable.GetType());
@@ -559,9 +559,9 @@ internal static class CollectionExtensions
                 // constructor.
                 var requiredSubType = enumerableType.GetGenericArguments()[0];
                 var requiredGenericType = typeof (IEnumerable<>).MakeGenericType(requiredSubType);
-                var conTor = enumerableType.GetConstructor(new[] { requiredGenericType });
-                if (conTor != null)
-                    return conTor.Invoke(new object[] {enumerable});
+                var constructor = enumerableType.GetConstructor(new[] { requiredGenericType });
+                if (constructor != null)
+                    return constructor.Invoke(new object[] {enumerable});
                 throw new ArgumentException(
                     "'Enumerable' type does not contain a valid constructor for the provided enumerable type: " +
                     enumerableType + ", was: " + fromType);
