@@ -26,7 +26,7 @@ namespace Dorvara.Web.Installer.Script.Actions {
 		bool m_WebControl = false;
 
 		// Recursion trap
-		bool m_ReadingRegistry = false;
+		bool m_ReadingValue = false;
 
 		// The variable value. If this is not set, it will be obtained once from the variable source
 		string m_Value = null;
@@ -286,10 +286,10 @@ namespace Dorvara.Web.Installer.Script.Actions {
 		public string Value {
 			get {
 				// Recursion trap
-				if (m_ReadingRegistry)
+				if (m_ReadingValue)
 					return null;
 
-				m_ReadingRegistry = true;
+				m_ReadingValue = true;
 
 				try {
 					// Get the value from a source
@@ -310,7 +310,7 @@ namespace Dorvara.Web.Installer.Script.Actions {
 									else if (SourceKey.StartsWith(Registry.CurrentConfig.Name))
 										rootKey = Registry.CurrentConfig;
 									else {
-										m_ReadingRegistry = false;
+										m_ReadingValue = false;
 										throw new ArgumentException("Invalid registry key specified in " + SourceKey);
 									}
 
@@ -344,13 +344,13 @@ namespace Dorvara.Web.Installer.Script.Actions {
 							case SourceType.Condition:
 								// Do not compute the value, it can contain variables that should be evaluated later, not now
 								if (owner.Root.SavingOfflineInstallerScript) {
-									m_ReadingRegistry = false;
+									m_ReadingValue = false;
 									return null;
 								}
 
 								// For now we assume true if we are constructing the file list
 								if (owner.Root.CollectingOfflineInstallerFiles) {
-									m_ReadingRegistry = false; 
+									m_ReadingValue = false; 
 									// Not cached, so the condition is evaluated for real once
 									// collection ends.
 									return Installer.s_ConditionTrue;
@@ -365,13 +365,13 @@ namespace Dorvara.Web.Installer.Script.Actions {
 							case SourceType.Evaluate:
 								// Do not compute the value, it can contain variables that should be evaluated later, not now
 								if (owner.Root.SavingOfflineInstallerScript) {
-									m_ReadingRegistry = false;
+									m_ReadingValue = false;
 									return null;
 								}
 
 								// For now we assume true if we are constructing the file list
 								if (owner.Root.CollectingOfflineInstallerFiles) {
-									m_ReadingRegistry = false;
+									m_ReadingValue = false;
 									return Installer.s_ConditionTrue;
 								}
 
@@ -396,11 +396,11 @@ namespace Dorvara.Web.Installer.Script.Actions {
 					}
 				} catch {
 					// A source that throws must not leave the recursion trap set
-					m_ReadingRegistry = false;
+					m_ReadingValue = false;
 					throw;
 				}
 				
-				m_ReadingRegistry = false; // Stop recursion
+				m_ReadingValue = false; // Stop recursion
 
 				return m_Value;
 			}
