@@ -291,8 +291,7 @@ namespace Dorvara.Web.Installer.Script.Actions
 			{
                 using (HttpWebResponse response = request.GetResponse() as HttpWebResponse)
                 {
-                    long contentLength;
-                    contentLength = response.ContentLength;
+                    long contentLength = response.ContentLength;
                     Root.DoUpdateProgress(0);
 
                     if (response.StatusCode != HttpStatusCode.NotModified)
@@ -408,13 +407,11 @@ namespace Dorvara.Web.Installer.Script.Actions
 			if( !Root.InstallingOffline && ResolvedProject().ToLower() == "dorvara-web")
 				DownloadInstaller();
 
-			string path;
-			path = DownloadFile();
+			string path = DownloadFile();
 
             if (path.EndsWith(".7z")) {
                 try {
-                    var archive7z = new ArchiveExtractor();
-                    archive7z.ExtractZip(path, this.temporaryDirectory, string.Empty);
+                    new ArchiveExtractor().ExtractZip(path, this.temporaryDirectory, string.Empty);
                 } catch (Exception e) {
                     var md5Contents = string.Empty;
                     using (var fsSource = System.IO.File.OpenRead(path))
