@@ -87,7 +87,7 @@ internal static class Contracts
     public static void AssertNotNull<T>([AssertionCondition(AssertionConditionType.IS_NOT_NULL)] T value, string parameterName, string message) where T : class
     {
         // Casting to object keeps the null test from calling a user-defined == operator on T.
-        if (((object)value) == null)
+        if ((object)value == null)
         {
             string suffix;
             if (message != null)
