@@ -67,7 +67,7 @@ internal static class ExpressionCompiler {
                 // least one argument type differs from the result type. Expression factories throw
                 // InvalidOperationException when no operator fits the types. A conversion that
                 // does not exist throws again and reaches the outer catch.
-                if(castArgsToResultOnFailure && (!(typeof(TArg1) == typeof(TResult)) || !(typeof(TArg2) == typeof(TResult)))) {
+                if(castArgsToResultOnFailure && (typeof(TArg1) != typeof(TResult) || typeof(TArg2) != typeof(TResult))) {
 
                     Expression castLeft = typeof(TArg1) == typeof(TResult) ? (Expression)left : Expression.Convert(left, typeof(TResult));
                     Expression castRight = typeof(TArg2) == typeof(TResult) ? (Expression)right : Expression.Convert(right, typeof(TResult));
