@@ -220,9 +220,8 @@ internal static class FileUtilities {
         // C:\a\new.txt. A path without a directory gives just new.txt. A root path yields a null
         // directory, and Path.Combine throws.
         string directoryName = Path.GetDirectoryName( fullPath);
-        string withoutExtension = name;
         string extension = Path.GetExtension( fullPath);
-        return Path.Combine( directoryName, withoutExtension + extension);
+        return Path.Combine( directoryName, name + extension);
     }
 
     public static string TransformFileName( string fullPath, Func<string, string> transform) {
