@@ -273,8 +273,8 @@ namespace Dorvara.Web.Installer.Script.Actions {
 				valueName = valueName.Substring(1);
 
 				string[] subKeyValueNames = key.GetValueNames();
-				foreach (string parentKeyValueName in subKeyValueNames)
-					if (Regex.IsMatch(parentKeyValueName, "^" + valueName + "$", RegexOptions.IgnoreCase) && Regex.IsMatch(key.GetValue(parentKeyValueName).ToString(), "^" + valueValue + "$", RegexOptions.IgnoreCase))
+				foreach (string existingValueName in subKeyValueNames)
+					if (Regex.IsMatch(existingValueName, "^" + valueName + "$", RegexOptions.IgnoreCase) && Regex.IsMatch(key.GetValue(existingValueName).ToString(), "^" + valueValue + "$", RegexOptions.IgnoreCase))
 						return true;
 			}
 
