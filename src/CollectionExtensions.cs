@@ -111,11 +111,11 @@ internal static class CollectionExtensions
     /// <summary>
     /// Throws InvalidCastException on the first element not of TType, leaving no partial result.
     /// </summary>
-    public static TType[] CastAll<T, TType>(this T[] arraT) where TType : T
+    public static TType[] CastAll<T, TType>(this T[] array) where TType : T
     {
-        var newArray = new TType[arraT.Length];
-        for (int i = 0; i < arraT.Length; i++)
-            newArray[i] = (TType)arraT[i];
+        var newArray = new TType[array.Length];
+        for (int i = 0; i < array.Length; i++)
+            newArray[i] = (TType)array[i];
         return newArray;
     }
     #endregion
@@ -126,7 +126,7 @@ internal static class CollectionExtensions
     /// Runs action in enumeration order; a null enumerable throws NullReferenceException after the
     /// action check.
     /// </summary>
-    public static void ForEachPrevious<T>(this IEnumerable<T> enumerable, Action<T> action)
+    public static void ForEach<T>(this IEnumerable<T> enumerable, Action<T> action)
     {
         if (action == null) throw new ArgumentNullException("action");
         foreach (var a in enumerable)
@@ -350,28 +350,28 @@ internal static class CollectionExtensions
     /// <summary>
     /// Counting is deferred; each enumeration starts a fresh count map.
     /// </summary>
-    public static IEnumerable<T> SelectOccurrences<T>([NotNull]this IEnumerable<T> enumerable, [NotNull] Func<T, int, T> withoutOperator)
+    public static IEnumerable<T> SelectOccurrences<T>([NotNull]this IEnumerable<T> enumerable, [NotNull] Func<T, int, T> replaceRepeat)
     {
         if (enumerable == null)
             throw new ArgumentNullException("enumerable");
 
-        return new OccurrenceEnumerable<T>(enumerable, withoutOperator);
+        return new OccurrenceEnumerable<T>(enumerable, replaceRepeat);
     }
 
     private sealed class OccurrenceEnumerable<T> : IEnumerable<T>
     {
         private readonly IEnumerable<T> _enumerable;
-        private readonly Func<T, int, T> _withoutOperator;
+        private readonly Func<T, int, T> _replaceRepeat;
 
-        public OccurrenceEnumerable(IEnumerable<T> enumerable, Func<T, int, T> withoutOperator)
+        public OccurrenceEnumerable(IEnumerable<T> enumerable, Func<T, int, T> replaceRepeat)
         {
             _enumerable = enumerable;
-            _withoutOperator = withoutOperator;
+            _replaceRepeat = replaceRepeat;
         }
 
         public IEnumerator<T> GetEnumerator()
         {
-            return new OccurrenceEnumerator(_withoutOperator, _enumerable.GetEnumerator());
+            return new OccurrenceEnumerator(_replaceRepeat, _enumerable.GetEnumerator());
         }
 
         IEnumerator IEnumerable.GetEnumerator()
@@ -381,21 +381,21 @@ internal static class CollectionExtensions
 
         internal sealed class OccurrenceEnumerator : IEnumerator<T>
         {
-            private readonly Func<T, int, T> _withoutOperator;
+            private readonly Func<T, int, T> _replaceRepeat;
             private readonly IEnumerator<T> _it;
             private T _itCurrent;
             private Dictionary<T, int> _countMap = new Dictionary<T, int>();
             private int _nullCount = -1;
 
-            public OccurrenceEnumerator(Func<T, int, T> withoutOperator, IEnumerator<T> it)
+            public OccurrenceEnumerator(Func<T, int, T> replaceRepeat, IEnumerator<T> it)
             {
-                _withoutOperator = withoutOperator;
+                _replaceRepeat = replaceRepeat;
                 _it = it;
             }
 
             public T Current => _itCurrent;
 
-            private void _itSetCurrent(T value)
+            private void SetCurrent(T value)
             {
                 _itCurrent = value;
             }
@@ -416,13 +416,13 @@ internal static class CollectionExtensions
                 if (!_it.MoveNext())
                     return false;
 
-                _itSetCurrent(_it.Current);
+                SetCurrent(_it.Current);
 
                 // A null element cannot be a dictionary key, so nulls are counted on their own.
                 if (Current == null)
                 {
                     if (++_nullCount > 0)
-                        _itSetCurrent(_withoutOperator(Current, _nullCount));
+                        SetCurrent(_replaceRepeat(Current, _nullCount));
                     return true;
                 }
 
@@ -435,7 +435,7 @@ internal static class CollectionExtensions
                     // Counts are keyed on the original value, so the replaced value from the
                     // operator does not affect counting.
                     _countMap[Current] = newCount;
-                    _itSetCurrent(_withoutOperator(Current, newCount));
+                    SetCurrent(_replaceRepeat(Current, newCount));
                 }
                 else
                     _countMap.Add(Current, 0);
@@ -506,9 +506,9 @@ internal static class CollectionExtensions
 
         // Any other target needs a public constructor taking IEnumerable<T>; otherwise
         // ArgumentException.
-        var conTor = enumerableType.GetConstructor(new[] {typeof (IEnumerable<T>)});
-        if (conTor != null)
-            return (IEnumerable<T>) conTor.Invoke(new object[] {enumerable});
+        var constructor = enumerableType.GetConstructor(new[] {typeof (IEnumerable<T>)});
+        if (constructor != null)
+            return (IEnumerable<T>) constructor.Invoke(new object[] {enumerable});
         throw new ArgumentException(
             "'Enumerable' type does not contain a valid constructor for the provided enumerable type: " +
             enumerableType + ", was: " + enumerable.GetType());
@@ -559,9 +559,9 @@ internal static class CollectionExtensions
                 // constructor.
                 var requiredSubType = enumerableType.GetGenericArguments()[0];
                 var requiredGenericType = typeof (IEnumerable<>).MakeGenericType(requiredSubType);
-                var conTor = enumerableType.GetConstructor(new[] { requiredGenericType });
-                if (conTor != null)
-                    return conTor.Invoke(new object[] {enumerable});
+                var constructor = enumerableType.GetConstructor(new[] { requiredGenericType });
+                if (constructor != null)
+                    return constructor.Invoke(new object[] {enumerable});
                 throw new ArgumentException(
                     "'Enumerable' type does not contain a valid constructor for the provided enumerable type: " +
                     enumerableType + ", was: " + fromType);

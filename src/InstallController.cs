@@ -295,7 +295,7 @@ public sealed class InstallController
 				if (this.UpdateProgress != null) this.UpdateProgress(progress);
 			};
 		this.GetInstall().UserVariableDialog += this.UpdateUserVariables;
-		this.GetInstall().Log += this.AddInstallEvent;
+		this.GetInstall().Log += this.LogInstallMessage;
 		this.GetInstall().InstallingOffline = this.GetHost().OfflineInstall();
 		this.GetInstall().NetworkInstall = this.GetHost().NetworkInstall();
 
@@ -375,7 +375,7 @@ public sealed class InstallController
 
 		// Setup the main install parameters
 		this.GetInstall().Undoing = true;
-		this.GetInstall().Log += this.RemoveInstallEvent;
+		this.GetInstall().Log += this.LogUninstallMessage;
 		this.GetInstall().UserVariableDialog += this.UpdateUserVariables;
 		this.GetInstall().ExecutablePath = System.Windows.Forms.Application.ExecutablePath;
 		this.GetInstall().Root = this.GetInstall();
@@ -394,7 +394,7 @@ public sealed class InstallController
 
 		// We undid, but are at the end remove registry
 		this.Log(LogLevel.Info, Strings.Done, itemId);
-		itemId = Log(LogLevel.Info, Messages.RestoringPreviousFromAdd(), null);
+		itemId = Log(LogLevel.Info, Messages.RestoringAddRemovePrograms(), null);
 
 		RemoveApplicationFromUninstaller(this.GetInstall().Project);
 
@@ -420,7 +420,7 @@ public sealed class InstallController
 		}
 		catch (Exception exception)
 		{
-			this.Log(LogLevel.Error, string.Format(Messages.BroadAdd(), exception.Message), null);
+			this.Log(LogLevel.Error, string.Format(Messages.AddRemoveProgramsFailed(), exception.Message), null);
 		}
 	}
 
@@ -436,19 +436,19 @@ public sealed class InstallController
 		}
 		catch (Exception exception)
 		{
-			this.Log(LogLevel.Error, string.Format(Messages.BroadAdd(), exception.Message), null);
+			this.Log(LogLevel.Error, string.Format(Messages.AddRemoveProgramsFailed(), exception.Message), null);
 		}
 	}
 
 	/// <summary>
 	/// Script log messages are always logged at Info level, during install and uninstall alike.
 	/// </summary>
-	private object AddInstallEvent(string message, object data)
+	private object LogInstallMessage(string message, object data)
 	{
 		return Log(LogLevel.Info, message, data);
 	}
 
-	private object RemoveInstallEvent(string message, object data)
+	private object LogUninstallMessage(string message, object data)
 	{
 		return Log(LogLevel.Info, message, data);
 	}
